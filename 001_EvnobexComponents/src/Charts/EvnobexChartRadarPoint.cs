@@ -1,0 +1,10 @@
+namespace Evnobex.Components.Charts;
+
+#pragma warning disable 1591
+
+/// <summary>
+/// One sample for <see cref="EvnobexChartRadar"/>: an axis label and its value.
+/// <see cref="DataItem"/> is an optional reference back to the domain object the
+/// sample was drawn from.
+/// </summary>
+public record EvnobexChartRadarPoint(string Label, double Value, object? DataItem = null);

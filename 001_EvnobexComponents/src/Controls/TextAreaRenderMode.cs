@@ -1,0 +1,14 @@
+namespace Evnobex.Components.Controls
+{
+    /// <summary>
+    /// Element used to render a text area.
+    /// </summary>
+    public enum TextAreaRenderMode
+    {
+        /// <summary>
+        /// Input is the zero value and so the default element.
+        /// </summary>
+        Input,
+        Div,
+    }
+}
