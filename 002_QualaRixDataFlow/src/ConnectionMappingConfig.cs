@@ -8,7 +8,7 @@ namespace QualaRix.DataFlow;
 /// </summary>
 public record ConnectionMappingConfig
 {
-    public MappingMode Mode { get; init; } = MappingMode.Direct;
+    public MappingMode Mode { get; init; } = MappingMode.PassThrough;
     public List<FieldMapping> FieldMappings { get; init; } = new();
     /// <summary>
     /// Template, Format and AttachmentFilename are all optional; null means that setting was not

@@ -10,7 +10,7 @@ public record DatabaseConnectorConfig : ConnectorConfig
 {
     public DatabaseProvider Provider { get; init; } = DatabaseProvider.PostgreSql;
     public string ConnectionString { get; init; } = "";
-    public DatabaseOperationMode OperationMode { get; init; } = DatabaseOperationMode.TableOutput;
+    public DatabaseOperationMode OperationMode { get; init; } = DatabaseOperationMode.TableWrite;
     public string Query { get; init; } = "";
     public string Table { get; init; } = "";
     /// <summary>

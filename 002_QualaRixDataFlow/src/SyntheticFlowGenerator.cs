@@ -1,6 +1,5 @@
 using System.Text.Json;
 using QualaRix.DataFlow.Connectors;
-using QualaRix.DataFlow.Dialogs;
 
 namespace QualaRix.DataFlow;
 
