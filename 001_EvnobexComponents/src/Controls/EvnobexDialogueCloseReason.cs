@@ -13,7 +13,8 @@ namespace Evnobex.Components.Controls
         Cancel,
         Close,
         Escape,
-        BackdropClick,
+        Backdrop,
+        Ok,
         Custom,
     }
 }

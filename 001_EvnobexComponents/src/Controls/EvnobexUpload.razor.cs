@@ -33,7 +33,7 @@ public class EvnobexUpload : ComponentBase, IDisposable
     public EvnobexButtonIconPosition ButtonIconPosition { get; set; } = EvnobexButtonIconPosition.Left;
 
     [Parameter]
-    public EvnobexButtonVariant ButtonVariant { get; set; } = EvnobexButtonVariant.Default;
+    public EvnobexButtonVariant ButtonVariant { get; set; } = EvnobexButtonVariant.Filled;
 
     [Parameter]
     public EvnobexComponentSize ButtonSize { get; set; } = EvnobexComponentSize.Medium;

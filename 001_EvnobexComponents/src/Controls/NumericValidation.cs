@@ -6,9 +6,9 @@ namespace Evnobex.Components.Controls
     public enum NumericValidation
     {
         /// <summary>
-        /// None is the zero value, so numeric inputs are unvalidated by default.
+        /// Generic is the zero value, so numeric inputs are unvalidated by default.
         /// </summary>
-        None,
+        Generic,
         Integer,
         Decimal,
         Currency,

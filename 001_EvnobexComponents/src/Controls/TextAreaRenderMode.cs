@@ -6,9 +6,9 @@ namespace Evnobex.Components.Controls
     public enum TextAreaRenderMode
     {
         /// <summary>
-        /// Input is the zero value and so the default element.
+        /// Textarea is the zero value and so the default element.
         /// </summary>
-        Input,
+        Textarea,
         Div,
     }
 }
