@@ -365,9 +365,9 @@ public partial class EvnobexDateTimeSelector : ComponentBase, IDisposable
         _focusedDate = date.Date;
         var newValue = date.Date.AddHours(_selectedHour).AddMinutes(_selectedMinute);
         // On the MinDate or MaxDate day, the kept time of day can fall outside the full date-time
-        // limit. When it does, the value is clamped and the spinners are updated to match the
-        // stored time.
-        if (IsDateTimeOutOfRange(newValue))
+        // limit, and the kept hour can be a blocked one. When it does, the value is clamped and the
+        // spinners are updated to match the stored time.
+        if (IsDateTimeOutOfRange(newValue) || !IsHourAvailable(newValue.Hour))
         {
             newValue = ClampDateTime(newValue);
             _selectedHour = newValue.Hour;
@@ -536,7 +536,7 @@ public partial class EvnobexDateTimeSelector : ComponentBase, IDisposable
     {
         // DateTime.Now is local time, and the limits are compared against it as given.
         var now = DateTime.Now;
-        if (IsDateTimeOutOfRange(now))
+        if (IsDateTimeOutOfRange(now) || !IsHourAvailable(now.Hour))
         {
             now = ClampDateTime(now);
         }
