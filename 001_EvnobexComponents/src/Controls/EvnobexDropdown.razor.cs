@@ -251,8 +251,8 @@ namespace Evnobex.Components.Controls
         private void HandleInput(ChangeEventArgs e)
         {
             if (Disabled || !Filterable) return;
-            _filterText = e.Value?.ToString() ?? "";
             if (!_isOpen) OpenPopup();
+            _filterText = e.Value?.ToString() ?? "";
             // Each keystroke focuses the first match, so Enter picks it right away. With no
             // matches the index is -1 and Enter does nothing.
             _focusedIndex = FilteredItems.Count > 0 ? 0 : -1;

@@ -137,8 +137,8 @@ public partial class EvnobexMultiSelect : IDisposable
     private void HandleInput(ChangeEventArgs e)
     {
         if (Disabled || !Filterable) return;
-        _filterText = e.Value?.ToString() ?? "";
         if (!_isOpen) OpenPopup();
+        _filterText = e.Value?.ToString() ?? "";
         // Typing focuses the first match so that Enter picks it.
         _focusedIndex = FilteredItems.Count > 0 ? 0 : -1;
     }
