@@ -612,6 +612,7 @@ public class EvnobexUpload : ComponentBase, IDisposable
             if (!AllowAllFiles && !ValidateFile(uploadFile))
             {
                 // Still add invalid files to the list so they can be shown with error messages
+                uploadFile.Progress = 100;
                 UploadedFiles.Add(uploadFile);
                 continue;
             }
@@ -666,7 +667,11 @@ public class EvnobexUpload : ComponentBase, IDisposable
             // OpenReadStream throws when the file is larger than MaxFileSize. When AllowAllFiles
             // is set, ValidateFile is skipped, so an oversized file only becomes invalid here,
             // through the catch block and its processing-error message.
-            using var stream = uploadFile.BrowserFile.OpenReadStream(MaxFileSize);
+            // The browser stream cannot seek, so it is read once into memory, which can.
+            using var browserStream = uploadFile.BrowserFile.OpenReadStream(MaxFileSize);
+            using var stream = new MemoryStream();
+            await browserStream.CopyToAsync(stream);
+            stream.Position = 0;
 
             // Verify MIME type from file header (magic bytes) - this is more secure than browser claim
             uploadFile.VerifiedContentType = await MimeTypeValidator.VerifyMimeType(stream, uploadFile.ContentType);
