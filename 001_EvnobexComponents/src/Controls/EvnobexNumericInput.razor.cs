@@ -805,6 +805,8 @@ namespace Evnobex.Components.Controls
                 // only when Disabled is true.
                 builder.AddAttribute(14, "disabled", Disabled);
                 builder.AddAttribute(15, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleInput));
+                // Like @bind: the next render is compared with the typed text, so cut decimals reach the field.
+                builder.SetUpdatesAttributeName("value");
                 builder.AddAttribute(16, "onfocus", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusIn));
                 builder.AddAttribute(17, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, HandleFocusOut));
                 builder.AddAttribute(18, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
@@ -897,6 +899,7 @@ namespace Evnobex.Components.Controls
 
                 .evnobex-numeric-input {
                     width: 100%;
+                    box-sizing: border-box;
                     padding: var(--evnobex-padding-y, 0.5rem) var(--evnobex-padding-x, 0.75rem);
                     font-size: var(--evnobex-font-size-md, 1rem);
                     line-height: 1.5;

@@ -581,7 +581,7 @@ namespace Evnobex.Components.Controls
             else
             {
                 int newSize = await JavaScriptService.TextAutoScaleDown(
-                    _elementRef, key, minFontSize: EffectiveMinFontSize, waitForTextChange: false);
+                    _elementRef, selector: null, minFontSize: EffectiveMinFontSize, waitForTextChange: false);
                 // Only a positive result counts as a new size. Zero or less leaves
                 // _currentFontSize unchanged.
                 if (newSize > 0)

@@ -300,6 +300,7 @@ public class EvnobexTextInput : ComponentBase, IDisposable
         + "    }\n\n"
         + "    .evnobex-text-input {\n"
         + "        width: 100%;\n"
+        + "        box-sizing: border-box;\n"
         + "        padding: var(--evnobex-padding-y, 0.5rem) var(--evnobex-padding-x, 0.75rem);\n"
         + "        font-size: var(--evnobex-font-size-md, 1rem);\n"
         + "        font-family: var(--evnobex-font-family, inherit);\n"
