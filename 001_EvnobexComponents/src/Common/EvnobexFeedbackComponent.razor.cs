@@ -16,8 +16,8 @@ public class EvnobexFeedbackComponent : ComponentBase, IDisposable
     public bool Enabled {get;set;} = false;
 
     /// <summary>
-    /// Every assignment from the cascade runs EvaluateMaxItems, which pops one entry when Count
-    /// exceeds MaxItems. With the default 15, a stack of 16 drops to 15.
+    /// Every assignment from the cascade runs EvaluateMaxItems, which drops the oldest entries when
+    /// Count exceeds MaxItems. With the default 15, a stack of 16 drops to 15.
     /// </summary>
     [CascadingParameter(Name = "FeedbackData")]
     public EvnobexStack<EvnobexDebugInfo> FeedbackData 
@@ -90,10 +90,13 @@ public class EvnobexFeedbackComponent : ComponentBase, IDisposable
     {
         if (_feedbackData.Count > MaxItems)
         {
-            // The Pop and re-render run through InvokeAsync because the setter fires while
+            // The trim and re-render run through InvokeAsync because the setter fires while
             // parameters are being set.
             await InvokeAsync(()=>{
-                _feedbackData.Pop();
+                // Enumeration is newest first, so the newest MaxItems are kept and pushed back oldest first.
+                var kept = _feedbackData.Take(MaxItems).Reverse().ToList();
+                _feedbackData.Clear();
+                kept.ForEach(_feedbackData.Push);
                 StateHasChanged();
             });
         }

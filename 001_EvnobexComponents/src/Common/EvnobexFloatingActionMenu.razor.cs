@@ -10,7 +10,7 @@ namespace Evnobex.Components.Common;
 /// </summary>
 public partial class EvnobexFloatingActionMenu : ComponentBase
 {
-    [CascadingParameter(Name = "EvnobexDeviceClass")] public EvnobexDeviceClass DeviceClass { get; set; }
+    [CascadingParameter(Name = "EvnobexDeviceClass")] public EvnobexDeviceClass? DeviceClass { get; set; }
 
     [Parameter] public RenderFragment ChildContent { get; set; }
     [Parameter] public EvnobexFloatingActionMenuPosition Position { get; set; }
@@ -161,10 +161,10 @@ public partial class EvnobexFloatingActionMenu : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        // Until a device class has been cascaded (the enum's default value), no button or popover
-        // is rendered, only the style block. This keeps a phone from briefly showing the desktop
-        // popup before the viewport is measured.
-        if (DeviceClass != default)
+        // Until a device class has been cascaded, no button or popover is rendered, only the style
+        // block. This keeps a phone from briefly showing the desktop popup before the viewport is
+        // measured.
+        if (DeviceClass.HasValue)
         {
             // The full-screen backdrop sits one z-index below the root (1042 vs 1043), so a click
             // anywhere outside the menu lands on it and closes the menu.

@@ -127,7 +127,7 @@ namespace Evnobex.Components.Controls
         left: 50%;
         will-change: opacity;
         /* Percentage-based positioning scales with container size */
-        transform: translate(-50%, -50%) rotate(calc(var(--dot-index) * 60deg)) translateY(-38%);
+        transform: translate(-50%, -50%) rotate(calc(var(--dot-index) * 60deg)) translateY(-317%); /* 38% of the container in dot heights */
         opacity: calc(1.0 - var(--dot-index) * 0.15);
     }
 
@@ -434,7 +434,8 @@ namespace Evnobex.Components.Controls
 
             try
             {
-                if (firstRender)
+                // A loader first rendered hidden returned above; once it shows a canvas it is set up here.
+                if (firstRender || (UseWebGL && _jsModule == null))
                 {
                     // The module reference is kept for the component's lifetime and released in
                     // DisposeAsync.
