@@ -228,8 +228,9 @@ public class GridCarouselTests : BunitContext
         Assert.Equal("C", Active(cut));
         Assert.True(cut.Find(".evnobex-carousel-arrow-next").HasAttribute("disabled"));
 
-        cut.Render(p => p.Add(c => c.Loop, true));
+        // Hovered before Loop is turned on, so no tick can wrap to the first slide in between.
         cut.Find(".evnobex-carousel").MouseEnter();
+        cut.Render(p => p.Add(c => c.Loop, true));
         Thread.Sleep(200);
         Assert.Equal("C", Active(cut));
         cut.Find(".evnobex-carousel").MouseLeave();
