@@ -201,6 +201,17 @@ namespace Evnobex.Components.Ai;
         }
 
         /// <summary>
+        /// Resolve with only the host's configured keys (no per-instance keys).
+        /// </summary>
+        public static Task<Result> ResolveAsync(
+            IServiceProvider services,
+            IJSRuntime js,
+            AiCapabilities capability,
+            Func<string, string, string> L,
+            EvnobexAiVendorKeys? config = null)
+            => ResolveAsync(services, js, null, config, capability, L);
+
+        /// <summary>
         /// Proxy-mode resolution. Pulls the server's authStatus and
         /// instantiates the matching client-side sigil driver for each
         /// active vendor; the drivers route every call through the
