@@ -964,6 +964,14 @@ public class EvnobexAiChatPanel : ComponentBase, IAsyncDisposable
 
     string ComposeFullPrompt(string userPrompt)
     {
+        // Earlier user and assistant text turns go along, e.g. "Conversation so far:\nUser: hi\n
+        // Assistant: hello\n\nUser request: and you?". The last message is this prompt itself.
+        var turns = _aiChatMessages.Take(_aiChatMessages.Count - 1)
+            .Where(m => m.Role != "error" && !string.IsNullOrEmpty(m.Text))
+            .Select(m => (m.Role == "user" ? "User: " : "Assistant: ") + m.Text).ToList();
+        if (turns.Count > 0)
+            return (string.IsNullOrEmpty(SystemPrompt) ? "" : SystemPrompt + "\n\n")
+                + "Conversation so far:\n" + string.Join("\n", turns) + "\n\nUser request: " + userPrompt;
         // For example, SystemPrompt "Be brief" with prompt "hi" gives "Be brief\n\nUser request:
         // hi". An empty SystemPrompt sends the prompt alone.
         return string.IsNullOrEmpty(SystemPrompt)
