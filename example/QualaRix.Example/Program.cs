@@ -1,6 +1,8 @@
+using Evnobex.Components.Tools;
 using Evnobex.Services;
 using Evnobex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
+using QualaRix.Example;
 using QualaRix.Example.Components;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -16,5 +18,8 @@ var app = builder.Build();
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+app.MapEvnobexServerMonitorHub(logFilePaths: [ExampleLogFile.FilePath]);
+
+ExampleLogFile.Append("Example started");
 
 app.Run();
