@@ -1,8 +1,10 @@
 using Evnobex.Ai;
 using Evnobex.Ai.Abstractions;
+using Evnobex.Components.Tools;
 using Evnobex.Services;
 using Evnobex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
+using QualaRix.Example;
 using QualaRix.Example.Components;
 using QualaRix.Stubs.Ai;
 
@@ -21,5 +23,8 @@ var app = builder.Build();
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+app.MapEvnobexServerMonitorHub(logFilePaths: [ExampleLogFile.FilePath]);
+
+ExampleLogFile.Append("Example started");
 
 app.Run();
