@@ -14,6 +14,10 @@ namespace Evnobex.Components.Charts {
         /// <summary>
         /// Fills the parent container's width.
         /// </summary>
-        ContainerWidth
+        ContainerWidth,
+        /// <summary>
+        /// Responsive up to the chart's width, keeping the width / height aspect ratio.
+        /// </summary>
+        Intrinsic
     }
 }

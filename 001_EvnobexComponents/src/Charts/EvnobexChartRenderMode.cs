@@ -4,9 +4,9 @@ namespace Evnobex.Components.Charts {
     /// </summary>
     public enum EvnobexChartRenderMode {
         /// <summary>
-        /// Auto is the zero value and so the default render mode.
+        /// Svg is the zero value and so the default render mode.
         /// </summary>
-        Auto,
+        Svg,
         D2,
         D3,
     }

@@ -4,7 +4,7 @@ namespace Evnobex.Components.Charts {
     /// </summary>
     public enum EvnobexChartTooltipMode {
         /// <summary>Tooltip suppressed entirely.</summary>
-        None,
+        Off,
         /// <summary>
         /// Tooltip shown on hover.
         /// </summary>
