@@ -60,7 +60,7 @@ public sealed class EvnobexChartLinearScale
         var ticks = new List<double>();
         var epsilon = step * 1e-9;
         for (var i = Math.Ceiling((min - epsilon) / step); i * step <= max + epsilon; i++)
-            ticks.Add(Math.Round(i * step, decimals));
+            ticks.Add(Math.Round(i * step, decimals) + 0.0); // + 0.0 turns -0 into 0, so no "-0" label
         return ticks;
     }
 }
