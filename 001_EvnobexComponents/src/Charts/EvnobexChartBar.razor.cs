@@ -47,8 +47,7 @@ public class EvnobexChartBar : EvnobexChartBase
         for (var i = 0; i < Data.Count; i++)
         {
             var pt = Data[i];
-            // Id is the index into Data. It keys Tooltips, and its uniqueness keeps ToDictionary
-            // from throwing.
+            // Id is the index into Data. It keys Tooltips.
             metas.Add(new EvnobexChartElementMeta
             {
                 Id = i,
@@ -59,9 +58,6 @@ public class EvnobexChartBar : EvnobexChartBase
             });
         }
         spec.Elements = metas;
-        // Invariant culture keeps "." as the decimal separator whatever the server culture.
-        spec.Tooltips = metas.ToDictionary(e => e.Id,
-            e => $"{e.Label}: {e.Value.ToString("G", System.Globalization.CultureInfo.InvariantCulture)}");
 
         // Only carry timestamps in the payload when at least one bar has one. Otherwise
         // the script has nothing to align them against and the field would be noise.
