@@ -2,6 +2,7 @@ using Evnobex.Services;
 using Evnobex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using QualaRix.Example.Components;
+using QualaRix.Stubs;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
@@ -15,6 +16,7 @@ var app = builder.Build();
 
 app.UseAntiforgery();
 app.MapStaticAssets();
+app.MapStubTiles();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
 app.Run();
