@@ -6,6 +6,7 @@ using Evnobex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using QualaRix.Example;
 using QualaRix.Example.Components;
+using QualaRix.Stubs;
 using QualaRix.Stubs.Ai;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -22,6 +23,7 @@ var app = builder.Build();
 
 app.UseAntiforgery();
 app.MapStaticAssets();
+app.MapStubTiles();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 app.MapEvnobexServerMonitorHub(logFilePaths: [ExampleLogFile.FilePath]);
 
