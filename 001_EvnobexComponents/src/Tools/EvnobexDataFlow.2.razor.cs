@@ -362,7 +362,7 @@ public partial class EvnobexDataFlow : ComponentBase
         {
             builder.OpenElement(191, "button");
             builder.AddAttribute(192, "class", "evnobex-df-btn evnobex-df-btn-run");
-            builder.AddAttribute(193, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RunCurrentFlow));
+            builder.AddAttribute(193, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ExecuteFlowAsync));
             // Run stays disabled while a flow is executing, so a second run cannot start until the
             // first ends or is stopped.
             builder.AddAttribute(194, "disabled", _activeFlow == null || _isExecuting);
@@ -374,7 +374,7 @@ public partial class EvnobexDataFlow : ComponentBase
             {
                 builder.OpenElement(198, "button");
                 builder.AddAttribute(199, "class", "evnobex-df-btn evnobex-df-btn-stop");
-                builder.AddAttribute(200, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, StopCurrentFlow));
+                builder.AddAttribute(200, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelFlowAsync));
                 builder.AddAttribute(201, "title", L("DataFlow_Stop", "Stop"));
                 builder.AddMarkupContent(202, "\n                                &#x23F9; ");
                 builder.AddContent(203, L("DataFlow_Stop", "Stop"));
@@ -576,7 +576,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 {
                     builder.OpenElement(305, "button");
                     builder.AddAttribute(306, "class", "evnobex-df-btn evnobex-df-btn-port-test");
-                    builder.AddAttribute(307, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TestPort(activePort)));
+                    builder.AddAttribute(307, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TestPortAsync(activePort)));
                     // While a test for this port is running the button is disabled and shows a
                     // spinner, so a second test cannot start for the same port.
                     builder.AddAttribute(308, "disabled", _testingPortId == activePort.Id);
@@ -646,8 +646,8 @@ public partial class EvnobexDataFlow : ComponentBase
                         // this array cannot be picked here, even if GetConnectorLabel knows it.
                         foreach (var type in new[]
                         {
-                            ConnectorType.Database, ConnectorType.Ftp, ConnectorType.Sftp, ConnectorType.FileSystem, ConnectorType.Http,
-                            ConnectorType.Email, ConnectorType.Archive, ConnectorType.SignalR, ConnectorType.Script
+                            ConnectorType.Database, ConnectorType.FtpSftp, ConnectorType.File, ConnectorType.Api,
+                            ConnectorType.Email, ConnectorType.Webhook, ConnectorType.Kafka, ConnectorType.AzureEventHub, ConnectorType.AzureFunction
                         })
                         {
                             builder.OpenElement(329, "option");

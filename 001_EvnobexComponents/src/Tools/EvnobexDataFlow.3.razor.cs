@@ -66,6 +66,8 @@ namespace Evnobex.Components.Tools
                 _activeFlow = ImportedFlow;
             }
 
+            // The first active flow is validated like a selected one.
+            RunValidation();
             // The flow counts as saved at load time.
             _lastSavedUtc = DateTime.UtcNow;
             // Subscribe to culture changes so localized labels re-render.
@@ -113,29 +115,33 @@ namespace Evnobex.Components.Tools
         {
             // No-op until the JS module is loaded.
             if (_jsModule is null) return;
-            var nodes = flow.Steps.Select(s => (
+            // Anonymous objects, not value tuples: tuple elements are fields, which JS interop
+            // serializes as {}.
+            var nodes = flow.Steps.Select(s => new
+            {
                 s.Id,
                 s.Name,
-                ConnectorConfig: s.InConfig?.Name ?? s.OutConfig?.Name ?? "",
-                StepType: s.StepType == ConnectorType.Router
-                          && s.InConfig is RouterConnectorConfig { Mode: RouterMode.MergeInput }
+                ConnectorConfig = s.InConfig?.Name ?? s.OutConfig?.Name ?? "",
+                StepType = s.StepType == ConnectorType.Router
+                          && s.InConfig is RouterConnectorConfig { Mode: RouterMode.Merge }
                     ? "routermerge"
                     : s.StepType.ToString().ToLower(),
                 s.CanvasX,
                 s.CanvasY,
-                Status: s.IsEnabled ? "pending" : "disabled",
-                Ports: s.Ports.Select(p => (
-                    Id: p.Id,
-                    Name: p.Name,
-                    Direction: (int)p.Direction,
-                    Edge: p.Edge,
-                    Offset: p.Offset,
-                    IsEnabled: p.IsEnabled
-                )).ToArray()
-            )).ToArray();
+                Status = s.IsEnabled ? "pending" : "disabled",
+                Ports = s.Ports.Select(p => new
+                {
+                    p.Id,
+                    p.Name,
+                    Direction = (int)p.Direction,
+                    p.Edge,
+                    p.Offset,
+                    p.IsEnabled
+                }).ToArray()
+            }).ToArray();
 
             // Connections are sent after the nodes they refer to, and the view is refitted last.
-            var connections = flow.Connections.Select(ToCanvasConnection).ToArray();
+            var connections = flow.Connections.Select(MapConnToConn).ToArray();
 
             await _jsModule.InvokeVoidAsync("setNodes", _componentId, nodes);
             await _jsModule.InvokeVoidAsync("setConnections", _componentId, connections);
@@ -157,7 +163,7 @@ namespace Evnobex.Components.Tools
             // earlier test results, so nothing from the previous step is shown.
             _selectedStep = _activeFlow?.Steps.FirstOrDefault(s => s.Id == nodeId);
             _selectedConnection = null;
-            _activePortTab = PortDirection.Input;
+            _activePortTab = PortDirection.In;
             _testConnectionResult = null;
             _portTestResults.Clear();
             _testingPortId = null;
@@ -211,10 +217,10 @@ namespace Evnobex.Components.Tools
             if (sourceStep is not null && targetStep is not null)
             {
                 // The default mapping depends on the source and target step types.
-                // MappingMode.None leaves Mapping null, meaning the connection carries no mapping
-                // config.
+                // MappingMode.PassThrough leaves Mapping null, meaning the connection carries no
+                // mapping config.
                 var defaultMode = MappingEngine.GetDefaultMode(sourceStep.StepType, targetStep.StepType);
-                if (defaultMode != MappingMode.None)
+                if (defaultMode != MappingMode.PassThrough)
                     mapping = new ConnectionMappingConfig { Mode = defaultMode };
             }
 
@@ -266,6 +272,7 @@ namespace Evnobex.Components.Tools
         {
             _activeFlow = flow;
             _selectedStep = null;
+            _selectedConnection = null; _discoveredSchema = null;
             // Validation runs for the newly active flow before it is drawn.
             RunValidation();
             if (_jsModule is not null)
@@ -319,21 +326,21 @@ namespace Evnobex.Components.Tools
             var order = _activeFlow.Steps.Count;
             // Generic steps are laid out as split routers. Only the Router branch below uses those
             // output ports to build its routes.
-            var ports = SyntheticFlowGenerator.CreateDefaultPorts(connectorType, RouterMode.SplitOutput);
+            var ports = SyntheticFlowGenerator.CreateDefaultPorts(connectorType, RouterMode.Split);
             ConnectorConfig connector = connectorType switch
             {
                 ConnectorType.Filter => new FilterConnectorConfig { Name = "Filter", Type = ConnectorType.Filter },
                 ConnectorType.Router => new RouterConnectorConfig
                 {
                     Name = "Router", Type = ConnectorType.Router,
-                    Mode = RouterMode.SplitOutput,
-                    Routes = ports.Where(p => p.Direction == PortDirection.Output)
+                    Mode = RouterMode.Split,
+                    Routes = ports.Where(p => p.Direction == PortDirection.Out)
                                   .Select(p => new RouterRoute { Name = p.Name, PortId = p.Id })
                                   .ToList()
                 },
                 _ => CreateDefaultConnector(connectorType, isSource: true),
             };
-            var inIdx = ports.FindIndex(p => p.Direction == PortDirection.Input);
+            var inIdx = ports.FindIndex(p => p.Direction == PortDirection.In);
             // The connector config is attached to the input port. A step with no input port keeps
             // its ports unchanged.
             if (inIdx >= 0) ports[inIdx] = ports[inIdx] with { Config = connector };
@@ -356,24 +363,24 @@ namespace Evnobex.Components.Tools
             if (_activeFlow is null || ReadOnly) return;
             var order = _activeFlow.Steps.Count;
             var ports = SyntheticFlowGenerator.CreateDefaultPorts(ConnectorType.Router, mode);
-            var outputPorts = ports.Where(p => p.Direction == PortDirection.Output).ToList();
+            var outputPorts = ports.Where(p => p.Direction == PortDirection.Out).ToList();
             // Only split mode has one route per output port. Merge mode starts with no routes.
-            var routes = mode == RouterMode.SplitOutput
+            var routes = mode == RouterMode.Split
                 ? outputPorts.Select((p, i) => new RouterRoute { Name = p.Name, PortId = p.Id }).ToList()
                 : new List<RouterRoute>();
             var config = new RouterConnectorConfig
             {
-                Name = mode == RouterMode.SplitOutput ? "Split Router" : "Merge Router",
+                Name = mode == RouterMode.Split ? "Split Router" : "Merge Router",
                 Type = ConnectorType.Router,
                 Mode = mode,
                 Routes = routes,
             };
-            var inIdx = ports.FindIndex(p => p.Direction == PortDirection.Input);
+            var inIdx = ports.FindIndex(p => p.Direction == PortDirection.In);
             if (inIdx >= 0) ports[inIdx] = ports[inIdx] with { Config = config };
 
             var step = new DataFlowStep
             {
-                Name = mode == RouterMode.SplitOutput ? "Split Router" : "Merge Router",
+                Name = mode == RouterMode.Split ? "Split Router" : "Merge Router",
                 Order = order,
                 Ports = ports,
                 CanvasX = 100 + order * 280,
@@ -385,8 +392,8 @@ namespace Evnobex.Components.Tools
         }
 
         /// <summary>
-        /// isSource chooses between source and target names, and for databases between SqlQuery and
-        /// BulkUpsert. Webhook and Kafka ignore it, and unlisted types fall back to a file
+        /// isSource chooses between source and target names, and for databases between Query and
+        /// TableWrite. Webhook and Kafka ignore it, and unlisted types fall back to a file
         /// connector named "Connector".
         /// </summary>
         private ConnectorConfig CreateDefaultConnector(ConnectorType type, bool isSource)
@@ -397,7 +404,7 @@ namespace Evnobex.Components.Tools
                 ConnectorType.File => new FileConnectorConfig { Name = isSource ? "File Source" : "File Target", Type = ConnectorType.File },
                 ConnectorType.FtpSftp => new FtpSftpConnectorConfig { Name = isSource ? "FTP/SFTP Source" : "FTP/SFTP Target", Type = ConnectorType.FtpSftp },
                 ConnectorType.Database => new DatabaseConnectorConfig { Name = isSource ? "DB Source" : "DB Target", Type = ConnectorType.Database,
-                    OperationMode = isSource ? DatabaseOperationMode.SqlQuery : DatabaseOperationMode.BulkUpsert },
+                    OperationMode = isSource ? DatabaseOperationMode.Query : DatabaseOperationMode.TableWrite },
                 ConnectorType.Api => new ApiConnectorConfig { Name = isSource ? "API Source" : "API Target", Type = ConnectorType.Api },
                 ConnectorType.Webhook => new WebhookConnectorConfig { Name = "Webhook", Type = ConnectorType.Webhook },
                 ConnectorType.Kafka => new KafkaConnectorConfig { Name = "Kafka Consumer", Type = ConnectorType.Kafka },
@@ -414,8 +421,8 @@ namespace Evnobex.Components.Tools
             if (stepIdx < 0) return;
 
             var ports = SyntheticFlowGenerator.CreateDefaultPorts(ConnectorType.Router, newMode);
-            var outputPorts = ports.Where(p => p.Direction == PortDirection.Output).ToList();
-            var routes = newMode == RouterMode.SplitOutput
+            var outputPorts = ports.Where(p => p.Direction == PortDirection.Out).ToList();
+            var routes = newMode == RouterMode.Split
                 ? outputPorts.Select((p, i) => new RouterRoute { Name = p.Name, PortId = p.Id }).ToList()
                 : new List<RouterRoute>();
             var config = new RouterConnectorConfig
@@ -425,7 +432,7 @@ namespace Evnobex.Components.Tools
                 Mode = newMode,
                 Routes = routes,
             };
-            var inIdx = ports.FindIndex(p => p.Direction == PortDirection.Input);
+            var inIdx = ports.FindIndex(p => p.Direction == PortDirection.In);
             if (inIdx >= 0) ports[inIdx] = ports[inIdx] with { Config = config };
 
             // Collect the current port ids before the step is replaced. Any connection touching

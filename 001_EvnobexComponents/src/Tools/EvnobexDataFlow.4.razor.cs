@@ -92,7 +92,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 MappingMode.FieldMap => "Field Map",
                 MappingMode.Template => "Template ({{field}})",
                 MappingMode.Attachment => "Attachment",
-                MappingMode.Export => "Format Export",
+                MappingMode.FormatExport => "Format Export",
                 _ => m.ToString()
             });
             builder.CloseElement();
@@ -103,7 +103,7 @@ public partial class EvnobexDataFlow : ComponentBase
         builder.OpenElement(seq++, "div"); builder.AddAttribute(seq++, "class", "evnobex-df-prop-group");
         builder.OpenElement(seq++, "button"); builder.AddAttribute(seq++, "class", "evnobex-df-btn evnobex-df-btn-sm");
         builder.AddAttribute(seq++, "disabled", _isDiscoveringSchema);
-        builder.AddAttribute(seq++, "onclick", EventCallback.Factory.Create(this, DiscoverSourceSchema));
+        builder.AddAttribute(seq++, "onclick", EventCallback.Factory.Create(this, DiscoverSchemaAsync));
         if (_isDiscoveringSchema)
         {
             builder.OpenElement(seq++, "span"); builder.AddAttribute(seq++, "class", "evnobex-df-spinner"); builder.CloseElement();
@@ -237,7 +237,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 }
                 break;
 
-            case MappingMode.Export:
+            case MappingMode.FormatExport:
                 builder.OpenElement(seq++, "div"); builder.AddAttribute(seq++, "class", "evnobex-df-prop-group");
                 builder.OpenElement(seq++, "label"); builder.AddContent(seq++, "Export Format"); builder.CloseElement();
                 builder.OpenElement(seq++, "select"); builder.AddAttribute(seq++, "disabled", ReadOnly);
@@ -292,37 +292,6 @@ public partial class EvnobexDataFlow : ComponentBase
         MarkUnsaved();
     }
 
-    private async Task DiscoverSourceSchema()
-    {
-        if (_selectedConnection is null || _activeFlow is null) return;
-        // The busy flag is rendered before the work starts so the button disables and shows the
-        // spinner at once.
-        _isDiscoveringSchema = true; StateHasChanged();
-        var sourceStep = _activeFlow.Steps.FirstOrDefault(s => s.Id == _selectedConnection.SourceStepId);
-        var sourcePort = sourceStep?.Ports.FirstOrDefault(p => p.Id == _selectedConnection.SourcePortId);
-        var config = sourcePort?.Config;
-        var targetStep = _activeFlow.Steps.FirstOrDefault(s => s.Id == _selectedConnection.TargetStepId);
-
-        // Discovery needs config on both the source port and the target step. Otherwise the
-        // previous schema is cleared so stale fields don't appear.
-        if (config is null || targetStep?.Config is null)
-        {
-            _discoveredSchema = null;
-        }
-        else
-        {
-            // When discovery from the port config returns null, the fallback is used. It prefers
-            // the source step's config and falls back to the port config.
-            _discoveredSchema = SchemaDiscovery.Discover(config)
-                ?? SchemaDiscovery.Fallback(sourceStep?.Config ?? config, targetStep.Config);
-        }
-
-        // The flag is reset on every path that returns normally. If Discover throws, it stays true
-        // and the button remains disabled.
-        _isDiscoveringSchema = false;
-        StateHasChanged();
-    }
-
     // ── Confirm Dialog ──
 
     private async Task ConfirmDialogYes()
@@ -343,7 +312,6 @@ public partial class EvnobexDataFlow : ComponentBase
         _renamingFlowTarget = flow;
         _renameValue = flow.Name;
         _isRenamingFlow = true;
-        _isRenamingFlowDialog = true;
     }
 
     private void CommitFlowRename()

@@ -56,9 +56,9 @@ public partial class EvnobexDataFlow : ComponentBase
                 // what the provider change handler receives.
                 var providerGroup = new[]
                 {
-                    DataFlow.EmailProvider.Gmail, DataFlow.EmailProvider.GmailOAuth2, DataFlow.EmailProvider.ProtonMailBridge
-                    , DataFlow.EmailProvider.QQMail, DataFlow.EmailProvider.NetEase163, DataFlow.EmailProvider.NetEase126
-                    , DataFlow.EmailProvider.AolMail, DataFlow.EmailProvider.ZohoMail, DataFlow.EmailProvider.ICloudMail
+                    DataFlow.EmailProvider.GmailAppPassword, DataFlow.EmailProvider.OutlookAppPassword, DataFlow.EmailProvider.ProtonMailBridge
+                    , DataFlow.EmailProvider.YahooAppPassword, DataFlow.EmailProvider.ICloudAppPassword, DataFlow.EmailProvider.FastMail
+                    , DataFlow.EmailProvider.GMX, DataFlow.EmailProvider.ZohoMail, DataFlow.EmailProvider.MailDe
                 };
 
                 foreach (DataFlow.EmailProvider p in providerGroup)
@@ -89,9 +89,9 @@ public partial class EvnobexDataFlow : ComponentBase
                 scope.builder.AddAttribute(scope.seq++, "label", "Self-hosted / On-premise");
                 providerGroup = new[]
                 {
-                    DataFlow.EmailProvider.Gandi, DataFlow.EmailProvider.OvhZimbra, DataFlow.EmailProvider.ZimbraShared
-                    , DataFlow.EmailProvider.ExchangeShared, DataFlow.EmailProvider.Kerio, DataFlow.EmailProvider.HMailServer
-                    , DataFlow.EmailProvider.Postfix, DataFlow.EmailProvider.Dovecot, DataFlow.EmailProvider.Courier
+                    DataFlow.EmailProvider.ExchangeOnPremise, DataFlow.EmailProvider.Zimbra, DataFlow.EmailProvider.MDaemon
+                    , DataFlow.EmailProvider.MailEnable, DataFlow.EmailProvider.Kerio, DataFlow.EmailProvider.HMailServer
+                    , DataFlow.EmailProvider.Postfix, DataFlow.EmailProvider.Dovecot, DataFlow.EmailProvider.IceWarp
                 };
 
                 foreach (DataFlow.EmailProvider p in providerGroup)
@@ -109,10 +109,10 @@ public partial class EvnobexDataFlow : ComponentBase
                 scope.builder.AddAttribute(scope.seq++, "label", "Transactional / Cloud SMTP");
                 providerGroup = new[]
                 {
-                    DataFlow.EmailProvider.Mailgun, DataFlow.EmailProvider.Mailchimp, DataFlow.EmailProvider.SendGrid
-                    , DataFlow.EmailProvider.Sendinblue, DataFlow.EmailProvider.Mailjet, DataFlow.EmailProvider.Brevo
-                    , DataFlow.EmailProvider.Netcore, DataFlow.EmailProvider.Mailersend, DataFlow.EmailProvider.Netsuite
-                    , DataFlow.EmailProvider.Hubspot, DataFlow.EmailProvider.AmazonSes
+                    DataFlow.EmailProvider.Mailgun, DataFlow.EmailProvider.Mandrill, DataFlow.EmailProvider.SendGrid
+                    , DataFlow.EmailProvider.Postmark, DataFlow.EmailProvider.MailjetSMTP, DataFlow.EmailProvider.Brevo
+                    , DataFlow.EmailProvider.SparkPost, DataFlow.EmailProvider.ElasticEmail, DataFlow.EmailProvider.SocketLabs
+                    , DataFlow.EmailProvider.AmazonWorkMail, DataFlow.EmailProvider.AmazonSES
                 };
 
                 foreach (DataFlow.EmailProvider p in providerGroup)
@@ -130,7 +130,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 scope.builder.AddAttribute(scope.seq++, "label", "Nordic Providers");
                 providerGroup = new[]
                 {
-                    DataFlow.EmailProvider.OneCom, DataFlow.EmailProvider.TransIp
+                    DataFlow.EmailProvider.DomeneshopNo, DataFlow.EmailProvider.OneComMail
                 };
 
                 foreach (DataFlow.EmailProvider p in providerGroup)
@@ -161,7 +161,7 @@ public partial class EvnobexDataFlow : ComponentBase
 
                 // OAuth2 replaces username and password with tenant, client and mailbox fields.
                 // Null OAuth2 values are shown as empty text.
-                if (emailCfg.AuthMethod == DataFlow.EmailAuthMethod.OAuth2)
+                if (emailCfg.AuthMethod == DataFlow.EmailAuthMethod.OAuth2ClientCredentials)
                 {
                     AddField("Tenant ID", emailCfg.OAuth2TenantId ?? "", ref scope);
 
@@ -378,12 +378,12 @@ public partial class EvnobexDataFlow : ComponentBase
                 // mode is not allowed.
                 switch (portDirection)
                 {
-                    case DataFlow.PortDirection.InputData:
-                        operations = [DataFlow.DatabaseOperationMode.CustomQuery, DataFlow.DatabaseOperationMode.ReadTable, DataFlow.DatabaseOperationMode.StoredProcedure];
+                    case DataFlow.PortDirection.In:
+                        operations = [DataFlow.DatabaseOperationMode.Query, DataFlow.DatabaseOperationMode.TableRead, DataFlow.DatabaseOperationMode.StoredProcedure];
 
                         break;
-                    case DataFlow.PortDirection.OutputData:
-                        operations = [DataFlow.DatabaseOperationMode.WriteTable, DataFlow.DatabaseOperationMode.ExecuteSql, DataFlow.DatabaseOperationMode.StoredProcedure];
+                    case DataFlow.PortDirection.Out:
+                        operations = [DataFlow.DatabaseOperationMode.TableWrite, DataFlow.DatabaseOperationMode.ExecuteCommand, DataFlow.DatabaseOperationMode.StoredProcedure];
 
                         break;
                     default:
@@ -397,8 +397,8 @@ public partial class EvnobexDataFlow : ComponentBase
 
                 // If the stored operation mode is not allowed for this port direction, it is
                 // replaced with the first allowed one. This keeps the select's value among the
-                // rendered options. Example: an input-side connector saved with WriteTable becomes
-                // CustomQuery. The update is requested during rendering, so the fields below still
+                // rendered options. Example: an input-side connector saved with TableWrite becomes
+                // Query. The update is requested during rendering, so the fields below still
                 // read the old dbCfg for this pass.
                 if (!operations.Contains(dbCfg.OperationMode))
                     component.UpdateConnectorConfig(dbCfg with { OperationMode = operations[0] });
@@ -423,11 +423,11 @@ public partial class EvnobexDataFlow : ComponentBase
                     int labelSeq = scope.seq++;
                     string modeLabel = mode switch
                     {
-                        DataFlow.DatabaseOperationMode.CustomQuery => "Custom SQL Query",
-                        DataFlow.DatabaseOperationMode.ReadTable => "Read from Table",
-                        DataFlow.DatabaseOperationMode.WriteTable => "Write to Table",
+                        DataFlow.DatabaseOperationMode.Query => "Custom SQL Query",
+                        DataFlow.DatabaseOperationMode.TableRead => "Read from Table",
+                        DataFlow.DatabaseOperationMode.TableWrite => "Write to Table",
                         DataFlow.DatabaseOperationMode.StoredProcedure => "Stored Procedure",
-                        DataFlow.DatabaseOperationMode.ExecuteSql => "Execute SQL Command",
+                        DataFlow.DatabaseOperationMode.ExecuteCommand => "Execute SQL Command",
                         _ => mode.ToString()
                     };
                     scope.builder.AddContent(labelSeq, modeLabel);
@@ -442,9 +442,9 @@ public partial class EvnobexDataFlow : ComponentBase
                 // can still belong to the old mode until the next render.
                 switch (dbCfg.OperationMode)
                 {
-                    case DataFlow.DatabaseOperationMode.CustomQuery: AddTextAreaField("Query", dbCfg.Query ?? "", ref scope); break;
-                    case DataFlow.DatabaseOperationMode.ReadTable:   AddField("Table", dbCfg.Table ?? "", ref scope); break;
-                    case DataFlow.DatabaseOperationMode.WriteTable:
+                    case DataFlow.DatabaseOperationMode.Query: AddTextAreaField("Query", dbCfg.Query ?? "", ref scope); break;
+                    case DataFlow.DatabaseOperationMode.TableRead:   AddField("Table", dbCfg.Table ?? "", ref scope); break;
+                    case DataFlow.DatabaseOperationMode.TableWrite:
                         AddField("Table", dbCfg.Table ?? "", ref scope);
                         scope.builder.OpenElement(scope.seq++, "div");
                         scope.builder.AddAttribute(scope.seq++, "class", "evnobex-df-prop-group");
@@ -468,7 +468,7 @@ public partial class EvnobexDataFlow : ComponentBase
                         scope.builder.CloseElement();
                         AddField("Batch Size", dbCfg.BatchSize.ToString(), ref scope); break;
                     case DataFlow.DatabaseOperationMode.StoredProcedure: AddField("Stored Procedure", dbCfg.StoredProcedure ?? "", ref scope); break;
-                    case DataFlow.DatabaseOperationMode.ExecuteSql:  AddTextAreaField("SQL Command", dbCfg.Query ?? "", ref scope); break;
+                    case DataFlow.DatabaseOperationMode.ExecuteCommand:  AddTextAreaField("SQL Command", dbCfg.Query ?? "", ref scope); break;
                 }
 
                 AddField("Timeout (sec)", dbCfg.CommandTimeout.ToString(), ref scope);

@@ -1,6 +1,4 @@
-using Evnobex.Components.Tools.ViewModels;
 using QualaRix.DataFlow;
-using QualaRix.DataFlow.Domain;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.SignalR.Client;

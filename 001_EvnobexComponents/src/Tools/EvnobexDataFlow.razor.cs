@@ -1,5 +1,4 @@
 using QualaRix.DataFlow;
-using QualaRix.DataFlow.StepTypes;
 
 
 using Microsoft.AspNetCore.Components;
@@ -57,7 +56,6 @@ namespace Evnobex.Components.Tools
         private bool _showLogPanel;
 
         // ── Confirm dialog ──
-        private record ConfirmDialogState(string Title, string Message, Action OnConfirm);
         /// <summary>
         /// Holds the title, message and confirm action together, so a single assignment replaces
         /// any pending confirmation.
@@ -87,7 +85,7 @@ namespace Evnobex.Components.Tools
         private bool _isResizingRight;
 
         // ── Log Paging ──
-        private int _logCurrentPage = 1;
+        private int _logCurrentPage = 0;
 
 
         // ── Discovered schema ──
