@@ -33,8 +33,9 @@ public partial class EvnobexDataFlow : ComponentBase
     private async Task ExportCurrentFlow()
     {
         if (_activeFlow is null || _jsModule is null) return;
-        var strip = await JS.InvokeAsync<bool>("confirm",
-            L("DataFlow_StripCredentialsPrompt", "Remove passwords, secrets and keys from the exported file? OK removes them, Cancel keeps them."));
+        // No timeout on the two prompts below: they wait for the user.
+        var strip = await JS.InvokeAsync<bool>("confirm", CancellationToken.None,
+            [L("DataFlow_StripCredentialsPrompt", "Remove passwords, secrets and keys from the exported file? OK removes them, Cancel keeps them.")]);
         var bytes = FlowSerializer.ExportToBytes(_activeFlow, strip);
         await _jsModule.InvokeVoidAsync("downloadFile", $"{_activeFlow.Name}.json", bytes);
         await OnFlowExported.InvokeAsync(bytes);
@@ -44,7 +45,7 @@ public partial class EvnobexDataFlow : ComponentBase
     private async Task ImportFlow()
     {
         if (_jsModule is null) return;
-        var json = await _jsModule.InvokeAsync<string?>("pickTextFile", ".json,application/json");
+        var json = await _jsModule.InvokeAsync<string?>("pickTextFile", CancellationToken.None, [".json,application/json"]);
         if (string.IsNullOrWhiteSpace(json)) return;
         List<DataFlowDefinition> imported;
         try { imported = FlowSerializer.DeserializeList(json); }

@@ -212,7 +212,9 @@ public partial class EvnobexDataFlow : ComponentBase
                 // The template is committed on change, which fires on blur, not on every
                 // keystroke.
                 builder.AddAttribute(seq++, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => UpdateConnectionMapping(mapping with { Template = e.Value?.ToString() })));
-                builder.AddContent(seq++, mapping.Template ?? "");
+                // As the value, not as text content: an edited textarea ignores later text content,
+                // so an inserted {{field}} would not show.
+                builder.AddAttribute(seq++, "value", mapping.Template ?? "");
                 builder.CloseElement(); builder.CloseElement();
 
                 if (_discoveredSchema is not null)

@@ -1,7 +1,10 @@
+using System.Text;
 using System.Text.Json;
+using AngleSharp.Dom;
 using Bunit;
 using Evnobex.Components.Common;
 using Evnobex.Components.Tools;
+using Microsoft.AspNetCore.Components.Web;
 using QualaRix.DataFlow;
 using QualaRix.Example.Components.Pages;
 
@@ -21,9 +24,31 @@ public class DataFlowDesignerTests : BunitContext
 
     IRenderedComponent<EvnobexRoot> RenderPage() => Render<EvnobexRoot>(p => p.AddChildContent<DataFlowDesigner>());
 
+    static EvnobexDataFlow Designer(IRenderedComponent<EvnobexRoot> cut) => cut.FindComponent<EvnobexDataFlow>().Instance;
+
     /// <summary>The last nodes or connections sent to the canvas, as the browser receives them.</summary>
     JsonElement Sent(string function) =>
         JsonSerializer.SerializeToElement(_module.Invocations[function].Last().Arguments[1], JsonSerializerOptions.Web);
+
+    static string Id(JsonElement e) => e.GetProperty("id").GetString()!;
+
+    static string PortId(JsonElement node, string name) =>
+        Id(node.GetProperty("ports").EnumerateArray().First(p => p.GetProperty("name").GetString() == name));
+
+    /// <summary>The input under the first label with this text, in the properties panel or only in its port panel.</summary>
+    static IElement Field(IRenderedComponent<EvnobexRoot> cut, string label, bool portPanel = false) =>
+        cut.FindAll($"{(portPanel ? ".evnobex-df-port-panel" : ".evnobex-df-properties")} .evnobex-df-prop-group")
+            .First(g => g.QuerySelector("label")?.TextContent == label)
+            .QuerySelector("input, select, textarea")!;
+
+    static void NewFlow(IRenderedComponent<EvnobexRoot> cut)
+    {
+        cut.Find(".evnobex-df-btn-menu").Click();
+        cut.FindAll(".evnobex-df-menu-item")[0].Click();
+    }
+
+    void AddFromPalette(IRenderedComponent<EvnobexRoot> cut, string icon) =>
+        cut.Find($".evnobex-df-palette-item:has(canvas[data-icon={icon}])").Click();
 
     [Fact]
     public void Sandbox_lists_the_sample_flows_and_selecting_one_draws_its_steps_and_connections()
@@ -47,7 +72,161 @@ public class DataFlowDesignerTests : BunitContext
         Assert.Equal(StepPortEdge.Bottom, first.GetProperty("ports")[2].GetProperty("edge").GetInt32());
         var connections = Sent("setConnections");
         Assert.Equal(3, connections.GetArrayLength());
-        Assert.Equal(first.GetProperty("id").GetString(), connections[0].GetProperty("sourceStepId").GetString());
+        Assert.Equal(Id(first), connections[0].GetProperty("sourceStepId").GetString());
         Assert.Contains("Report Generation", cut.Find(".evnobex-df-flow-name").TextContent);
+    }
+
+    [Fact]
+    public async Task New_flow_gets_steps_by_click_and_drop_a_connection_by_port_drag_and_loses_both_again()
+    {
+        _module.Setup<double[]?>("clientToCanvas", _ => true).SetResult([420, 300]);
+        var cut = RenderPage();
+        var designer = Designer(cut);
+
+        NewFlow(cut);
+        Assert.Equal("Flow 8", cut.Find(".evnobex-df-flow-item.active .evnobex-df-flow-label").TextContent);
+        AddFromPalette(cut, "database");
+        AddFromPalette(cut, "file");
+        var email = cut.Find(".evnobex-df-palette-item:has(canvas[data-icon=email])");
+        email.DragStart();
+        cut.Find(".evnobex-df-canvas-container").Drop(new DragEventArgs { ClientX = 500, ClientY = 400 });
+
+        var nodes = Sent("setNodes");
+        Assert.Equal(["Database Step", "File Step", "Email Step"], nodes.EnumerateArray().Select(n => n.GetProperty("name").GetString()));
+        Assert.Equal([100d, 380d, 420d], nodes.EnumerateArray().Select(n => n.GetProperty("canvasX").GetDouble()));
+        Assert.Equal(300, nodes[2].GetProperty("canvasY").GetDouble());
+
+        await cut.InvokeAsync(() => designer.OnConnectionCreated(Id(nodes[0]), PortId(nodes[0], "out"), Id(nodes[1]), PortId(nodes[1], "in")));
+        cut.WaitForAssertion(() => Assert.Equal("formatexport", Sent("setConnections")[0].GetProperty("mode").GetString()));
+        Assert.Contains("Connections: 1", cut.Find(".evnobex-df-status-meta").TextContent);
+
+        await cut.InvokeAsync(() => designer.OnConnectionDeleted(Id(Sent("setConnections")[0])));
+        cut.WaitForAssertion(() => Assert.Equal(0, Sent("setConnections").GetArrayLength()));
+
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[1])));
+        cut.Find(".evnobex-df-btn-danger").Click();
+        Assert.Equal("Delete Step", cut.Find(".evnobex-df-dialog-title").TextContent);
+        cut.Find(".evnobex-df-dialog .evnobex-df-btn-primary").Click();
+        Assert.Equal(["Database Step", "Email Step"], Sent("setNodes").EnumerateArray().Select(n => n.GetProperty("name").GetString()));
+        Assert.Empty(cut.FindAll(".evnobex-df-dialog"));
+    }
+
+    [Fact]
+    public async Task A_step_is_edited_in_the_properties_panel()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        var ftp = Sent("setNodes")[0];
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(ftp)));
+
+        Field(cut, "Name").Change("Fetch orders");
+        cut.Find(".evnobex-df-enabled-row input").Change(false);
+        Assert.Equal("Disabled", cut.Find(".evnobex-df-enabled-badge").TextContent);
+        Assert.Equal("disabled", Sent("setNodes")[0].GetProperty("status").GetString());
+        Assert.Equal("Fetch orders", Sent("setNodes")[0].GetProperty("name").GetString());
+
+        Field(cut, "Name", portPanel: true).Change("SFTP inbox");
+        Field(cut, "Host").Change("files.local");
+        Assert.Equal("SFTP inbox", Field(cut, "Name", portPanel: true).GetAttribute("value"));
+        Assert.Equal("files.local", Field(cut, "Host").GetAttribute("value"));
+
+        cut.FindAll(".evnobex-df-port-tab")[1].Click();
+        Assert.Contains("→ Filter attachments", cut.Find(".evnobex-df-port-status-row").TextContent);
+        cut.Find(".evnobex-df-port-status-row input[type=checkbox]").Change(false);
+        Assert.False(Sent("setNodes")[0].GetProperty("ports")[1].GetProperty("isEnabled").GetBoolean());
+
+        cut.FindAll(".evnobex-df-port-tab")[0].Click();
+        Field(cut, "Connector").Change("Kafka");
+        Assert.Equal(["Connector", "Name", "Broker List", "Topic", "Group ID", "Offset Reset"],
+            cut.FindAll(".evnobex-df-port-panel .evnobex-df-prop-group > label").Select(l => l.TextContent));
+
+        cut.Find("button.evnobex-df-btn-sm:not(.evnobex-df-btn-port-test)").Click(); // + Add Filter
+        var row = cut.FindAll(".evnobex-df-filter-row")[1];
+        row.QuerySelector("select")!.Change("Regex");
+        cut.FindAll(".evnobex-df-filter-row")[1].QuerySelector("input[type=text]")!.Change("^report_\\d+");
+        cut.FindAll(".evnobex-df-filter-row")[1].QuerySelector("input[type=checkbox]")!.Change(true);
+        cut.Find(".evnobex-df-btn-info").Click();
+        Assert.Contains("Regular expression matching", cut.Find(".evnobex-df-info-box").TextContent);
+
+        // Leaving the step and coming back shows what was stored.
+        await cut.InvokeAsync(designer.OnCanvasClicked);
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(ftp)));
+        Assert.Equal("Fetch orders", Field(cut, "Name").GetAttribute("value"));
+        var filter = cut.FindAll(".evnobex-df-filter-row")[1];
+        Assert.Equal(("Regex", "^report_\\d+", true), (filter.QuerySelector("select")!.GetAttribute("value"),
+            filter.QuerySelector("input[type=text]")!.GetAttribute("value"), filter.QuerySelector("input[type=checkbox]")!.HasAttribute("checked")));
+    }
+
+    [Fact]
+    public async Task A_connection_mapping_is_edited_and_its_validation_messages_are_shown()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        var connections = Sent("setConnections");
+
+        await cut.InvokeAsync(() => designer.OnConnectionSelected(Id(connections[0])));
+        Assert.Equal("ℹ [API_INFO] Consider using Webhook or Kafka for better real-time data ingestion.",
+            cut.Find(".evnobex-df-validation-msg.evnobex-df-validation-info").TextContent);
+
+        await cut.InvokeAsync(() => designer.OnConnectionSelected(Id(connections[1])));
+        Assert.Equal(3, cut.FindAll(".evnobex-df-mapping-row").Count);
+        cut.Find(".evnobex-df-properties button.evnobex-df-btn-sm:not(.evnobex-df-btn-field)").Click(); // Discover
+        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll(".evnobex-df-field-row").Count), TimeSpan.FromSeconds(3));
+        cut.FindAll(".evnobex-df-properties button").First(b => b.TextContent == "+ Add Mapping").Click();
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".evnobex-df-mapping-row").Count));
+        cut.FindAll(".evnobex-df-mapping-row")[3].QuerySelectorAll("input")[0].Change("email");
+        cut.FindAll(".evnobex-df-mapping-row")[3].QuerySelectorAll("input")[1].Change("contact_email");
+        cut.FindAll(".evnobex-df-mapping-row")[0].QuerySelector("button")!.Click();
+        Assert.Equal(["name→name", "value→amount", "email→contact_email"],
+            cut.FindAll(".evnobex-df-mapping-row").Select(r => r.QuerySelectorAll("input")[0].GetAttribute("value") + "→" + r.QuerySelectorAll("input")[1].GetAttribute("value")));
+
+        Field(cut, "Mapping Mode").Change("Template");
+        Field(cut, "Template").Change("Hello ");
+        cut.FindAll(".evnobex-df-btn-field").First(b => b.TextContent == "{{name}}").Click();
+        Assert.Equal("Hello {{name}}", Field(cut, "Template").GetAttribute("value"));
+
+        Field(cut, "Mapping Mode").Change("FormatExport");
+        Field(cut, "Export Format").Change("Xml");
+        Assert.Equal("Xml", Field(cut, "Export Format").GetAttribute("value"));
+        Field(cut, "Mapping Mode").Change("Attachment");
+        Field(cut, "Filename").Change("report.csv");
+
+        await cut.InvokeAsync(() => designer.OnConnectionSelected(Id(connections[1])));
+        Assert.Equal("Attachment", Field(cut, "Mapping Mode").GetAttribute("value"));
+        Assert.Equal("report.csv", Field(cut, "Filename").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task A_split_router_gets_route_names_and_filters_and_switching_to_merge_rebuilds_its_ports()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        NewFlow(cut);
+        AddFromPalette(cut, "file");
+        AddFromPalette(cut, "router");
+        AddFromPalette(cut, "database");
+        var nodes = Sent("setNodes");
+        Assert.Equal(["in", "route-1", "route-2", "error"], nodes[1].GetProperty("ports").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
+        await cut.InvokeAsync(() => designer.OnConnectionCreated(Id(nodes[0]), PortId(nodes[0], "out"), Id(nodes[1]), PortId(nodes[1], "in")));
+        await cut.InvokeAsync(() => designer.OnConnectionCreated(Id(nodes[1]), PortId(nodes[1], "route-1"), Id(nodes[2]), PortId(nodes[2], "in")));
+        cut.WaitForAssertion(() => Assert.Equal(2, Sent("setConnections").GetArrayLength()));
+
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[1])));
+        cut.FindAll(".evnobex-df-port-tab")[1].Click(); // route-1
+        Field(cut, "Route Name").Change("CSV files");
+        cut.FindAll(".evnobex-df-port-panel button").First(b => b.TextContent == "+ Add Filter").Click();
+        cut.FindAll(".evnobex-df-port-panel .evnobex-df-filter-row")[0].QuerySelector("input[type=text]")!.Change("*.csv");
+        cut.FindAll(".evnobex-df-port-panel .evnobex-df-filter-row")[1].QuerySelector("select")!.Change("Regex");
+        Assert.Contains("Filters — route-1 (2)", cut.Find(".evnobex-df-port-panel").TextContent);
+        cut.FindAll(".evnobex-df-port-panel .evnobex-df-filter-row")[1].QuerySelector(".evnobex-df-btn-icon")!.Click();
+        Assert.Single(cut.FindAll(".evnobex-df-port-panel .evnobex-df-filter-row"));
+
+        cut.FindAll(".evnobex-df-port-tab")[0].Click();
+        Assert.Equal("Glob:*.csv", Field(cut, "Route: CSV files", portPanel: true).GetAttribute("value"));
+        Field(cut, "Mode", portPanel: true).Change("Merge");
+
+        Assert.Equal(["source-1", "source-2", "out", "error"], Sent("setNodes")[1].GetProperty("ports").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
+        Assert.Equal("routermerge", Sent("setNodes")[1].GetProperty("stepType").GetString());
+        Assert.Equal(0, Sent("setConnections").GetArrayLength());
     }
 }

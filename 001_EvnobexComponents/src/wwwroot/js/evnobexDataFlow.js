@@ -330,7 +330,8 @@ function portPoint(node, port) {
 }
 
 function hitPort(inst, p) {
-    const r = (PORT_R + 4) / Math.min(inst.view.scale, 1);
+    // At least 6 screen pixels, so a zoomed-out port stays easy to hit without covering its step.
+    const r = Math.max(PORT_R + 3, 6 / inst.view.scale);
     for (let i = inst.nodes.length - 1; i >= 0; i--) {
         const node = inst.nodes[i];
         for (const port of node.ports || []) {
@@ -534,12 +535,12 @@ function drawNode(ctx, n, t, selected) {
         ctx.lineWidth = 2;
         ctx.strokeStyle = p.isEnabled ? t.node : t.muted;
         ctx.stroke();
-        // Where an edge carries several ports (router routes and sources), their names sit just inside the step.
+        // Where a side carries several ports (router routes and sources), their names sit just outside it.
         if ((p.edge === 1 || p.edge === 3) && n.ports.filter(o => o.edge === p.edge).length > 1) {
             ctx.font = "9px system-ui, sans-serif";
             ctx.fillStyle = t.muted;
-            ctx.textAlign = p.edge === 1 ? "right" : "left";
-            ctx.fillText(p.name, q.x + (p.edge === 1 ? -9 : 9), q.y);
+            ctx.textAlign = p.edge === 1 ? "left" : "right";
+            ctx.fillText(p.name, q.x + (p.edge === 1 ? 8 : -8), q.y - 9);
         }
     }
     ctx.restore();
