@@ -13,6 +13,9 @@ namespace Evnobex.Components.Tools
         // Per-connection monitoring sessions
         private static readonly ConcurrentDictionary<string, DataFlowSession> _sessions = new();
 
+        // Flows the hub has sent or been given, by flow id, for schema discovery
+        private static readonly ConcurrentDictionary<string, DataFlowDefinition> _flows = new();
+
         /// <summary>
         /// Starts broadcasting flow execution snapshots at the specified interval.
         /// </summary>
@@ -34,6 +37,7 @@ namespace Evnobex.Components.Tools
                 try
                 {
                     var generator = new SyntheticFlowGenerator();
+                    foreach (var flow in generator.GetFlows()) _flows[flow.Id] = flow;
 
                     // Send initial flow list
                     await client.SendAsync("ReceiveFlowList", generator.GetFlows(), ct);
@@ -66,8 +70,37 @@ namespace Evnobex.Components.Tools
         /// </summary>
         public Task SaveFlow(DataFlowDefinition flow)
         {
+            _flows[flow.Id] = flow;
             return Clients.Caller.SendAsync("FlowSaved", flow);
         }
+
+        /// <summary>
+        /// Returns the fields of a step's source: for a local File connector, the header row of the
+        /// first file matching its pattern, with types guessed from the row after it. Null when the
+        /// flow or step is unknown (save the flow first) or nothing can be read.
+        /// </summary>
+        public ConnectorSchema? DiscoverSchema(string flowId, string stepId)
+        {
+            var step = _flows.TryGetValue(flowId, out var flow) ? flow.Steps.FirstOrDefault(s => s.Id == stepId) : null;
+            if ((step?.InConfig ?? step?.OutConfig) is not FileConnectorConfig { AccessType: FileAccessType.Local } file
+                || !Directory.Exists(file.Path))
+                return null;
+            var first = Directory.EnumerateFiles(file.Path, file.FilePattern).Order().FirstOrDefault();
+            if (first is null) return null;
+            var lines = File.ReadLines(first).Take(2).ToList();
+            if (lines.Count == 0) return null;
+            var names = lines[0].Split(',');
+            var values = lines.Count > 1 ? lines[1].Split(',') : [];
+            var fields = names.Select((name, i) => new SchemaField(name.Trim(), i < values.Length ? GuessType(values[i].Trim()) : "varchar"))
+                .ToList();
+            return new ConnectorSchema(Path.GetFileName(first), fields, DateTime.UtcNow);
+        }
+
+        private static string GuessType(string value) =>
+            long.TryParse(value, out _) ? "integer"
+            : decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out _) ? "decimal"
+            : DateTime.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _) ? "timestamp"
+            : "varchar";
 
         /// <summary>
         /// Notifies the caller that flow execution has started.
