@@ -245,9 +245,10 @@ public partial class EvnobexDataFlow : ComponentBase
         if (_showLogPanel) ShowLogPage();
     }
 
-    /// <summary>Reloads the log with the chosen page size, staying on the current page where it still exists.</summary>
+    /// <summary>Reloads the log with the chosen page size, from its first (newest) page.</summary>
     private Task RefreshLogInsights()
     {
+        _logCurrentPage = 0;
         ShowLogPage();
         return Task.CompletedTask;
     }

@@ -22,7 +22,20 @@ public class DataFlowDesignerTests : BunitContext
         _module = JSInterop.SetupModule(Module);
     }
 
-    IRenderedComponent<EvnobexRoot> RenderPage() => Render<EvnobexRoot>(p => p.AddChildContent<DataFlowDesigner>());
+    IRenderedComponent<EvnobexRoot> RenderPage()
+    {
+        var cut = Render<EvnobexRoot>(p => p.AddChildContent<DataFlowDesigner>());
+        StopStatusLoop(Designer(cut));
+        return cut;
+    }
+
+    /// <summary>
+    /// Ends the sandbox status loop, which re-renders every 2 s from another thread and would make an
+    /// element found by a test stale before its event fires.
+    /// </summary>
+    internal static void StopStatusLoop(EvnobexDataFlow designer) =>
+        ((CancellationTokenSource)typeof(EvnobexDataFlow).GetField("_sandboxCts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .GetValue(designer)!).Cancel();
 
     static EvnobexDataFlow Designer(IRenderedComponent<EvnobexRoot> cut) => cut.FindComponent<EvnobexDataFlow>().Instance;
 
@@ -228,5 +241,163 @@ public class DataFlowDesignerTests : BunitContext
         Assert.Equal(["source-1", "source-2", "out", "error"], Sent("setNodes")[1].GetProperty("ports").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
         Assert.Equal("routermerge", Sent("setNodes")[1].GetProperty("stepType").GetString());
         Assert.Equal(0, Sent("setConnections").GetArrayLength());
+    }
+
+    [Fact]
+    public void A_flow_is_renamed_inline_and_New_asks_to_save_unsaved_changes_first()
+    {
+        var cut = RenderPage();
+        void Rename(string text, string key)
+        {
+            cut.Find(".evnobex-df-flow-name").DoubleClick();
+            Assert.Empty(cut.FindAll(".evnobex-df-dialog"));
+            cut.Find(".evnobex-df-rename-input").Input(text);
+            cut.Find(".evnobex-df-rename-input").KeyDown(new KeyboardEventArgs { Key = key });
+        }
+
+        Rename("  Orders sync  ", "Enter");
+        Assert.Equal("Orders sync", cut.Find(".evnobex-df-flow-item.active .evnobex-df-flow-label").TextContent);
+        Rename("Something else", "Escape");
+        Rename("   ", "Enter");
+        Assert.Contains("— Orders sync", cut.Find(".evnobex-df-flow-name").TextContent);
+        Assert.Empty(cut.FindAll(".evnobex-df-rename-input"));
+
+        NewFlow(cut);
+        Assert.Equal("Unsaved Changes", cut.Find(".evnobex-df-dialog-title").TextContent);
+        Assert.Contains("\"Orders sync\" has unsaved changes", cut.Find(".evnobex-df-dialog-message").TextContent);
+        cut.Find(".evnobex-df-dialog .evnobex-df-btn-primary").Click();
+
+        Assert.Equal("Orders sync (4 steps, 3 connections)", cut.Find(".dataflow-demo-saved").TextContent);
+        Assert.Equal("Flow 8", cut.Find(".evnobex-df-flow-item.active .evnobex-df-flow-label").TextContent);
+        NewFlow(cut); // nothing unsaved now
+        Assert.Empty(cut.FindAll(".evnobex-df-dialog"));
+        Assert.Equal("Flow 9", cut.Find(".evnobex-df-flow-item.active .evnobex-df-flow-label").TextContent);
+    }
+
+    [Fact]
+    public async Task Save_raises_OnFlowSaved_Export_downloads_the_json_without_credentials_and_Import_brings_the_flow_back()
+    {
+        JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        cut.FindAll(".evnobex-df-flow-item")[3].Click(); // File Migration Job: Kafka > File > Email > Event Hub
+        void Menu(int item)
+        {
+            cut.Find(".evnobex-df-btn-menu").Click();
+            cut.FindAll(".evnobex-df-menu-item")[item].Click();
+        }
+
+        Menu(1);
+        Assert.Equal("File Migration Job (4 steps, 3 connections)", cut.Find(".dataflow-demo-saved").TextContent);
+
+        Menu(2);
+        var download = _module.Invocations["downloadFile"].Single();
+        Assert.Equal("File Migration Job.json", download.Arguments[0]);
+        var bytes = (byte[])download.Arguments[1]!;
+        Assert.Equal($"{bytes.Length} bytes", cut.Find(".dataflow-demo-exported").TextContent);
+        var json = Encoding.UTF8.GetString(bytes);
+        Assert.Contains("\"connectionString\": \"***\"", json);
+        Assert.Contains("\"type\": \"azureEventHub\"", json);
+
+        var steps = Sent("setNodes");
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(steps[3])));
+        cut.Find(".evnobex-df-btn-danger").Click();
+        cut.Find(".evnobex-df-dialog .evnobex-df-btn-primary").Click();
+        Assert.Equal(3, Sent("setNodes").GetArrayLength());
+
+        _module.Setup<string?>("pickTextFile", _ => true).SetResult(json);
+        Menu(3);
+        cut.WaitForAssertion(() => Assert.Equal(4, Sent("setNodes").GetArrayLength()));
+        Assert.Equal(7, cut.FindAll(".evnobex-df-flow-item").Count);
+        Assert.Equal("File Migration Job", cut.Find(".evnobex-df-flow-item.active .evnobex-df-flow-label").TextContent);
+    }
+
+    [Fact]
+    public async Task In_the_sandbox_Run_and_Stop_toggle_a_run_and_port_tests_and_field_discovery_give_simulated_results()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+
+        cut.Find(".evnobex-df-btn-run").Click();
+        Assert.True(cut.Find(".evnobex-df-btn-run").HasAttribute("disabled"));
+        cut.Find(".evnobex-df-btn-stop").Click();
+        Assert.Empty(cut.FindAll(".evnobex-df-btn-stop"));
+
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(Sent("setNodes")[1])));
+        cut.Find(".evnobex-df-btn-port-test").Click();
+        Assert.NotEmpty(cut.FindAll(".evnobex-df-btn-port-test .evnobex-df-spinner"));
+        cut.WaitForAssertion(() => Assert.Equal("✔ Success", cut.Find(".evnobex-df-test-result").TextContent), TimeSpan.FromSeconds(3));
+
+        await cut.InvokeAsync(() => designer.OnConnectionSelected(Id(Sent("setConnections")[0])));
+        cut.FindAll(".evnobex-df-properties button").First(b => b.TextContent.Contains("Discover Fields")).Click();
+        cut.WaitForAssertion(() => Assert.Equal(["idintegerPK", "namevarchar", "emailvarchar", "amountdecimal", "created_attimestamp"],
+            cut.FindAll(".evnobex-df-field-row").Select(r => r.TextContent)), TimeSpan.FromSeconds(3));
+    }
+
+    [Fact]
+    public void The_log_panel_shows_setup_code_per_language_and_provider_and_pages_the_log()
+    {
+        var cut = RenderPage();
+        cut.Find(".evnobex-df-toolbar .evnobex-df-btn").Click();
+        string Code() => cut.Find(".evnobex-df-code-block").TextContent;
+
+        Assert.Contains("BIGINT IDENTITY(1,1) PRIMARY KEY", Code());
+        cut.Find(".evnobex-df-log-select").Change("Sqlite");
+        Assert.Contains("INTEGER PRIMARY KEY AUTOINCREMENT", Code());
+        cut.FindAll(".evnobex-df-log-format-tabs button").First(b => b.TextContent == "Python").Click();
+        Assert.Contains("import sqlite3", Code());
+        Assert.Contains("VALUES (?, ?, ?, ?, ?, ?)", Code());
+        cut.Find(".evnobex-df-log-setup input").Change("Data Source=flows.db");
+        cut.FindAll(".evnobex-df-log-format-tabs button").First(b => b.TextContent == "EF Core").Click();
+        Assert.Contains("options.UseSqlite(\"Data Source=flows.db\")", Code());
+        cut.Find(".evnobex-df-log-select").Change("Snowflake");
+        Assert.Contains("No EF Core provider ships for Snowflake", Code());
+
+        cut.FindAll(".evnobex-df-log-tabs button")[1].Click();
+        Assert.Equal(400, cut.FindAll(".evnobex-df-log-table tbody tr").Count);
+        Assert.Equal("Page 1 / 3", cut.Find(".evnobex-df-log-paging").TextContent[..10]);
+        var paging = cut.FindAll(".evnobex-df-log-paging button");
+        Assert.True(paging[0].HasAttribute("disabled"));
+        paging[1].Click();
+        cut.FindAll(".evnobex-df-log-paging button")[1].Click();
+        Assert.Equal(200, cut.FindAll(".evnobex-df-log-table tbody tr").Count);
+        Assert.True(cut.FindAll(".evnobex-df-log-paging button")[1].HasAttribute("disabled"));
+        cut.Find(".evnobex-df-log-controls select").Change("100");
+        cut.FindAll(".evnobex-df-log-controls button").First(b => b.TextContent == "Refresh").Click();
+        Assert.Equal("Page 1 / 10", cut.Find(".evnobex-df-log-paging").TextContent[..11]);
+        Assert.Equal(100, cut.FindAll(".evnobex-df-log-table tbody tr").Count);
+    }
+
+    [Fact]
+    public async Task Fit_fullscreen_minimap_and_theme_reach_the_canvas_and_ReadOnly_hides_the_editing_controls()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        Assert.Single(_module.Invocations["initMinimap"]);
+        Assert.Equal("light", _module.Invocations["initCanvas"].Single().Arguments[3]);
+
+        var fits = _module.Invocations["fitToView"].Count;
+        cut.FindAll(".evnobex-df-canvas-toolbar button").Last().Click();
+        cut.FindAll(".evnobex-df-toolbar .evnobex-df-btn")[1].Click();
+        Assert.Contains("evnobex-df-fullscreen", cut.Find(".evnobex-df").ClassName);
+        cut.WaitForAssertion(() => Assert.Equal(fits + 2, _module.Invocations["fitToView"].Count));
+        cut.FindAll(".evnobex-df-toolbar .evnobex-df-btn")[1].Click();
+        Assert.DoesNotContain("evnobex-df-fullscreen", cut.Find(".evnobex-df").ClassName);
+
+        cut.Find(".dataflow-demo-controls select").Change("Nord");
+        Assert.Equal("nord", _module.Invocations["setTheme"].Last().Arguments[1]);
+        Assert.Contains("evnobex-df-nord", cut.Find(".evnobex-df").ClassName);
+
+        cut.Find(".dataflow-demo-controls input[type=checkbox]").Change(true);
+        Assert.Empty(cut.FindAll(".evnobex-df-connector-palette"));
+        Assert.Empty(cut.FindAll(".evnobex-df-btn-run"));
+        var nodes = Sent("setNodes");
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[0])));
+        Assert.Empty(cut.FindAll(".evnobex-df-btn-danger"));
+        Assert.DoesNotContain(cut.FindAll(".evnobex-df-port-panel label"), l => l.TextContent == "Connector");
+        Assert.True(Field(cut, "Host").HasAttribute("readonly"));
+        await cut.InvokeAsync(() => designer.OnConnectionCreated(Id(nodes[0]), PortId(nodes[0], "out"), Id(nodes[2]), PortId(nodes[2], "in")));
+        await cut.InvokeAsync(() => designer.OnConnectionDeleted(Id(Sent("setConnections")[0])));
+        Assert.Contains("Connections: 3", cut.Find(".evnobex-df-status-meta").TextContent);
     }
 }

@@ -29,6 +29,7 @@ public class DataFlowEditorRulesTests : BunitContext
         _cut = Render<EvnobexRoot>(p => p.AddChildContent<EvnobexDataFlow>(d => d
             .Add(x => x.UseSandboxData, true)
             .Add(x => x.ImportedFlow, _flow)));
+        DataFlowDesignerTests.StopStatusLoop(_cut.FindComponent<EvnobexDataFlow>().Instance);
         Select(0);
     }
 

@@ -22,6 +22,16 @@ public class DataFlowLiveTests : BunitContext, IAsyncLifetime
 
     public Task InitializeAsync() => Task.CompletedTask;
 
+    /// <summary>Status messages re-render the designer every 2 s; an action that met a stale element is tried again.</summary>
+    static void Act(Action action)
+    {
+        for (var attempt = 1; ; attempt++)
+        {
+            try { action(); return; }
+            catch (Bunit.Rendering.UnknownEventHandlerIdException) when (attempt < 3) { }
+        }
+    }
+
     /// <summary>The designer (and its hub connection) goes first, so the host stops without waiting for it.</summary>
     async Task IAsyncLifetime.DisposeAsync()
     {
@@ -46,20 +56,21 @@ public class DataFlowLiveTests : BunitContext, IAsyncLifetime
         Assert.DoesNotContain("SANDBOX", cut.Find(".evnobex-df-statusbar").TextContent);
 
         var flowName = cut.Find(".evnobex-df-flow-item.active .evnobex-df-flow-label").TextContent;
-        cut.Find(".evnobex-df-btn-run").Click();
+        Act(() => cut.Find(".evnobex-df-btn-run").Click());
         cut.WaitForAssertion(() => Assert.Contains(received, r => r.Snapshot!.FlowName == flowName && r.Snapshot.Status == FlowExecutionStatus.Running && r.Snapshot.StepResults.Count == 0), wait);
-        cut.Find(".evnobex-df-btn-stop").Click();
+        Act(() => cut.Find(".evnobex-df-btn-stop").Click());
         cut.WaitForAssertion(() => Assert.Contains(received, r => r.Snapshot!.Status == FlowExecutionStatus.Cancelled), wait);
         Assert.False(cut.Find(".evnobex-df-btn-run").HasAttribute("disabled"));
 
         // The last step (never a filter) has a connected In port; point it at a directory the worker can look for.
         var nodes = System.Text.Json.JsonSerializer.SerializeToElement(_module.Invocations["setNodes"].Last().Arguments[1], System.Text.Json.JsonSerializerOptions.Web);
         await cut.InvokeAsync(() => designer.OnNodeSelected(nodes[nodes.GetArrayLength() - 1].GetProperty("id").GetString()!));
-        cut.FindAll(".evnobex-df-port-panel .evnobex-df-prop-group").First(g => g.QuerySelector("label")?.TextContent == "Connector")
-            .QuerySelector("select")!.Change("File");
-        cut.FindAll(".evnobex-df-port-panel .evnobex-df-prop-group").First(g => g.QuerySelector("label")?.TextContent == "Path")
-            .QuerySelector("input")!.Change(Directory.CreateTempSubdirectory("dataflow-live-").FullName);
-        cut.Find(".evnobex-df-btn-port-test").Click();
+        var dir = Directory.CreateTempSubdirectory("dataflow-live-").FullName;
+        Act(() => cut.FindAll(".evnobex-df-port-panel .evnobex-df-prop-group").First(g => g.QuerySelector("label")?.TextContent == "Connector")
+            .QuerySelector("select")!.Change("File"));
+        Act(() => cut.FindAll(".evnobex-df-port-panel .evnobex-df-prop-group").First(g => g.QuerySelector("label")?.TextContent == "Path")
+            .QuerySelector("input")!.Change(dir));
+        Act(() => cut.Find(".evnobex-df-btn-port-test").Click());
         cut.WaitForAssertion(() => Assert.Contains("✔ Success", cut.Find(".evnobex-df-test-result").TextContent), wait);
     }
 }
