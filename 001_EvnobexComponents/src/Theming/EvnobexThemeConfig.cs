@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Evnobex.Blazor;
 
 namespace Evnobex.Components.Theming;
 

@@ -7,7 +7,7 @@ public enum EvnobexThemeFormat
 {
     Css,
     Json,
-    JsonBytes
+    ScssZip
 }
 
 /// <summary>

@@ -152,9 +152,9 @@ public static class EvnobexThemeParser
         foreach (Match match in ScssVariablePattern.Matches(scss))
         {
             var scssName = match.Groups[1].Value.Trim();  // e.g. evnobex-color-primary
-            // The raw right-hand side is stored as is, including any var(...) wrapper and a
-            // trailing "!default", e.g. "var(--evnobex-color-primary, #0d6efd) !default".
-            var value = match.Groups[2].Value.Trim();  // either var() or a raw value
+            // A trailing "!default" and a var(--name, value) wrapper are taken off, so
+            // "var(--evnobex-color-primary, #0d6efd) !default" gives "#0d6efd".
+            var value = ScssVarFallbackPattern.Replace(match.Groups[2].Value.Replace("!default", "").Trim(), "$1");
 
             // Build the native CSS name back from the SCSS variable name
             var cssVarName = "--" + scssName;
@@ -225,4 +225,6 @@ public static class EvnobexThemeParser
     private static readonly Regex ScssVariablePattern = new(
         @"\$(evnobex-[\w-]+)\s*:\s*([^;]+);",
         RegexOptions.Compiled);
+
+    private static readonly Regex ScssVarFallbackPattern = new(@"^var\(\s*--[\w-]+\s*,\s*(.*)\)$", RegexOptions.Compiled);
 }
