@@ -192,7 +192,8 @@ public class EvnobexAppFramework : ComponentBase, IAsyncDisposable
         // "false".
         builder.AddAttribute(3, "data-drawer-open", _drawerOpen ? "true" : "false");
         builder.AddAttribute(4, "style", RootStyle);
-        builder.AddElementReferenceCapture(5, value => _rootEl = value);
+        builder.AddAttribute(5, "data-no-header", HasHeaderArea ? "false" : "true");
+        builder.AddElementReferenceCapture(6, value => _rootEl = value);
 
         if (HasHeaderArea)
         {

@@ -226,7 +226,7 @@ public class EvnobexChartColorGenerator : ComponentBase
         __builder.OpenComponent<EvnobexTextInput>(33);
         __builder.AddComponentParameter(34, "Placeholder", "My Palette");
         __builder.AddComponentParameter(35, "Value", _name);
-        __builder.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<string>(this, (string __value) => _name = __value));
+        __builder.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<string>(this, (string __value) => { _name = __value; Emit(); }));
         __builder.CloseComponent();
         __builder.CloseElement();
         __builder.AddMarkupContent(37, "\n        ");
@@ -243,7 +243,7 @@ public class EvnobexChartColorGenerator : ComponentBase
         __builder.AddComponentParameter(46, "Value", _category.ToString());
         // Enum.Parse throws on a name that isn't in the enum. The items come from Enum.GetNames,
         // so every listed value parses.
-        __builder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<string>(this, (string v) => _category = Enum.Parse<EvnobexChartPaletteCategory>(v)));
+        __builder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<string>(this, (string v) => { _category = Enum.Parse<EvnobexChartPaletteCategory>(v); Emit(); }));
         __builder.CloseComponent();
         __builder.CloseElement();
 

@@ -1,0 +1,11 @@
+namespace Evnobex.Components.Tools;
+
+/// <summary>How the app shell places header and menu on desktop widths.</summary>
+public enum EvnobexAppFrameworkDesktopLayout
+{
+    LeftMenu,
+    TopMenu,
+    HeaderWithLeftMenuBelow,
+    HeaderWithTopMenu,
+    NoMenu
+}

@@ -1,0 +1,10 @@
+namespace Evnobex.Components.Tools;
+
+/// <summary>Which device class the app shell lays out for; Auto measures the width.</summary>
+public enum EvnobexAppFrameworkDeviceMode
+{
+    Auto,
+    Desktop,
+    Tablet,
+    Mobile
+}
