@@ -105,12 +105,17 @@ public static class EvnobexThemeCssGenerator
             sb.AppendLine().Append("/* ").Append(component).AppendLine(" */");
             foreach (var (element, declarations) in rules)
             {
+                // Each alias gets a rule of its own: a browser drops a whole selector list that
+                // holds a pseudo-element it does not know (::-moz-range-thumb in Chrome).
                 var elements = EvnobexThemeComponentRegistry.SelectorAliases.TryGetValue(element, out var aliases)
                     ? [element, .. aliases] : new[] { element };
-                sb.Append(string.Join(", ", elements.Select(e => $"{targetSelector} {e}".Trim()))).AppendLine(" {");
-                foreach (var declaration in declarations)
-                    sb.Append("    ").AppendLine(declaration);
-                sb.AppendLine("}");
+                foreach (var e in elements)
+                {
+                    sb.Append($"{targetSelector} {e}".Trim()).AppendLine(" {");
+                    foreach (var declaration in declarations)
+                        sb.Append("    ").AppendLine(declaration);
+                    sb.AppendLine("}");
+                }
             }
         }
         return sb.ToString();
