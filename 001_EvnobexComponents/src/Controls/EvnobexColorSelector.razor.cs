@@ -50,7 +50,23 @@ public partial class EvnobexColorSelector : ComponentBase, IAsyncDisposable
 
     private IReadOnlyList<string> Palette => PaletteColors ?? DefaultPalette;
     private string Hex => $"#{_r:x2}{_g:x2}{_b:x2}";
-    private int AlphaPercent => (int)Math.Round(_alpha * 100);
+
+    // Bound with @bind so that a render arriving while the user drags does not move the input back.
+    private int AlphaPercent
+    {
+        get => (int)Math.Round(_alpha * 100);
+        set => _alpha = Math.Clamp(value, 0, 100) / 100.0;
+    }
+
+    /// <summary>The colour input keeps the opacity.</summary>
+    private string NativeHex
+    {
+        get => Hex;
+        set
+        {
+            if (TryParse(value, out var r, out var g, out var b, out _)) (_r, _g, _b) = (r, g, b);
+        }
+    }
 
     private string SizeCssClass => Size switch
     {
@@ -90,22 +106,12 @@ public partial class EvnobexColorSelector : ComponentBase, IAsyncDisposable
         if (e.Key == "Escape") _isOpen = false;
     }
 
-    private Task OnNativeInput(ChangeEventArgs e) => SetFromText(e.Value?.ToString(), keepAlpha: true);
-
     /// <summary>Text that does not parse as a colour is ignored.</summary>
     private Task OnHexChange(ChangeEventArgs e)
     {
         var text = e.Value?.ToString()?.Trim() ?? "";
         if (text.Length > 0 && text[0] != '#' && !text.Contains('(')) text = "#" + text;
         return SetFromText(text, keepAlpha: false);
-    }
-
-    private Task OnAlphaInput(ChangeEventArgs e)
-    {
-        if (!double.TryParse(e.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var percent))
-            return Task.CompletedTask;
-        _alpha = Math.Clamp(percent, 0, 100) / 100;
-        return EmitAsync();
     }
 
     private Task SelectPalette(string color) => SetFromText(color, keepAlpha: false);

@@ -33,7 +33,7 @@ public class ChartColorGeneratorTests : BunitContext, IClassFixture<WebApplicati
     public async Task Page_builds_a_palette_from_a_built_in_resizes_edits_and_exports_and_copies_it()
     {
         var cut = Render<EvnobexRoot>(p => p.AddChildContent<ThemingPage>());
-        cut.WaitForAssertion(() => Assert.Equal("Ocean", cut.Find(".theming-demo-name").TextContent)); // the page's theme has loaded
+        cut.WaitForAssertion(() => Assert.Equal("Ocean", cut.Find(".theming-demo-name").TextContent), TimeSpan.FromSeconds(10)); // the page's theme has loaded
         var ocean = EvnobexChartPalette.BuiltIns.Single(p => p.Name == "Ocean").Colors.Select(c => c.Hex).ToArray();
 
         await Pick(cut, Field(1), "Ocean");

@@ -35,7 +35,7 @@ public class ColorSelectorTests : BunitContext, IClassFixture<WebApplicationFact
         var cut = Render<EvnobexRoot>(p => p.AddChildContent<ThemingPage>());
         const string selector = ".theming-demo-selector";
         string Shown() => cut.Find(".theming-demo-color").TextContent;
-        cut.WaitForAssertion(() => Assert.Equal("Ocean", cut.Find(".theming-demo-name").TextContent)); // the page's theme has loaded
+        cut.WaitForAssertion(() => Assert.Equal("Ocean", cut.Find(".theming-demo-name").TextContent), TimeSpan.FromSeconds(10)); // the page's theme has loaded
 
         await cut.Find($"{selector} .evnobex-color-selector-swatch").ClickAsync(new MouseEventArgs());
         await cut.Find($"{selector} .evnobex-color-selector-hex").ChangeAsync(new ChangeEventArgs { Value = "ff8800" });

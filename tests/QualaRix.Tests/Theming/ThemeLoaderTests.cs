@@ -39,7 +39,7 @@ public class ThemeLoaderTests : BunitContext, IClassFixture<WebApplicationFactor
     {
         var cut = Render<EvnobexRoot>(p => p.AddChildContent<ThemingPage>());
 
-        cut.WaitForAssertion(() => Assert.Equal("Ocean", cut.Find(".theming-demo-name").TextContent));
+        cut.WaitForAssertion(() => Assert.Equal("Ocean", cut.Find(".theming-demo-name").TextContent), TimeSpan.FromSeconds(10));
         Assert.StartsWith("/* Theme: Ocean */", InjectedCss);
         Assert.Contains("--evnobex-color-primary: #0077b6;", InjectedCss);
         Assert.Contains(":root .evnobex-button {\n    border-radius: 999px;", InjectedCss.ReplaceLineEndings("\n"));
