@@ -161,19 +161,19 @@ public class MapOfflineStorageTests : BunitContext
         var buttons = () => cut.FindAll(".evnobex-offline-zoom-controls button");
 
         await cut.InvokeAsync(() => offline.OnSelectionCompleteJs(1, 2, 3, 4, 18, 0, 0, 10, 10));
-        Assert.Equal("16 – 19", Range());
+        cut.WaitForAssertion(() => Assert.Equal("16 – 19", Range()));
         Assert.True(buttons()[1].HasAttribute("disabled"));
         buttons()[0].Click();
-        Assert.Equal("15 – 19", Range());
+        cut.WaitForAssertion(() => Assert.Equal("15 – 19", Range()));
         cut.WaitForAssertion(() => Assert.Equal([15, 19],
             _offlineJs.Invocations["calculateTileInfo"][^1].Arguments.Skip(1).Select(a => (int)a!)));
 
         await cut.InvokeAsync(() => offline.OnSelectionCompleteJs(1, 2, 3, 4, 3, 0, 0, 10, 10));
-        Assert.Equal("2 – 5", Range());
+        cut.WaitForAssertion(() => Assert.Equal("2 – 5", Range()));
         Assert.True(buttons()[0].HasAttribute("disabled"));
 
         cut.Find(".evnobex-offline-btn-cancel").Click();
-        Assert.Empty(cut.FindAll(".evnobex-offline-confirm-panel"));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".evnobex-offline-confirm-panel")));
         _offlineJs.VerifyInvoke("exitSelectionMode");
     }
 

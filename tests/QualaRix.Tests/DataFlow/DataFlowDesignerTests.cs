@@ -385,7 +385,7 @@ public class DataFlowDesignerTests : BunitContext
         Assert.DoesNotContain("evnobex-df-fullscreen", cut.Find(".evnobex-df").ClassName);
 
         cut.Find(".dataflow-demo-controls select").Change("Nord");
-        Assert.Equal("nord", _module.Invocations["setTheme"].Last().Arguments[1]);
+        cut.WaitForAssertion(() => Assert.Equal("nord", _module.Invocations["setTheme"].Last().Arguments[1]));
         Assert.Contains("evnobex-df-nord", cut.Find(".evnobex-df").ClassName);
 
         cut.Find(".dataflow-demo-controls input[type=checkbox]").Change(true);

@@ -54,9 +54,12 @@ public class ServerMonitorTests : BunitContext
         var cpu = cut.FindAll(".evnobex-monitor-table tbody tr td:nth-child(3)").Select(td => double.Parse(td.TextContent)).ToList();
         Assert.Equal(cpu.OrderDescending(), cpu);
         cut.Find(".evnobex-monitor-table th.evnobex-monitor-col-name").Click();
-        var names = cut.FindAll(".evnobex-monitor-table tbody td.evnobex-monitor-col-name").Select(td => td.TextContent).ToList();
-        Assert.Equal(names.Order(StringComparer.OrdinalIgnoreCase), names);
-        Assert.Contains("sort-asc", cut.Find(".evnobex-monitor-table th.evnobex-monitor-col-name").ClassName);
+        cut.WaitForAssertion(() =>
+        {
+            var names = cut.FindAll(".evnobex-monitor-table tbody td.evnobex-monitor-col-name").Select(td => td.TextContent).ToList();
+            Assert.Equal(names.Order(StringComparer.OrdinalIgnoreCase), names);
+            Assert.Contains("sort-asc", cut.Find(".evnobex-monitor-table th.evnobex-monitor-col-name").ClassName);
+        }, Wait);
 
         var sysInfo = cut.Find(".evnobex-monitor-sysinfo").TextContent;
         Assert.Contains($"{Environment.ProcessorCount} logical cores", sysInfo);
