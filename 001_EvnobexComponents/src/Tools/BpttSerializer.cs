@@ -634,6 +634,7 @@ public static class BpttSerializer
         var bptiObj = new BptiObject
         {
             Type = obj.ObjectType,
+            Id = obj.Id.ToString("N"),
             X = obj.X,
             Y = obj.Y,
             Width = obj.Width,
@@ -825,6 +826,7 @@ public static class BpttSerializer
         // nothing to apply it to.
         if (obj != null)
         {
+            if (Guid.TryParse(bptiObj.Id, out var id)) obj.Id = id;
             obj.X = bptiObj.X;
             obj.Y = bptiObj.Y;
             obj.Width = bptiObj.Width;
@@ -1041,7 +1043,7 @@ public static class BpttSerializer
     /// <summary>
     /// Maps a BlendMode to a Canvas 2D globalCompositeOperation string.
     /// </summary>
-    private static string BlendModeToComposite(BlendMode mode) => mode switch
+    internal static string BlendModeToComposite(BlendMode mode) => mode switch
     {
         BlendMode.Multiply => "multiply",
         BlendMode.Screen => "screen",
@@ -1061,7 +1063,7 @@ public static class BpttSerializer
     /// Every adjustment field is sent even at its default. The caller only calls this when
     /// HasAdjustments is true.
     /// </summary>
-    private static object SerializeAdjustments(EditorLayer l)
+    internal static object SerializeAdjustments(EditorLayer l)
     {
         return new
         {
@@ -1091,7 +1093,7 @@ public static class BpttSerializer
         };
     }
 
-    private static object? SerializeLayerEffects(LayerEffects? fx)
+    internal static object? SerializeLayerEffects(LayerEffects? fx)
     {
         // Each effect is sent only when it is present and enabled. Everything else becomes null,
         // so the renderer can treat null as "not drawn".

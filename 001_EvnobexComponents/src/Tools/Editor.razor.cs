@@ -1,11 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Evnobex.Components.Common;
-using Evnobex.Components.Tools.Catalog;
-using Evnobex.Components.Tools.Conversion;
-using Evnobex.Components.Tools.Notification;
-using Evnobex.Components.Tools.Services;
-using Evnobex.Components.Tools.Tools;
 using System.Globalization;
 using System.IO.Compression;
 

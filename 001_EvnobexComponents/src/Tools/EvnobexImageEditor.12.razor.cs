@@ -1,4 +1,3 @@
-using Evnobex.Components.Tools.ImageEditor;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System;

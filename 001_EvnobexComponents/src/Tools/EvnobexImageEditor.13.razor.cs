@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Components.Forms;
-using DrawingOp = Evnobex.Components.Tools.Services.DrawingOp;
 
 namespace Evnobex.Components.Tools
 {

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Text.Json;
-using Evnobex.Models;
 using Evnobex.Services;
 using QualaRix.ServerMonitor;
 using Microsoft.AspNetCore.Components.Web;
@@ -686,12 +685,14 @@ public partial class EvnobexImageEditor
         var cmd = _undoRedo.Undo(_doc);
         // The selected reference is dropped because the object may no longer exist after undo.
         _selectedObject = null;
-        // Selection polygons and mask bitmaps live in JS, so they are restored from the command:
+        // Selection polygons, mask bitmaps and painted layer pixels live in JS, so they are restored from the command:
         // old and before state on undo, new and after state on redo.
         if (cmd is SelectionChangeCommand selCmd)
             await RestoreSelectionPolygon(selCmd.OldPolygon);
         if (cmd is MaskPaintCommand mpc)
             await RestoreMaskBitmap(mpc.MaskId, mpc.BeforeBase64);
+        if (cmd is CloneStampCommand csc && _doc.Layers.FirstOrDefault(l => l.Id == csc.LayerId)?.Objects.OfType<ImageObject>().FirstOrDefault() is { } painted)
+            await RestoreMaskBitmap(painted.ImageId, csc.BeforeBase64);
         await SyncAllPresetLayersToJs();
         await RenderCanvas();
     }
@@ -704,6 +705,8 @@ public partial class EvnobexImageEditor
             await RestoreSelectionPolygon(selCmd.NewPolygon);
         if (cmd is MaskPaintCommand mpc)
             await RestoreMaskBitmap(mpc.MaskId, mpc.AfterBase64);
+        if (cmd is CloneStampCommand csc && _doc.Layers.FirstOrDefault(l => l.Id == csc.LayerId)?.Objects.OfType<ImageObject>().FirstOrDefault() is { } painted)
+            await RestoreMaskBitmap(painted.ImageId, csc.AfterBase64);
         await SyncAllPresetLayersToJs();
         await RenderCanvas();
     }

@@ -164,7 +164,7 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
         await RenderCanvas();
         StateHasChanged();
     }
-    private void ClearHideExtrasIfNeeded(EditorObject newSelection)
+    private void ClearHideExtrasIfNeeded(EditorObject? newSelection = null)
     {
         if (!_hideExtras) return;
         // This compares by reference, not equality. A null selection always ends the hidden state.

@@ -68,8 +68,8 @@ namespace Evnobex.Components.Tools
             // Apply gradient as a new image on the active layer
             var imageId = Guid.NewGuid().ToString();
 
-            // Get selection polygon if active (Item1=X, Item2=Y to match JS expectation)
-            var selectionPolygon = _activeSelectionPolygon?.Select(p => (p.X, p.Y)).ToArray();
+            // Get selection polygon if active, as {x, y} points like every polygon sent to JS
+            var selectionPolygon = _activeSelectionPolygon?.Select(p => new { x = p.X, y = p.Y }).ToArray();
             if (selectionPolygon == null)
             {
                 // Check for object-based selection
@@ -83,7 +83,7 @@ namespace Evnobex.Components.Tools
                     var minY = selectedObjs.Min(o => o.Y);
                     var maxX = selectedObjs.Max(o => o.X + o.Width);
                     var maxY = selectedObjs.Max(o => o.Y + o.Height);
-                    selectionPolygon = [(minX, minY), (maxX, minY), (maxX, maxY), (minX, maxY)];
+                    selectionPolygon = [new { x = minX, y = minY }, new { x = maxX, y = minY }, new { x = maxX, y = maxY }, new { x = minX, y = maxY }];
                 }
             }
 
@@ -495,14 +495,14 @@ namespace Evnobex.Components.Tools
 
         private async System.Threading.Tasks.Task UpdateSingleBannerThumbnail(IJSObjectReference js, BannerFormat banner)
         {
-            // Layers are flattened into tuples with lowercase blend-mode names, and objects are
+            // Layers are flattened into objects with lowercase blend-mode names, and objects are
             // sorted by ZOrder for drawing.
-            var layerData = _bannerTemplate!.BuildDocumentForBanner(banner).Layers.Select(l => (
-                isVisible: l.IsVisible,
-                opacity: l.Opacity,
-                blendMode: l.BlendMode.ToString().ToLowerInvariant(),
-                objects: l.Objects.OrderBy(o => o.ZOrder).Select(o => (object)SerializeObject(o)).ToArray()
-            )).ToArray();
+            var layerData = _bannerTemplate!.BuildDocumentForBanner(banner).Layers.Select(l => new {
+                isVisible = l.IsVisible,
+                opacity = l.Opacity,
+                blendMode = l.BlendMode.ToString().ToLowerInvariant(),
+                objects = l.Objects.OrderBy(o => o.ZOrder).Select(o => (object)SerializeObject(o)).ToArray()
+            }).ToArray();
             // The thumbnail keeps the banner's aspect ratio, fits within 100 wide by 200 tall, and
             // is never larger than the banner. For example, 728x90 has ratio 8.09 and gives
             // 100x12, while 160x600 has ratio 0.267 and gives 53x200. Height is floored at 1 so
@@ -669,10 +669,14 @@ namespace Evnobex.Components.Tools
             // At least one banner always remains.
             if (_bannerTemplate is null || _bannerTemplate.Banners.Count <= 1) return;
             _bannerTemplate.Banners.RemoveAt(index);
-            // When the last banner is removed, the active index moves back onto the new last one.
-            if (_bannerTemplate.ActiveBannerIndex >= _bannerTemplate.Banners.Count)
-                _bannerTemplate.ActiveBannerIndex = _bannerTemplate.Banners.Count - 1;
-            await SwitchBanner(_bannerTemplate.ActiveBannerIndex);
+            // Removing a banner before the active one only shifts the index; the same banner stays shown.
+            var active = _bannerTemplate.ActiveBannerIndex;
+            if (index < active) { _bannerTemplate.ActiveBannerIndex = active - 1; return; }
+            if (index > active) return;
+            // The active banner went, so the one now in its place (or the new last one) is shown. The index is cleared
+            // first because SwitchBanner does nothing for the index that is already active.
+            _bannerTemplate.ActiveBannerIndex = -1;
+            await SwitchBanner(Math.Min(index, _bannerTemplate.Banners.Count - 1));
         }
 
         private void ToggleSyncEditing()

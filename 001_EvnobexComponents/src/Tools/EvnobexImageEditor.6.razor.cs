@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Evnobex.Ai.Abstractions;
 using Evnobex.Components.Common;
 using Evnobex.Services;
-using Evnobex.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;

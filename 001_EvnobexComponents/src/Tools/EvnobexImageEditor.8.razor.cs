@@ -16,48 +16,25 @@ namespace Evnobex.Components.Tools
 
     public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsyncDisposable
     {
-        private ElementReference _containerRef;
-        private ElementReference _canvasRef;
-        private bool _jsInitialized;
 
         // ── DOM references ────────────────────────────────────────────────────
-        private ElementReference _fontPickerAnchor;
         // ── Selection state ───────────────────────────────────────────────────
-        private const string _asNone = "none";
-        private const string _asArrow = "arrow";
-        private string _strokeAlignment;
-        private string _lineBrushType;
-        private const string _bsSolid = "solid";
-        private string _arrowStartStyle;
-        private string _arrowEndStyle;
-        private EditorObject _selectedObject;
+        private string _strokeAlignment = "center";
+        private string _lineBrushType = "solid";
+        private string _arrowStartStyle = "none";
+        private string _arrowEndStyle = "arrow";
 
         // ── Banner / utility state ────────────────────────────────────────────
-        private BannerTemplate _bannerTemplate;
-        private bool _showExportMenu;
 
         // ── File-menu & file-system state ─────────────────────────────────────
-        private bool _showFileMenu;
-        /// <summary>
-        /// 20 * 1024 * 1024 = 20,971,520 bytes.
-        /// </summary>
-        private const long MaxImageFileSize = 20 * 1024 * 1024; // 20 MB
-        private bool _showSaveAsDialog;
-        private string _loadedFileName;   // filename of opened file (null = new/unsaved)
-        private string _loadedFileId;     // UUID tracked by the consumer for this file
-        private bool _hasFileHandle;   // true if silent re-save via File System Access API is possible
-        private bool _hasFileSystemAccess;   // true if the browser supports showSaveFilePicker
 
         // ── Selection outline cache (browser-traced path) ─────────────────────
-        private List<PathPoint> _activeSelectionPolygon = null;
         // ── Font picker state ──────────────────────────────────────────
-        private DotNetObjectReference<EvnobexImageEditor> _fontPickerDotNetRef;
 
 
         [Parameter] public SaveBehaviour SaveBehaviour { get; set; }
 
         // ── Document ──────────────────────────────────────────────────────────
-        private EditorDocument _doc = new EditorDocument();
         private string _saveAsFileName = "";
 
         /// <summary>
@@ -90,10 +67,6 @@ namespace Evnobex.Components.Tools
         /// Optional Google Fonts API key, passed to the font picker.
         /// </summary>
         [Parameter] public string GoogleFontsApiKey { get; set; } = null;
-        /// <summary>
-        /// Maps a font family to its loaded URL, for both web fonts and manually loaded font files.
-        /// </summary>
-        private Dictionary<string, string> _loadedWebFonts = new Dictionary<string, string>();
 
 
 

@@ -1,4 +1,3 @@
-using QualaRix.Services;
 using Evnobex.Components.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -12,19 +11,7 @@ namespace Evnobex.Components.Tools;
 
 public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsyncDisposable
 {
-    /// <summary>
-    /// 100 * 1024 * 1024 = 104,857,600 bytes. OpenReadStream throws when a picked file is larger
-    /// than this.
-    /// </summary>
-    private const long MaxProjectFileSize = 100 * 1024 * 1024;
-    private bool _documentReady = false;
-    private string? _loadedFileName;
-    private string? _loadedFileId;
-    private bool _hasFileHandle;
-    private InputFile? _bptiFileInput;
-    private InputFile? _bpttFileInput;
 
-    private const string BptiFormatVersion = "2.0";
     private EditorDocument _doc = new();
     private Dictionary<string, string> _loadedWebFonts = new();
     private static readonly string _evnobexVersion = Assembly.GetExecutingAssembly().GetName().Version!.ToString(3); // major.minor.build
@@ -294,6 +281,7 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
                 var bptiObj = new BptiObject
                 {
                     Type = obj.ObjectType,
+                    Id = obj.Id.ToString("N"),
                     X = obj.X,
                     Y = obj.Y,
                     Width = obj.Width,
@@ -340,6 +328,7 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
                         bptiObj.AttachedPathId = t.AttachedPathId;
                         bptiObj.PathTextOffset = t.PathTextOffset;
                         bptiObj.PathTextReverse = t.PathTextReverse;
+                        bptiObj.AutoFitText = t.AutoFitText;
                         break;
                     case PathObject p:
                         bptiObj.StrokeColor = p.StrokeColor;

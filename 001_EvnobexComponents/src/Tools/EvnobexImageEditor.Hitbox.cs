@@ -1,6 +1,3 @@
-using QualaRix.ImageEditor.Commands;
-using QualaRix.ImageEditor.Models;
-using QualaRix.ImageEditor.Rendering;
 using Microsoft.JSInterop;
 
 namespace Evnobex.Components.Tools;

@@ -1,4 +1,3 @@
-using QualaRix.Search;
 using Evnobex.Components.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -521,6 +520,10 @@ public partial class EvnobexImageEditor
                 // For a rotation drag this field holds the starting rotation, not the width.
                 _dragObjStartW = _dragHandle == 8 ? _selectedObject.Rotation : _selectedObject.Width;
                 _dragObjStartH = _selectedObject.Height;
+                // The layer and its mask offset at this press, for the linked mask handled on release.
+                _dragObjectLayer = _doc.Layers.FirstOrDefault(l => l.Objects.Contains(_selectedObject));
+                _dragMaskStartOffsetX = _dragObjectLayer?.MaskOffsetX ?? 0;
+                _dragMaskStartOffsetY = _dragObjectLayer?.MaskOffsetY ?? 0;
                 _pathResizeSnapshotNodes = _selectedObject is PathObject resizePath && resizePath.BezierNodes is not null
                     ? SnapshotBezierNodes(resizePath.BezierNodes) : null;
                 // Snapshot layer content for fast resize rendering (skip for text resize and multi-select)

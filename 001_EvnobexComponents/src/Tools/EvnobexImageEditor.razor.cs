@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
 using Evnobex.Components.Common;
 using Evnobex.Services;
-using Evnobex.Services.Models;
 
 namespace Evnobex.Components.Tools;
 

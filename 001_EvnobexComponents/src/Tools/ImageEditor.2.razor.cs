@@ -2,6 +2,7 @@ using System.Text.Json;
 using Evnobex.Components.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
+using static Evnobex.Components.Tools.BpttSerializer;
 
 namespace Evnobex.Components.Tools;
 
