@@ -632,7 +632,7 @@ public partial class EvnobexHtmlToDocxConverter
     /// The closing tag is matched lazily to the first close of the same name, with group 4 covering
     /// tags that have none.
     /// </summary>
-    [System.Text.RegularExpressions.GeneratedRegex(@"<(h[1-6]|p|div|blockquote|pre|ol|ul|table|hr|img)(\s[^>]*)?>(?:([\s\S]*?)</\1>|(\s*/?>))", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
+    [System.Text.RegularExpressions.GeneratedRegex(@"<(h[1-6]|p|div|blockquote|pre|ol|ul|table|hr|img)(\s[^>]*)?>(?:([\s\S]*?)</\1>|())", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
     private static partial System.Text.RegularExpressions.Regex BlockRegex();
 
     /// <summary>
