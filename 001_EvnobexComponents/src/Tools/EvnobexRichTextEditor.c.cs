@@ -74,7 +74,7 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
     [Parameter] public RteLanguageMode LanguageMode { get; set; } = RteLanguageMode.None;
     [Parameter] public string? ActiveLanguage { get; set; }
     [Parameter] public EventCallback<string> ActiveLanguageChanged { get; set; }
-    [Parameter] public List<string>? AvailableLanguages { get; set; }
+    [Parameter] public List<string>? AvailableLanguages { get; set; } = [];
     [Parameter] public Dictionary<string, string>? LanguageContent { get; set; }
     [Parameter] public EventCallback<Dictionary<string, string>> LanguageContentChanged { get; set; }
 
@@ -172,7 +172,7 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
 
     /// <summary>
     /// The subscription here is paired with the unsubscribe in DisposeAsync. AvailableLanguages
-    /// must be non-null by this point, because InitLanguageDisplayNames reads it without a check.
+    /// defaults to an empty list, because InitLanguageDisplayNames reads it without a check.
     /// </summary>
     protected override void OnInitialized()
     {
@@ -660,6 +660,12 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
                     result = new RteExportResult { Format = format, Data = System.Text.Encoding.UTF8.GetBytes(html), FileName = "document.html", MimeType = "text/html" };
                     break;
                 }
+                case RteExportFormat.Pdf:
+                {
+                    string html = await _jsModule.InvokeAsync<string>("getHtml", _editorId);
+                    result = new RteExportResult { Format = format, Data = new EvnobexHtmlToPdfConverter().ConvertToBytes(html, "Document"), FileName = "document.pdf", MimeType = "application/pdf" };
+                    break;
+                }
                 case RteExportFormat.Docx:
                 {
                     // The DOCX file is built in the browser and comes back as a byte array.
@@ -888,10 +894,8 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
             // Only in OneShot mode does the editor switch to the translated text.
             if (LanguageMode == RteLanguageMode.OneShot)
             {
-                // Switch editor to translated content
-                _activeLanguageInternal = targetLang;
-                ActiveLanguage = targetLang;
-                await _jsModule.InvokeVoidAsync("setContent", _editorId, translatedHtml);
+                // Switch editor to translated content; the source is saved under its language and the parent is told.
+                await SwitchLanguageAsync(targetLang);
             }
 
             if (LanguageContentChanged.HasDelegate)
