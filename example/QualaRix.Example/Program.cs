@@ -24,6 +24,7 @@ var app = builder.Build();
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapStubTiles();
+app.MapStubLlm();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 app.MapEvnobexServerMonitorHub(logFilePaths: [ExampleLogFile.FilePath]);
 
