@@ -1,9 +1,13 @@
+using System.Text.Json.Serialization;
 using Evnobex.Ai;
 using Evnobex.Ai.Abstractions;
 using Evnobex.Components.Tools;
 using Evnobex.Services;
 using Evnobex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.SignalR;
+using QualaRix.DataFlow;
 using QualaRix.Example;
 using QualaRix.Example.Components;
 using QualaRix.Stubs;
@@ -18,6 +22,15 @@ builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(sp.GetRe
 builder.Services.AddSignalR();
 // The stand-in AI vendor (stubs/QualaRix.Stubs) fills the connect card's "OpenAI" slot once a key is pasted.
 builder.Services.AddEvnobexAi(o => o.Services.AddSingleton<IAiClientFactory, StandInAiClientFactory>());
+// Data-flow hub: connector configs keep their concrete type (the designer's client registers the same).
+builder.Services.Configure<JsonHubProtocolOptions>(o =>
+{
+    o.PayloadSerializerOptions.Converters.Add(new JsonStringEnumConverter());
+    o.PayloadSerializerOptions.Converters.Add(new ConnectorConfigConverter());
+});
+// Stand-in worker that answers the designer's connection tests for the service "localhost".
+builder.Services.AddHostedService(sp => new DataFlowWorkerStub(
+    sp.GetRequiredService<IServer>(), sp.GetRequiredService<IHostApplicationLifetime>(), "/evnobex-dataflowhub", "localhost"));
 
 var app = builder.Build();
 
@@ -27,6 +40,7 @@ app.MapStubTiles();
 app.MapStubLlm();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 app.MapEvnobexServerMonitorHub(logFilePaths: [ExampleLogFile.FilePath]);
+app.MapEvnobexDataFlowHub();
 
 ExampleLogFile.Append("Example started");
 

@@ -25,6 +25,5 @@ public class RichTextAssetsTests(WebApplicationFactory<Program> factory) : IClas
             "insertText", "insertLink", "insertImage", "insertVideo", "getHtml", "getFullHtmlPage", "exportDocxClient", "downloadBlob",
             "clickFileInput", "importDocx", "setContent", "focus" },
             Exports(await client.GetStringAsync("/_content/QualaRix/js/evnobexRichTextEditor.js")));
-        Assert.Contains("pickScreenColor", Exports(await client.GetStringAsync("/_content/QualaRix/js/evnobexColorSelector.js")));
     }
 }

@@ -83,7 +83,7 @@ public class RichTextEditorRulesTests : BunitContext
 
         // A selection without colour keeps the last picked one; a malformed report changes nothing.
         cut.InvokeAsync(() => cut.Instance.OnJsSelectionChanged("""{"header":1}"""));
-        Assert.Equal("#cc0000", cut.FindAll(".evnobex-color-selector-swatch")[0].GetAttribute("value"));
+        Assert.Equal("#cc0000", cut.FindAll(".evnobex-color-selector-swatch")[0].GetAttribute("title"));
         cut.InvokeAsync(() => cut.Instance.OnJsSelectionChanged("not json"));
         Assert.Equal("Heading 1", Input(0));
     }

@@ -1,10 +1,13 @@
-// Colour selector: picks a colour from anywhere on the screen with the browser's EyeDropper.
+// Browser side of EvnobexColorSelector: the EyeDropper API, where the browser has it.
+export function isEyeDropperSupported() {
+    return "EyeDropper" in window;
+}
 
-/** The picked colour as "#rrggbb", or null when the browser has no EyeDropper or the user cancels. */
-export async function pickScreenColor() {
-    if (!window.EyeDropper) return null;
+// Returns the picked colour as #rrggbb, or null when the user cancels.
+export async function pickColor() {
     try {
-        return (await new EyeDropper().open()).sRGBHex;
+        const result = await new window.EyeDropper().open();
+        return result.sRGBHex;
     } catch {
         return null;
     }
