@@ -56,10 +56,14 @@ function html(quill) {
     return quill.getSemanticHTML().replace(/(&nbsp;)+/g, m => m === '&nbsp;' ? ' ' : m);
 }
 
-/** The formats at the range, with Quill's checked/unchecked list items reported as "check". */
+/**
+ * The formats at the range, with Quill's checked/unchecked list items reported as "check" and a code block (whose
+ * value is its language) as true.
+ */
 function formatsAt(quill, range) {
     const formats = quill.getFormat(range);
     if (formats.list === 'checked' || formats.list === 'unchecked') formats.list = 'check';
+    if (formats['code-block']) formats['code-block'] = true;
     return formats;
 }
 
