@@ -2082,7 +2082,8 @@ function drawTriangle(ctx, img, s, d) {
     // The clip is grown a little round its centre so neighbouring triangles leave no seam.
     const mx = (d[0] + d[2] + d[4]) / 3, my = (d[1] + d[3] + d[5]) / 3;
     for (let k = 0; k < 6; k += 2) {
-        const px = d[k] + Math.sign(d[k] - mx) * 0.6, py = d[k + 1] + Math.sign(d[k + 1] - my) * 0.6;
+        const len = Math.hypot(d[k] - mx, d[k + 1] - my) || 1;
+        const px = d[k] + (d[k] - mx) / len, py = d[k + 1] + (d[k + 1] - my) / len;
         if (k === 0) ctx.moveTo(px, py); else ctx.lineTo(px, py);
     }
     ctx.closePath();
