@@ -143,7 +143,7 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 	/// <summary>
 	/// The frame chrome needs the toggle on, a resolved spec, and a layout other than None.
 	/// </summary>
-	private bool _showFrameChrome => _socialFrameOn && _activeSpec != null && _activeSpec.Layout != FrameLayout.None;
+	private bool _showFrameChrome => _socialFrameOn && _activeSpec != null && _activeSpec.Layout != BannerFrameLayout.None;
 
 	private string _stageProviderClass => _activeSpec == null ? "" : $"evnobex-bp-frame-{_activeSpec.Provider.ToString().ToLowerInvariant()}";
 	private string _stageLayoutClass => _activeSpec == null ? "" : $"evnobex-bp-frame-layout-{_activeSpec.Layout.ToString().ToLowerInvariant()}";
@@ -175,7 +175,14 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 		{
 			_jsInitialized = true;
 			await _jsModule.InvokeVoidAsync("initProducer", _canvasRef, _overlayCanvasRef, 800, 600, _dotNetRef);
+			// A template passed before the JS side was ready is loaded now.
+			if (TemplateData != null) await LoadTemplate(TemplateData);
+			else if (Template != null) await LoadBpttDocument(Template);
 		}
+
+		// The "Current Image" preview shows the selected image object's picture.
+		if (_jsModule != null && _selectedObject is ImageObject previewImage)
+			await _jsModule.InvokeVoidAsync("drawImagePreview", _imagePreviewCanvasRef, previewImage.ImageId);
 	}
 
 	protected override async Task OnParametersSetAsync()
@@ -207,7 +214,9 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 	private async Task LoadTemplate(byte[] data)
 	{
 		// Bytes that do not deserialize are ignored silently, and the current template stays.
-		var bptt = BpttSerializer.DeserializeBptt(data);
+		BpttDocument? bptt;
+		try { bptt = BpttSerializer.DeserializeBptt(data); }
+		catch (System.Text.Json.JsonException) { return; }
 		if (bptt == null) return;
 		await LoadBpttDocument(bptt);
 	}
@@ -248,7 +257,8 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 		// Every banner starts selected.
 		foreach (var banner in _bannerTemplate.Banners)
 		{
-			var doc = _bannerTemplate.BuildDocumentForBanner(banner);
+			// A copy through .bpti, so edits stay with this banner and the template keeps its defaults.
+			var doc = BpttSerializer.BuildEditorDocument(BpttSerializer.BuildBptiDocument(_bannerTemplate.BuildDocumentForBanner(banner)));
 			var spec = Services.BannerSocialProviderRegistry.Resolve(banner);
 			_bannerStates.Add(new ProducerBannerState
 			{
@@ -564,7 +574,7 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 		if (_pendingImageReplace == null || _jsModule == null || files.Count == 0) return;
 
 		var file = files[0];
-		if (file.BrowserFile == null) return;
+		if (file.BrowserFile == null || !file.IsValid) return;
 
 		using var ms = new MemoryStream();
 		await using var stream = file.BrowserFile.OpenReadStream(20 * 1024 * 1024);

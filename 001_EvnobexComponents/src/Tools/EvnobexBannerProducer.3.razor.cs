@@ -1,5 +1,4 @@
 using System.Text.Json;
-using QualaRix.Common.Utility;
 using Evnobex.Components.Common;
 using Evnobex.Components.Tools;
 using Microsoft.AspNetCore.Components;
@@ -117,9 +116,9 @@ public partial class EvnobexBannerProducer : EvnobexResponsiveComponentBase, IAs
         // Only text content and image id and source size are captured, keyed by object id in "N"
         // format. Position, font and color are not part of the snapshot.
         var texts = doc.Layers.SelectMany(l => l.Objects).OfType<TextObject>()
-            .Select(t => new { Id = t.Id.ToString("N"), t.Text }).ToList();
+            .Select(t => new { id = t.Id.ToString("N"), text = t.Text }).ToList();
         var images = doc.Layers.SelectMany(l => l.Objects).OfType<ImageObject>()
-            .Select(i => new { Id = i.Id.ToString("N"), i.ImageId, i.SourceWidth, i.SourceHeight }).ToList();
+            .Select(i => new { id = i.Id.ToString("N"), imageId = i.ImageId, w = i.SourceWidth, h = i.SourceHeight }).ToList();
         return JsonSerializer.Serialize(new { texts, images });
     }
 
@@ -199,7 +198,7 @@ public partial class EvnobexBannerProducer : EvnobexResponsiveComponentBase, IAs
                 }
                 else
                 {
-                    var entries = result.Select(b => new { fileName = b.BannerName, bytes = b.PngBytes }).ToArray();
+                    var entries = result.Select(b => new { fileName = $"{b.BannerName}.png", bytes = b.PngBytes }).ToArray();
                     await _jsModule.InvokeVoidAsync("downloadBannersAsZip", entries, "banners.zip");
                 }
             }
@@ -642,7 +641,7 @@ public partial class EvnobexBannerProducer : EvnobexResponsiveComponentBase, IAs
         if (state == null) return;
 
         // Only the active banner is rebuilt; the other banners keep their edits.
-        state.ResolvedDocument = _bannerTemplate.BuildDocumentForBanner(state.Banner);
+        state.ResolvedDocument = BpttSerializer.BuildEditorDocument(BpttSerializer.BuildBptiDocument(_bannerTemplate.BuildDocumentForBanner(state.Banner)));
         state.AdCopy.Clear();
         // Selection and open panels belonged to the replaced document, so they are cleared.
         _selectedObject = null;

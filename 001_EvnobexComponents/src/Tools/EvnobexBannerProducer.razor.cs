@@ -1,5 +1,4 @@
 using Evnobex.Components.Common;
-using Evnobex.Components.Common.Models;
 using Evnobex.Services;
 using QualaRix.ServerMonitor;
 using Microsoft.AspNetCore.Components;
@@ -55,7 +54,7 @@ public partial class EvnobexBannerProducer : EvnobexResponsiveComponentBase, IAs
     private bool _mobileSizePanelOpen;
     private bool _mobileFilePanelOpen;
     private bool _showAiChatPanel;
-    private AiBannerScope _aiScope = AiBannerScope.AllBanners;
+    private AiBannerScope _aiScope = AiBannerScope.AllSelected;
 
     /// <summary>
     /// Raw string literal: every content line must be indented at least as far as the closing

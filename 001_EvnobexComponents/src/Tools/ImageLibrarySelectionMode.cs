@@ -1,0 +1,10 @@
+namespace Evnobex.Components.Tools;
+
+/// <summary>
+/// Whether an image library picks one image or several.
+/// </summary>
+public enum ImageLibrarySelectionMode
+{
+    Single,
+    Multiple
+}
