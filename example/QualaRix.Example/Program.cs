@@ -20,6 +20,8 @@ builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddScoped<IJavascriptService, EvnobexJavascriptService>();
 builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(sp.GetRequiredService<NavigationManager>().BaseUri) });
 builder.Services.AddSignalR();
+// The banner producer and the image library receive PNGs and pictures from the browser, beyond SignalR's 32 KB default.
+builder.Services.Configure<HubOptions>(o => o.MaximumReceiveMessageSize = 32 * 1024 * 1024);
 // The stand-in AI vendor (stubs/QualaRix.Stubs) fills the connect card's "OpenAI" slot once a key is pasted.
 builder.Services.AddEvnobexAi(o => o.Services.AddSingleton<IAiClientFactory, StandInAiClientFactory>());
 // Data-flow hub: connector configs keep their concrete type (the designer's client registers the same).
