@@ -30,11 +30,14 @@ export function disposeProducer(canvas) {
     producers.delete(canvas);
 }
 
+/** Sizes both canvases to the banner; a canvas already at that size is left alone (resizing clears it). */
 export function resize(canvas, overlay, width, height) {
+    width = Math.max(1, width | 0);
+    height = Math.max(1, height | 0);
     for (const c of [canvas, overlay]) {
         if (!c) continue;
-        c.width = Math.max(1, width | 0);
-        c.height = Math.max(1, height | 0);
+        if (c.width !== width) c.width = width;
+        if (c.height !== height) c.height = height;
     }
 }
 
@@ -109,7 +112,7 @@ export function clearHighlight(canvas) {
     state.overlay.getContext('2d').clearRect(0, 0, state.overlay.width, state.overlay.height);
 }
 
-/** The topmost object under the pointer: later entries (higher layers, then higher zOrder) win. */
+/** The object under the pointer; of several, the one listed last (the objects of higher layers come later). */
 function hitTest(state, canvas, e) {
     const rect = canvas.getBoundingClientRect();
     if (!rect.width || !rect.height) return null;
@@ -236,8 +239,7 @@ function sniffBase64(base64) {
 async function drawBanner(canvas, layers, width, height, bgColor) {
     width = Math.max(1, width | 0);
     height = Math.max(1, height | 0);
-    if (canvas.width !== width) canvas.width = width;
-    if (canvas.height !== height) canvas.height = height;
+    resize(canvas, null, width, height);
     await waitForImages(layers || []);
     const ctx = canvas.getContext('2d');
     ctx.save();
