@@ -267,7 +267,7 @@ namespace Evnobex.Components.Tools
                         __builder.AddContent(seq++, RenderColorInput(p.DisplayLabel, val, v => SetComponentOverride(sel, p.CssProperty, v)));
                         break;
                     case EvnobexOverridePropertyType.ColorAlpha:
-                        __builder.AddContent(seq++, RenderColorInput(p.DisplayLabel, val, v => SetComponentOverride(sel, p.CssProperty, v), supportsAlpha: true));
+                        __builder.AddContent(seq++, RenderColorInput(p.DisplayLabel, val, v => SetComponentOverride(sel, p.CssProperty, v), showAlpha: true));
                         break;
                     case EvnobexOverridePropertyType.Size:
                         __builder.AddContent(seq++, RenderUnitInput(p.DisplayLabel, val, v => SetComponentOverride(sel, p.CssProperty, v)));

@@ -17,28 +17,8 @@ namespace Evnobex.Components.Tools;
 /// </summary>
 public partial class EvnobexThemeBuilder : EvnobexResponsiveComponentBase, IAsyncDisposable
 {
-    private ElementReference _containerRef;
-    private IJSObjectReference? _jsModule;
-    private DotNetObjectReference<EvnobexThemeBuilder>? _dotNetRef;
-    private bool _fullScreenListenerAttached;
-    private string? _selectedComponent;
-    private EvnobexCssFramework _framework;
-    private bool _editMode;
-    private bool _isFullScreen;
-    private string _activeCategory = "typography";
-    private bool _advancedMode;
-    private bool _cssUserEditing;
-    private bool _cssHighlightDirty = true;
-    private System.Timers.Timer? _saveDebounce;
-    private const string LocalStorageKey = "evnobex_theme_builder_config";
-
     private readonly string _componentId = $"evnobex-tb-theme-scope-{Guid.NewGuid():N}";
     private readonly string _previewId = $"evnobex-tb-preview-{Guid.NewGuid():N}";
-
-    /// <summary>
-    /// Raised when the full-screen state changes.
-    /// </summary>
-    [Parameter] public EventCallback<bool> FullScreenChanged { get; set; }
 
     #region State
 

@@ -28,7 +28,7 @@ namespace Evnobex.Components.Tools
             {
                 if (filename.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
                 {
-                    var parsed = JsonSerializer.Deserialize<EvnobexThemeConfig>(content);
+                    var parsed = JsonSerializer.Deserialize<EvnobexThemeConfig>(content, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                     // A JSON payload of "null" deserialises to null and is reported here.
                     // Malformed JSON throws instead and is handled by the catch below.
                     if (parsed != null)

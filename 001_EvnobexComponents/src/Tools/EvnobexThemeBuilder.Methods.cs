@@ -6,9 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using QualaRix.ServerMonitor;
 using Evnobex.Components.Controls;
-using Evnobex.Components.Display;
 using Evnobex.Components.Common;
-using Evnobex.Components.Icons;
 using Evnobex.Components.Theming;
 
 namespace Evnobex.Components.Tools
@@ -289,7 +287,7 @@ namespace Evnobex.Components.Tools
                 case "Dark":
                     colors.Primary = "#89b4fa"; colors.Secondary = "#a6adc8"; colors.Success = "#a6e3a1";
                     colors.Danger = "#f38ba8"; colors.Warning = "#f9e2af"; colors.Info = "#94e2d5";
-                    colors.BodyBg = "#1e1e2e"; colors.BodyColor = "#212529"; colors.Background = "#1e1e2e";
+                    colors.BodyBg = "#1e1e2e"; colors.BodyColor = "#cdd6f4"; colors.Background = "#1e1e2e";
                     colors.TextColor = "#cdd6f4"; colors.TextMuted = "#a6adc8"; colors.Border = "#313244";
                     colors.BorderFocus = "#89b4fa"; colors.DisabledBg = "#313244"; colors.TrackBg = "#45475a";
                     colors.HoverBg = "#313244"; colors.SelectedBg = "#45475a"; colors.ActiveBg = "#585b70";
@@ -299,7 +297,7 @@ namespace Evnobex.Components.Tools
                 case "Nord":
                     colors.Primary = "#88c0d0"; colors.Secondary = "#d8dee9"; colors.Success = "#a3be8c";
                     colors.Danger = "#bf616a"; colors.Warning = "#ebcb8b"; colors.Info = "#8fbcbb";
-                    colors.BodyBg = "#2e3440"; colors.BodyColor = "#212529"; colors.Background = "#2e3440";
+                    colors.BodyBg = "#2e3440"; colors.BodyColor = "#eceff4"; colors.Background = "#2e3440";
                     colors.TextColor = "#eceff4"; colors.TextMuted = "#d8dee9"; colors.Border = "#3b4252";
                     colors.BorderFocus = "#88c0d0"; colors.DisabledBg = "#3b4252"; colors.TrackBg = "#434c5e";
                     colors.HoverBg = "#3b4252"; colors.SelectedBg = "#434c5e"; colors.ActiveBg = "#4c566a";
@@ -508,6 +506,7 @@ namespace Evnobex.Components.Tools
             {
                 ThemeName = _config.ThemeName,
                 Framework = _config.Framework,
+                ComponentBaseStyle = _config.ComponentBaseStyle,
                 Colors = _config.Colors,
                 Metrics = _config.Metrics,
                 Typography = _config.Typography,

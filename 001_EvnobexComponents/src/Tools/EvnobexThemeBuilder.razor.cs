@@ -3,11 +3,9 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Text.Json;
 using Evnobex.Ai.Abstractions;
-using Evnobex.Components.Chat;
 using Evnobex.Components.Common;
 using Evnobex.Components.Theming;
 using Microsoft.Extensions.Configuration;
-using EvnobexButtonVariant = Evnobex.Components.Button.EvnobexButtonVariant;
 
 namespace Evnobex.Components.Tools;
 
@@ -41,7 +39,7 @@ public partial class EvnobexThemeBuilder : EvnobexResponsiveComponentBase, IAsyn
     private bool _showComponentSelectionDialog;
     private bool _showAiDialog;
     private bool _aiBusy;
-    private string _activeCategory = BuilderCategory.Surfaces;
+    private string _activeCategory = "colors";
     private bool _kebabOpen;
     private bool _aiProviderResolved;
 
