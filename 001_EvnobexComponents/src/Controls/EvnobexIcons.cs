@@ -23,6 +23,9 @@ public static class EvnobexIcons
         public const string ChevronUp = "bi bi-chevron-up";
         public const string ChevronDown = "bi bi-chevron-down";
         public const string Search = "bi bi-search";
+        public const string AlignLeft = "bi bi-text-left";
+        public const string AlignCenter = "bi bi-text-center";
+        public const string AlignRight = "bi bi-text-right";
         public const string Plus = "bi bi-plus";
         public const string PlusCircle = "bi bi-plus-circle";
         public const string PlusCircleFill = "bi bi-plus-circle-fill";

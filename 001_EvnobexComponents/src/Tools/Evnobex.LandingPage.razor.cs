@@ -375,7 +375,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             "exportFullHtml", _editorId, _doc.Metadata.Title, _doc.GlobalCss, themeCss, scripts, popupSnapshots, remoteGdprUrl);
         if (html is null) return;
 
-        var fileName = $"{_doc.Metadata.Slug ?? "landing-page"}.html";
+        var fileName = $"{(string.IsNullOrWhiteSpace(_doc.Metadata.Slug) ? "landing-page" : _doc.Metadata.Slug)}.html";
         var bytes = System.Text.Encoding.UTF8.GetBytes(html);
         // A host handler receives the bytes instead of the browser downloading them.
         if (OnExport.HasDelegate)

@@ -562,7 +562,7 @@ public partial class EvnobexLandingPage
     private RenderFragment RenderAlignmentIconGroup(LandingPageField field) => builder =>
     {
         var labels = new[] { "Left", "Center", "Right" };
-        var icons = new[] { EvnobexIcons.Bootstrap.bsAlignLeft, EvnobexIcons.Bootstrap.bsAlignCenter, EvnobexIcons.Bootstrap.bsAlignRight };
+        var icons = new[] { EvnobexIcons.Bootstrap.AlignLeft, EvnobexIcons.Bootstrap.AlignCenter, EvnobexIcons.Bootstrap.AlignRight };
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "evnobex-lp-align-group");
         builder.AddAttribute(2, "role", "group");
@@ -574,12 +574,11 @@ public partial class EvnobexLandingPage
             // inactive.
             var active = string.Equals(field.Value, label, StringComparison.OrdinalIgnoreCase);
             builder.OpenComponent<EvnobexButton>(10 + i);
-            builder.AddAttribute(11, "Variant", active ? EvnobexButtonVariant.LightAccent : EvnobexButtonVariant.LightSquare);
-            builder.AddAttribute(12, "Size", EvnobexControlSize.Compact);
-            builder.AddAttribute(13, "IconClass", icon);
-            builder.AddAttribute(14, "IconOnly", true);
-            builder.AddAttribute(15, "Title", label);
-            builder.AddAttribute(16, "Disabled", ReadOnly);
+            builder.AddAttribute(11, "Variant", active ? EvnobexButtonVariant.Filled : EvnobexButtonVariant.Outlined);
+            builder.AddAttribute(12, "Size", EvnobexComponentSize.Small);
+            builder.AddAttribute(13, "Icon", icon);
+            // EvnobexButton has no title or disabled state; read-only leaves the click without effect.
+            builder.AddAttribute(14, "OnClick", EventCallback.Factory.Create(this, () => { if (!ReadOnly) OnFieldChanged(field, label); }));
             builder.CloseComponent();
         }
         builder.CloseElement();

@@ -390,7 +390,7 @@ namespace Evnobex.Components.Tools
                 // "my-page-.bptl", and any other character, including non-ASCII letters, becomes
                 // "-".
                 var fileName = System.Text.RegularExpressions.Regex.Replace(name, @"[^a-z0-9\-_]", "-") + ".bptl";
-                await _jsModule.InvokeVoidAsync("downloadBptl", Encoding.UTF8.GetString(data), fileName);
+                await _jsModule.InvokeVoidAsync("downloadBytesBase64", Convert.ToBase64String(data), fileName, "application/octet-stream");
             }
         }
 

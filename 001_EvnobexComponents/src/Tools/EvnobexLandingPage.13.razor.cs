@@ -1,5 +1,4 @@
 using System.Text.Json;
-using QualaRix.Services;
 using Evnobex.Components.Common;
 using Evnobex.Components.Controls;
 using Microsoft.AspNetCore.Components;
@@ -96,7 +95,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         __builder2.AddAttribute(1, "class", "evnobex-lp-mobile-sheet-body");
         // With nothing selected, the sheet shows a hint and no fields.
         var mobileSelEntity = GetSelectedEntity();
-        if (mobileSelEntity.Entity == null)
+        if (mobileSelEntity.Id == null)
         {
             __builder2.OpenElement(2, "div");
             __builder2.AddAttribute(3, "class", "evnobex-lp-editor-hint");
@@ -110,12 +109,12 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             __builder2.OpenElement(7, "div");
             __builder2.AddAttribute(8, "class", "evnobex-lp-detail-header");
             __builder2.OpenElement(9, "span");
-            __builder2.AddContent(10, mobileSelEntity.Name);
+            __builder2.AddContent(10, mobileSelEntity.Label);
             __builder2.CloseElement();
             __builder2.AddMarkupContent(11, "\n");
             __builder2.OpenElement(12, "span");
             __builder2.AddAttribute(13, "class", "evnobex-lp-props-type");
-            __builder2.AddContent(14, LTypeBadge(mobileSelEntity.TypeColor));
+            __builder2.AddContent(14, LTypeBadge(mobileSelEntity.TypeExtra));
             __builder2.CloseElement();
             __builder2.CloseElement();
             __builder2.AddMarkupContent(15, "\n");
@@ -126,7 +125,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             // then the Tracking ID field is left out.
             var trackingTarget = !mobileSelEntity.IsSection
                 ? (object?)_selectedSection?.SubComponents.FirstOrDefault(sc => sc.Id == _selectedComponentId)
-                : _doc.Sections.FirstOrDefault(x => ReferenceEquals(x, mobileSelEntity.Entity));
+                : _doc.Sections.FirstOrDefault(x => x.Id == mobileSelEntity.Id);
             // A target of neither type yields an empty string, so the input never receives null.
             var trackingTargetId = trackingTarget is LandingPageSection sec
                 ? sec.TrackingId
@@ -153,7 +152,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             if (!mobileSelEntity.IsSection && mobileSelEntity.Fields != null)
             {
                 // Padding and Margin are left out of this mobile editor.
-                foreach (var @field in mobileSelEntity.Fields.Where(f => f.Name != "Padding" && f.Name != "Margin"))
+                foreach (var @field in mobileSelEntity.Fields.Where(f => f.Key != "Padding" && f.Key != "Margin"))
                 {
                     // The field is copied into a local so each callback below keeps its own field.
                     var capturedField = @field;
@@ -181,7 +180,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                         __builder2.AddComponentParameter(39, "Disabled", ReadOnly);
                         // The field value is written back with the invariant culture before it is
                         // stored, so the stored string parses again on the next render.
-                        __builder2.AddComponentParameter(40, "ValueChanged", EventCallback.Factory.Create<double>(this, (double v) => { capturedField.Value = v.ToString(System.Globalization.CultureInfo.InvariantCulture); UpdateSubComponentField(sc, capturedField.Name, capturedField.Value); }));
+                        __builder2.AddComponentParameter(40, "ValueChanged", EventCallback.Factory.Create<double>(this, (double v) => { capturedField.Value = v.ToString(System.Globalization.CultureInfo.InvariantCulture); UpdateSubComponentField(sc, capturedField.Key, capturedField.Value); }));
                         __builder2.CloseComponent();
                     }
                     else if (sc != null)
@@ -191,7 +190,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                         __builder2.AddComponentParameter(43, "Placeholder", capturedField.Placeholder);
                         __builder2.AddComponentParameter(44, "Disabled", ReadOnly);
                         // A null from the input is stored as an empty string.
-                        __builder2.AddComponentParameter(45, "ValueChanged", EventCallback.Factory.Create<string>(this, (string? v) => UpdateSubComponentField(sc, capturedField.Name, v ?? "")));
+                        __builder2.AddComponentParameter(45, "ValueChanged", EventCallback.Factory.Create<string>(this, (string? v) => UpdateSubComponentField(sc, capturedField.Key, v ?? "")));
                         __builder2.CloseComponent();
                     }
                     __builder2.CloseElement();
@@ -218,7 +217,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         __builder2.OpenElement(0, "div");
         __builder2.AddAttribute(1, "class", "evnobex-lp-mobile-sheet-body evnobex-lp-mobile-sheet-body-code");
         // The landscape hint shows only on the mobile layout.
-        if (isMobile)
+        if (IsMobile)
         {
             __builder2.OpenElement(2, "div");
             __builder2.AddAttribute(3, "class", "evnobex-lp-mobile-landscape-hint");
@@ -328,7 +327,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     {
         __builder2.OpenElement(0, "div");
         __builder2.AddAttribute(1, "class", "evnobex-lp-mobile-sheet-body evnobex-lp-mobile-sheet-body-code");
-        if (isMobile)
+        if (IsMobile)
         {
             __builder2.OpenElement(2, "div");
             __builder2.AddAttribute(3, "class", "evnobex-lp-mobile-landscape-hint");
@@ -405,9 +404,9 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         __builder2.OpenElement(8, "button");
         __builder2.AddAttribute(9, "class", "evnobex-lp-btn evnobex-lp-btn-primary");
         __builder2.AddAttribute(10, "disabled", !EnableSave);
-        // The sheet closes only after SaveProject finishes. If SaveProject throws, the sheet stays
+        // The sheet closes only after SaveBptl finishes. If SaveBptl throws, the sheet stays
         // open.
-        __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await SaveProject(); _mobileSavePanelOpen = false; }));
+        __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await SaveBptl(false); _mobileSavePanelOpen = false; }));
         __builder2.AddContent(12, L("LandingPage_SaveBptl", "Save .bptl"));
         __builder2.CloseElement();
         // Export is offered only when EnableExport is set. Unlike save, it has no disabled state.
@@ -416,7 +415,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             __builder2.OpenElement(13, "button");
             __builder2.AddAttribute(14, "class", "evnobex-lp-btn");
             // The sheet closes only after the export is awaited.
-            __builder2.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await ExportCurrentPageHtml(); _mobileSavePanelOpen = false; }));
+            __builder2.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { await ExportHtml(); _mobileSavePanelOpen = false; }));
             __builder2.AddContent(16, L("LandingPage_ExportHtml", "Export Current Page as HTML"));
             __builder2.CloseElement();
         }
@@ -480,7 +479,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         __builder2.AddAttribute(29, "class", $"evnobex-lp-btn evnobex-lp-btn-icon {(_showPreview ? "active" : "")}");
         __builder2.AddAttribute(30, "title", L("LandingPage_Preview", "Preview"));
         // Toggling the preview also closes any open sheet, so a sheet does not cover the preview.
-        __builder2.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _showPreview = !_showPreview; CloseMobilePanel(); }));
+        __builder2.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _showPreview = !_showPreview; OpenMobilePanel(""); }));
         // While the preview is shown, the icon shows a crossed-out eye; otherwise it shows an open
         // eye.
         if (_showPreview)

@@ -9,22 +9,19 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Evnobex.Components.Common;
-using Evnobex.Components.Landing;
 using Evnobex.Components.Controls;
 
 namespace Evnobex.Components.Tools;
 
 public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsyncDisposable
 {
-    private enum HelpTopic { Shortcuts, BusinessPage, Gdpr, Recruiting }
-
     private RenderFragment RenderSubComponentsList(LandingPageSection s, List<LandingPageSubComponent> source) => builder =>
     {
         var items = source
             .Where(x => x != null)
             .Where(x => x.SubComponentType is "Text" or "Grid" or "Image" or "Button")
             .Where(x => x.IsVisible || Mode == LandingPageMode.Edit)
-            .OrderBy(x => x.SortOrder)
+            .OrderBy(x => x.Order)
             .ToList();
         if (items.Count == 0)
         {
@@ -156,7 +153,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                 {
                     var cellChildren = s.SubComponents
                         .Where(x => x.ParentSubComponentId == sc.Id && x.CellIndex == ci)
-                        .OrderBy(x => x.SortOrder)
+                        .OrderBy(x => x.Order)
                         .ToList();
                     var capturedSec = s;
                     var capturedGridId = sc.Id;

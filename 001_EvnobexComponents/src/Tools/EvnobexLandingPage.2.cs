@@ -11,11 +11,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.JSInterop;
-using Evnobex.Components.Components;
-using Evnobex.Components.Buttons;
 using Evnobex.Components.Controls;
 using Evnobex.Components.Common;
-using Evnobex.Components.Database;
 using Evnobex.Components.Tools;
 
 namespace Evnobex.Components.Tools

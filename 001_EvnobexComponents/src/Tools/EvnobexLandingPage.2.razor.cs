@@ -472,7 +472,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     /// <summary>
     /// This is optional; it may be null when no fetcher is registered.
     /// </summary>
-    [Inject] private ILandingPageCloneFetcher? CloneFetcher { get; set; }
+    private ILandingPageCloneFetcher? CloneFetcher => (ILandingPageCloneFetcher?)Services.GetService(typeof(ILandingPageCloneFetcher));
 
     /// <summary>
     /// The confirm button label follows the clone phase. Any phase other than Input, Review or

@@ -6,7 +6,6 @@ using System.Text.Json.Serialization;
 using Evnobex.Ai.Abstractions;
 using Evnobex.Components.Ai;
 using Evnobex.Components.Common;
-using Evnobex.Components.Data;
 using Evnobex.Components.Tools.Abstractions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -700,7 +699,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         var cleanedQuestions = new List<ClarifyingQuestion>();
         // Take(3) runs before invalid questions are dropped. If question 1 of 4 is blank, only
         // questions 2 and 3 survive, even though question 4 is valid.
-        foreach (var q in raw.ClarifyingQuestions.Take(3))
+        foreach (var q in (raw.ClarifyingQuestions ?? []).Take(3))
         {
             if (string.IsNullOrWhiteSpace(q.Id) || string.IsNullOrWhiteSpace(q.Text))
                 continue;
@@ -708,7 +707,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             // Blank options are removed first. Duplicates are then collapsed by ordinal id,
             // keeping the first, and only after that is the list capped at 4. So seven options
             // with three repeated ids still yield four distinct buttons.
-            var cleanedOptions = q.Options
+            var cleanedOptions = (q.Options ?? [])
                 .Where(o => !string.IsNullOrWhiteSpace(o.Id) && !string.IsNullOrWhiteSpace(o.Text))
                 .GroupBy(o => o.Id, StringComparer.Ordinal)
                 .Select(g => g.First())

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using QualaRix.Pages;
 using Evnobex.Components.Common;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Components;
@@ -22,11 +21,11 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         }
 
         var newComponentType = _paletteDragComponentType;
-        // Grid cells accept only text, button and field elements; any other type is dropped
+        // Grid cells accept only text, button and image elements; any other type is dropped
         // silently.
-        if (newComponentType is not (LandingPageComponentType.ExposedText
+        if (newComponentType is not (LandingPageComponentType.Text
                                   or LandingPageComponentType.Button
-                                  or LandingPageComponentType.Field))
+                                  or LandingPageComponentType.Image))
         {
             _paletteDragType = null;
             return;

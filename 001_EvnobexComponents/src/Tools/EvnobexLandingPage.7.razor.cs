@@ -507,15 +507,14 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             }
         }
 
-        // Image effect settings are stored under the "imageUrl" field key. No settings, or an
-        // Effect of "None", gives the plain image with object-fit cover.
+        // Image effect settings are stored under the "imageUrl" field key. No settings, an Effect
+        // of "None" (any case), or a name that is no EvnobexEffect gives the plain image with
+        // object-fit cover.
         var imgSettings = item.ImageSettings?.GetValueOrDefault("imageUrl");
-        if (imgSettings != null && imgSettings.Effect != "None")
+        if (imgSettings != null && Enum.TryParse<EvnobexEffect>(imgSettings.Effect, ignoreCase: true, out var effect) && effect != EvnobexEffect.None)
         {
             slide.OpenComponent<EvnobexAnimationEffect>(0);
-            // Effect must match a EvnobexEffect member name exactly, including case, or Enum.Parse
-            // throws.
-            slide.AddAttribute(1, "Effect", Enum.Parse<EvnobexEffect>(imgSettings.Effect));
+            slide.AddAttribute(1, "Effect", effect);
             slide.AddAttribute(2, "Color", imgSettings.EffectColor);
             slide.AddAttribute(3, "Speed", imgSettings.EffectSpeed);
             slide.AddAttribute(4, "Width", "100%");

@@ -219,9 +219,6 @@ namespace Evnobex.Components.Tools
             return RenderSubComponentsList(s, topLevel);
         }
 
-        private RenderFragment RenderSubComponentsList(LandingPageSection s, List<LandingPageSubComponent> source)
-            => builder => RenderSubComponentsListBody(builder, s, source);
-
         /// <summary>
         /// Unknown or null names fall back to Circles. Enum.TryParse also accepts numeric strings.
         /// </summary>
@@ -257,7 +254,7 @@ namespace Evnobex.Components.Tools
             return string.Join(";", parts) + ";";
         }
 
-        /// <summary>Maps a background enum name to its CSS keyword.</summary>
+        /// <summary>Maps a background enum name to its CSS keyword; a CSS value passes through, blank gives the fallback.</summary>
         private static string BgEnumToCss(string enumName, string fallback) => enumName switch
         {
             "Cover" => "cover",
@@ -281,7 +278,7 @@ namespace Evnobex.Components.Tools
             "Scroll" => "scroll",
             "Fixed" => "fixed",
             "Local" => "local",
-            _ => fallback,
+            _ => string.IsNullOrWhiteSpace(enumName) ? fallback : enumName,
         };
 
         private void OnBackgroundEnabledChanged(bool enabled)

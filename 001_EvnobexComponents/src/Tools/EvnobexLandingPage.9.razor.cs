@@ -774,7 +774,7 @@ namespace Evnobex.Components.Tools
         /// Gates the Properties panel's source picker section.</summary>
         private bool HasMenuSourceCandidates =>
             _tabs.Any(t => t.Document.Id != _doc.Id
-                           && t.Document.Behavior == LandingPageBehavior.Default
+                           && t.Document.Behavior == LandingPageBehavior.Page
                            && t.Document.Menu.Layout != LandingPageLayout.None
                            && string.IsNullOrWhiteSpace(t.Document.Menu.MenuSourcePageId));
 
@@ -785,7 +785,7 @@ namespace Evnobex.Components.Tools
         /// tabs with a menu are included.</summary>
         private IEnumerable<LandingPageTab> MenuSourceCandidateTabs() =>
             _tabs.Where(t => t.Document.Id != _doc.Id
-                             && t.Document.Behavior == LandingPageBehavior.Default
+                             && t.Document.Behavior == LandingPageBehavior.Page
                              && t.Document.Menu.Layout != LandingPageLayout.None
                              && string.IsNullOrWhiteSpace(t.Document.Menu.MenuSourcePageId));
 

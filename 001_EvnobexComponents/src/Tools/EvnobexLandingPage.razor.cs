@@ -314,12 +314,13 @@ namespace Evnobex.Components.Tools
         private static List<(string, string, string)>? _iconCatalogCache;
 
         /// <summary>
-        /// The pattern is anchored at both ends, so the whole string must be one identifier. The
-        /// first character must be a letter, underscore or $, and digits may follow only after it.
-        /// For example "_init2" and "$go" match, while "2init", "my-fn" and "" do not. Inside the
-        /// character class, $ is a literal character, not an anchor.
+        /// Group 1 is the identifier at the start of the string, after optional whitespace; what
+        /// follows it, such as "(event)", is ignored. The first character must be a letter,
+        /// underscore or $, and digits may follow only after it. For example "_init2", "$go" and
+        /// "Foo(x)" match, while "2init" and "" do not. Inside the character class, $ is a literal
+        /// character, not an anchor.
         /// </summary>
-        private static readonly Regex JsIdentifierRegex = new(@"^[A-Za-z_$][A-Za-z0-9_$]*$");
+        private static readonly Regex JsIdentifierRegex = new(@"^\s*([A-Za-z_$][A-Za-z0-9_$]*)");
 
         // ---- Notification state ----
         private string? _notificationMessage;

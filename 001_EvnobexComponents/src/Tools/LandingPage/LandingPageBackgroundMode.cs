@@ -1,0 +1,8 @@
+namespace Evnobex.Components.Tools;
+
+/// <summary>The kind of page background.</summary>
+public enum LandingPageBackgroundMode
+{
+    Animation,
+    Image,
+}
