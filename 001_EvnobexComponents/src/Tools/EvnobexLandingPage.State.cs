@@ -13,11 +13,11 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     /// <summary>Offers the template picker when the editor opens on an empty project.</summary>
     [Parameter] public bool EnableTemplateSelector { get; set; }
 
-    /// <summary>Enables saving from the mobile save sheet.</summary>
-    [Parameter] public bool EnableSave { get; set; }
+    /// <summary>Enables saving from the mobile save sheet, as the desktop File menu always does.</summary>
+    [Parameter] public bool EnableSave { get; set; } = true;
 
     /// <summary>Shows the HTML export in the mobile save sheet.</summary>
-    [Parameter] public bool EnableExport { get; set; }
+    [Parameter] public bool EnableExport { get; set; } = true;
 
     /// <summary>The content theme of pages that have none of their own.</summary>
     [Parameter] public string? ContentTheme { get; set; }
