@@ -154,10 +154,10 @@ namespace Evnobex.Components.Tools
         /// component in the process, so adding or removing an entry at runtime changes the list for
         /// all editors at once.
         /// </summary>
-        private static readonly List<string> _pageLayoutOptions = new() { "Standard", "Container" };
-        private static readonly List<string> _menuMobileOptions = new() { "Hidden", "Show" };
+        private static readonly List<string> _pageLayoutOptions = [.. Enum.GetValues<LandingPageLayout>().Select(LayoutToLabel)];
+        private static readonly List<string> _menuMobileOptions = [.. Enum.GetValues<MenuMobileMode>().Select(MobileModeToLabel)];
         private const string _menuSourceSelfLabel = "Configure on this page";
-        private static readonly List<string> _menuLinkTypeOptions = new() { "Scroll", "Page" };
+        private static readonly List<string> _menuLinkTypeOptions = [.. Enum.GetValues<MenuLinkType>().Select(MenuLinkTypeToLabel)];
         private static readonly List<string> _menuLinkTargetOptions = new() { "Same tab", "New tab" };
 
         // ---- JS Editor TextArea state ----
@@ -178,12 +178,7 @@ namespace Evnobex.Components.Tools
         private CancellationTokenSource? _bgDebounceTimer;
 
         // ---- Page Setup animation dropdown options ----
-        private static readonly List<string> _bgAnimationStyles = new()
-        {
-            "no-animation", "delay", "fade-animation", "fade-up-animation", "fade-down-animation",
-            "fade-right-animation", "fade-left-animation", "bounce-animation", "zoom-in-animation",
-            "zoom-out-animation", "flip-horizontal", "flip-vertical"
-        };
+        private static readonly List<string> _bgAnimationStyles = [.. Enum.GetNames<Evnobex.Components.Animation.EvnobexBackgroundStyle>()];
 
         private static readonly List<string> _layoutDisplayOptions = new() { "block", "flex", "inline", "grid" };
         /// <summary>
@@ -327,7 +322,7 @@ namespace Evnobex.Components.Tools
         private System.Threading.CancellationTokenSource? _notificationCts;
 
         // ---- Page Setup static options ----
-        private static readonly List<string> _pageBehaviorOptions = new() { "Standard", "Popup panel", "Modal pop", "Closeable", "Non closeable" };
+        private static readonly List<string> _pageBehaviorOptions = [.. Enum.GetNames<LandingPageBehavior>()];
         /// <summary>
         /// The array reference is readonly, but its elements are not. Writing
         /// PopupSizeUnitOptions[0] would change the units for every instance.
