@@ -394,11 +394,12 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         // Sections without saved settings render with a default settings instance.
         var cs = s.CarouselSettings ?? new LandingPageCarouselSettings();
         var sectionId = s.Id;
-        // Editor-hidden items never appear. Items marked invisible are dropped only in View, so
-        // Edit and Preview still show them.
+        // Only carousel items are slides; the section's other elements render below it. Editor-hidden
+        // items never appear. Items marked invisible are dropped only in View, so Edit and Preview
+        // still show them.
         var visibleItems = s.SubComponents
             .OrderBy(c => c.Order)
-            .Where(c => !c.IsEditorHidden && (c.IsVisible || Mode != LandingPageMode.View))
+            .Where(c => c.SubComponentType == "CarouselItem" && !c.IsEditorHidden && (c.IsVisible || Mode != LandingPageMode.View))
             .ToList();
         // Math.Clamp throws when its minimum exceeds its maximum, so the count is floored at 1.
         // With no visible items the range is 0..0 and the index becomes 0.
