@@ -180,7 +180,7 @@ namespace Evnobex.Components.Tools
             if (_newPageThemeId != null)
                 doc.ContentThemeId = _newPageThemeId;
 
-            var tab = new LandingPageTab { Document = doc };
+            var tab = new LandingPageTab { Document = doc, ActiveContentTheme = !string.IsNullOrEmpty(doc.ContentThemeId) ? doc.ContentThemeId : ContentTheme };
             SaveTabState();
             // New pages are appended at the end, unlike duplicates, which go next to their source.
             _tabs.Add(tab);

@@ -20,7 +20,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         var items = source
             .Where(x => x != null)
             .Where(x => x.SubComponentType is "Text" or "Grid" or "Image" or "Button")
-            .Where(x => x.IsVisible || Mode == LandingPageMode.Edit)
+            .Where(x => !x.IsEditorHidden && (x.IsVisible || Mode == LandingPageMode.Edit))
             .OrderBy(x => x.Order)
             .ToList();
         if (items.Count == 0)

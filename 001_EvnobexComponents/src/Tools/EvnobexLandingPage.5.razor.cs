@@ -238,6 +238,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             && _doc.Sections.FirstOrDefault(s => s.Id == sectionId) != null)
         {
             _selectedSectionId = sectionId;
+            _selectedSection = _doc.Sections.FirstOrDefault(s => s.Id == sectionId);
         }
 
         LoadCssEditorContent();

@@ -530,7 +530,7 @@ namespace Evnobex.Components.Tools
             _pendingFieldCommand = current.PendingFieldCommand;
             // Re-inject the tab's content theme CSS so the preview reflects per-tab
             // theme choice rather than the editor-global last-selected theme.
-            if (ContentThemeIsolation && string.IsNullOrEmpty(_contentThemeCss))
+            if (string.IsNullOrEmpty(_contentThemeCss) && (ContentThemeIsolation || !string.IsNullOrEmpty(_activeContentTheme)))
                 RebuildContentThemeCss();
         }
 

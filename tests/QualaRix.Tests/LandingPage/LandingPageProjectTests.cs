@@ -2,9 +2,10 @@ using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Text.Json;
+using AngleSharp.Dom;
 using Bunit;
 using Evnobex.Ai.Abstractions;
-using Evnobex.Components.Controls;
+using Evnobex.Components.Ai;
 using Evnobex.Components.Tools;
 using Evnobex.Components.Tools.Abstractions;
 using Microsoft.AspNetCore.Components;
@@ -22,47 +23,53 @@ public class LandingPageProjectTests : LandingPageTestBase
 
     static string Json(object value) => JsonSerializer.Serialize(value, Web);
 
-    static EvnobexDialogueResult Closed(EvnobexDialogueCloseReason reason) => new() { Reason = reason };
-
     [Fact]
     public async Task Templates_start_a_project_with_fresh_ids_and_the_multi_page_one_keeps_its_links_between_pages()
     {
-        var cut = Editor(parameters: p => p.Add(c => c.EnableTemplateSelector, true));
-        Assert.True(Get<bool>(cut, "_showStartupTemplatePopup")); // an empty project offers the templates
+        var templates = LandingPageTemplates.GetAll();
+        var cut = Editor(parameters: p => p.Add(c => c.EnableTemplateSelector, true).Add(c => c.Templates, templates));
         Module.VerifyInvoke("init");
-        Assert.Equal(Get<string>(cut, "_editorId"), Module.VerifyInvoke("initDragDrop").Arguments[0]);
+        Assert.Equal(cut.Find(".evnobex-lp").Id, Module.VerifyInvoke("initDragDrop").Arguments[0]);
 
-        await Call(cut, "OnStartupPopupTemplateSelected", "business-landing");
-        var first = Doc(cut).Sections.Select(s => s.Id).ToList();
-        Assert.Equal(7, first.Count);
-        Assert.Equal(("Business landing", "Business landing"), (Reported!.Name, Doc(cut).Metadata.Title));
-        await Call(cut, "OnTemplateSelected", new ChangeEventArgs { Value = "business-landing" });
-        Assert.True(Get<bool>(cut, "_showTemplateConfirm")); // there is content to replace
-        await Call(cut, "OnTemplateConfirmClosed", Closed(EvnobexDialogueCloseReason.No));
-        Set(cut, "_showTemplateConfirm", false); // what the dialog's @bind-Visible does on closing
-        Assert.Empty(first.Intersect(Doc(cut).Sections.Select(s => s.Id)));
+        TemplateEntry(cut, "Business landing").Click(); // an empty project offers the templates
+        var first = Shown(cut);
+        Assert.Equal(7, first.Length);
+        Assert.Empty(first.Intersect(templates.Single(t => t.Id == "business-landing").Sections.Select(s => s.Id)));
+        Assert.Equal(("Business landing", "Business landing"), (Reported!.Name, Reported.Pages[0].Metadata.Title));
+        Assert.Empty(cut.FindAll(".evnobex-lp-startup"));
+        Button(cut, "Templates", ".evnobex-lp-menubar").Click();
+        TemplateEntry(cut, "Business landing").Click();
+        Button(cut, "Apply template", ".evnobex-dialogue").Click(); // there is content to replace
+        Assert.Equal(7, Shown(cut).Length);
+        Assert.Empty(first.Intersect(Shown(cut)));
 
-        await Call(cut, "ApplyTemplateById", "presentation");
-        var tabs = Get<List<LandingPageTab>>(cut, "_tabs");
-        Assert.Equal(["presentation", "slide-problem", "slide-solution", "slide-next-steps"], tabs.Select(t => t.Document.Metadata.Slug));
-        var overviewId = tabs[0].Document.Id;
-        Assert.NotEqual(LandingPageTemplates.GetAll().Single(t => t.Id == "presentation").Pages[0].Id, overviewId);
-        Assert.All(tabs.Skip(1), t => Assert.Equal(overviewId, t.Document.Menu.MenuSourcePageId));
-        await Call(cut, "SwitchTab", tabs[2].Id);
-        Assert.Equal(LandingPageLayout.TopMenu, ((LandingPageMenuConfig)(await Call(cut, "EffectiveMenu"))!).Layout);
-        Assert.True((bool)(await Call(cut, "IsMenuItemActive", tabs[0].Document.Menu.Items[2]))!); // "Our solution" is the shown page
+        Button(cut, "Templates", ".evnobex-lp-menubar").Click();
+        TemplateEntry(cut, "Presentation").Click();
+        Button(cut, "Apply template", ".evnobex-dialogue").Click();
+        var pages = Reported.Pages;
+        Assert.Equal(["presentation", "slide-problem", "slide-solution", "slide-next-steps"], pages.Select(p => p.Metadata.Slug));
+        Assert.Equal(4, Tabs(cut).Length);
+        Assert.NotEqual(templates.Single(t => t.Id == "presentation").Pages[0].Id, pages[0].Id);
+        Assert.All(pages.Skip(1), d => Assert.Equal(pages[0].Id, d.Menu.MenuSourcePageId));
+        cut.FindAll(".evnobex-lp-tab")[2].Click();
+        Assert.Equal("Our solution", cut.Find("nav.evnobex-lp-menu-top .evnobex-lp-menu-item.active").TextContent.Trim()); // the shown page
 
         // The new-page popup: a ready-made consent page as a new tab, and a template over the current page, undoably.
-        Set(cut, "_newPageTemplateId", "gdpr-popup");
-        await Call(cut, "CreateNewPageTab");
-        Assert.Equal(5, tabs.Count);
-        Assert.Equal((LandingPageBehavior.Popup, true, "GDPR cookie consent"), (Doc(cut).Behavior, Doc(cut).IsGdpr, Doc(cut).Metadata.Title));
-        Set(cut, "_newPageTemplateId", "empty-popup");
-        var before = Doc(cut).Sections.ToList();
-        await Call(cut, "OverrideCurrentPage");
-        Assert.Equal("<h2>Popup title</h2><p>Write your message here.</p>", Value(Doc(cut).Sections[0].SubComponents[0], "content"));
-        await Call(cut, "OnKeyDown", "z", true, false);
-        Assert.Equal(before, Doc(cut).Sections);
+        Button(cut, "New Page…", ".evnobex-lp-tabs").Click();
+        TemplateEntry(cut, "GDPR cookie consent").Click();
+        Button(cut, "Create new page", ".evnobex-lp-new-page").Click();
+        Assert.Equal(5, Tabs(cut).Length);
+        Assert.Equal("▢ GDPR cookie consent", cut.Find(".evnobex-lp-tab.active .evnobex-lp-tab-title").TextContent);
+        Assert.Equal((LandingPageBehavior.Popup, true), (Reported.Pages[4].Behavior, Reported.Pages[4].IsGdpr));
+        Assert.Single(cut.FindAll(".evnobex-lp-popup-stage"));
+        var before = Shown(cut);
+        Button(cut, "New Page…", ".evnobex-lp-tabs").Click();
+        TemplateEntry(cut, "Empty popup").Click();
+        Button(cut, "Replace current page", ".evnobex-lp-new-page").Click();
+        Assert.Equal("<h2>Popup title</h2><p>Write your message here.</p>", Value(Reported.Pages[4].Sections[0].SubComponents[0], "content"));
+        Assert.Equal("Popup title", cut.Find(".evnobex-lp-popup-stage h2").TextContent);
+        await Key(cut, "z");
+        Assert.Equal(before, Shown(cut));
     }
 
     [Fact]
@@ -73,18 +80,22 @@ public class LandingPageProjectTests : LandingPageTestBase
         Services.AddSingleton(new HttpClient(new BytesHandler("http://localhost/samples/site.bptl", bytes)));
 
         var fromData = Editor(parameters: p => p.Add(c => c.InitialBptlData, bytes));
-        Assert.Equal(6, Doc(fromData).Sections.Count);
+        Assert.Equal(saved.Pages[0].Sections.Select(s => s.Id), Shown(fromData));
 
         var fromUrl = Editor(parameters: p => p.Add(c => c.InitialBptlUrl, "samples/site.bptl"));
-        fromUrl.WaitForAssertion(() => Assert.Equal("Portfolio site", Get<LandingPageProject>(fromUrl, "_project").Name));
+        fromUrl.WaitForAssertion(() => Assert.Equal("Portfolio site", fromUrl.Find(".evnobex-lp-project-name").TextContent));
 
         var cut = Editor(ProjectOf("minimal"));
-        var minimal = Doc(cut);
-        await Call(cut, "OnBptlFileUploaded", new List<EvnobexUploadFile> { new() { BrowserFile = new File("x.bptl", [1, 2, 3]) } });
-        Assert.Same(minimal, Doc(cut));
-        await Call(cut, "OnBptlFileUploaded", new List<EvnobexUploadFile> { new() { BrowserFile = new File("site.bptl", bytes) } });
-        Assert.Equal(Json(saved.Pages[0].Sections), Json(Doc(cut).Sections));
-        Assert.Same(Reported, Get<LandingPageProject>(cut, "_project"));
+        var minimal = Shown(cut);
+        await Menu(cut, "File", "Open .bptl…");
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary([1, 2, 3], "x.bptl"));
+        Assert.Equal(minimal, Shown(cut));
+        Assert.Empty(cut.FindAll(".evnobex-dialogue"));
+        await Menu(cut, "File", "Open .bptl…");
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(bytes, "site.bptl"));
+        Assert.Equal(saved.Pages[0].Sections.Select(s => s.Id), Shown(cut));
+        Assert.Equal(Json(saved.Pages[0].Sections), Json(Reported!.Pages[0].Sections));
+        Assert.Equal("Portfolio site", cut.Find(".evnobex-lp-project-name").TextContent);
     }
 
     sealed class BytesHandler(string url, byte[] bytes) : HttpMessageHandler
@@ -95,34 +106,26 @@ public class LandingPageProjectTests : LandingPageTestBase
                 : new HttpResponseMessage(HttpStatusCode.NotFound));
     }
 
-    sealed class File(string name, byte[] content) : IBrowserFile
-    {
-        public string Name => name;
-        public DateTimeOffset LastModified => DateTimeOffset.Now;
-        public long Size => content.Length;
-        public string ContentType => "application/octet-stream";
-        public Stream OpenReadStream(long maxAllowedSize = 512000, CancellationToken cancellationToken = default) => new MemoryStream(content);
-    }
-
     [Fact]
     public async Task Saving_hands_the_bptl_to_the_host_and_downloads_it_when_asked_or_when_nobody_listens()
     {
         byte[]? received = null;
-        var cut = Editor(ProjectOf("minimal", "My Page!"), p => p
+        var project = ProjectOf("minimal", "My Page!");
+        var cut = Editor(project, p => p
             .Add(c => c.SaveMode, LandingPageSaveMode.Callback)
             .Add(c => c.OnSaveBptl, (byte[] b) => received = b));
 
-        await Call(cut, "OnKeyDown", "s", true, false);
-        Assert.Equal(Json(Get<LandingPageProject>(cut, "_project")), Json(BptlSerializer.DeserializeProject(received!)!));
+        await Key(cut, "s");
+        Assert.Equal(Json(project), Json(BptlSerializer.DeserializeProject(received!)!));
         Assert.Empty(Module.Invocations["downloadBytesBase64"]);
 
-        await Call(cut, "OnKeyDown", "s", true, true); // Save As always downloads
+        await Key(cut, "s", shift: true); // Save As always downloads
         var download = Module.VerifyInvoke("downloadBytesBase64");
         Assert.Equal(("my-page-.bptl", "application/octet-stream"), (download.Arguments[1], download.Arguments[2]));
         Assert.Equal("My Page!", BptlSerializer.DeserializeProject(Convert.FromBase64String((string)download.Arguments[0]!))!.Name);
 
         var unheard = Editor(ProjectOf("minimal"), p => p.Add(c => c.SaveMode, LandingPageSaveMode.Callback));
-        await Call(unheard, "SaveBptl", false);
+        await Menu(unheard, "File", "Save");
         Assert.Equal("demo.bptl", Module.Invocations["downloadBytesBase64"][^1].Arguments[1]);
     }
 
@@ -136,25 +139,26 @@ public class LandingPageProjectTests : LandingPageTestBase
         project.Pages[0].RemoteGdprUrl = "https://cdn.example.com/gdpr.js";
         project.Pages.Add(new LandingPageDocument { Metadata = { Title = "About", Slug = "about" } });
         project.Pages.Add(new LandingPageDocument { Metadata = { Title = "Team", Slug = "About" } });
-        project.Pages.Add(new LandingPageDocument { Behavior = LandingPageBehavior.Popup, Sections = LandingPageTemplates.GetAll().Single(t => t.Id == "empty-popup").Sections });
+        project.Pages.Add(new LandingPageDocument { Behavior = LandingPageBehavior.Popup, Sections = Template("empty-popup").Sections });
         var cut = Editor(project, p => p.Add(c => c.OnExport, (LandingPageExportResult r) => exports.Add(r)));
 
-        await Call(cut, "ExportHtml");
+        await Menu(cut, "File", "Export Current Page as HTML");
         Assert.Equal("landing-page.html", exports[0].FileName);
         Assert.Equal("<html><body>page</body></html>", Encoding.UTF8.GetString(exports[0].HtmlData));
         var call = Module.VerifyInvoke("exportFullHtml");
-        Assert.Equal(Get<string>(cut, "_editorId"), call.Arguments[0]);
+        Assert.Equal(cut.Find(".evnobex-lp").Id, call.Arguments[0]);
         Assert.Equal("https://cdn.example.com/gdpr.js", call.Arguments[6]);
         Assert.StartsWith("// Top-of-page JavaScript", Arg(call, 4).GetProperty("topJs").GetString());
 
         // Each page tab is rendered and captured in turn; a page without a slug gets one from its title.
-        project.Pages[0].Metadata.Title = "Launch Home";
-        await Call(cut, "ExportProjectZip");
+        PageSettings(cut, "SEO");
+        Field(cut, "Title").QuerySelector("input")!.Input("Launch Home");
+        await Menu(cut, "File", "Export All Pages (ZIP)");
         Assert.Equal("launch-site.zip", exports[1].FileName);
         using var zip = new ZipArchive(new MemoryStream(exports[1].HtmlData));
         Assert.Equal(["launch-home.html", "about.html", "About-2.html"], zip.Entries.Select(e => e.FullName));
         Assert.Equal(4, Module.Invocations["exportFullHtml"].Count);
-        Assert.Equal(Get<List<LandingPageTab>>(cut, "_tabs")[0].Id, Get<Guid>(cut, "_activeTabId")); // back on the first tab
+        Assert.Equal("Launch Home", cut.Find(".evnobex-lp-tab.active .evnobex-lp-tab-title").TextContent); // back on the first tab
     }
 
     [Fact]
@@ -164,23 +168,24 @@ public class LandingPageProjectTests : LandingPageTestBase
         Module.Setup<string>("buildGdprModule", _ => true).SetResult("export const consent = true;");
         var exports = new List<LandingPageExportResult>();
         var project = ProjectOf("minimal");
-        project.Pages.Add(LandingPageTemplates.GetAll().Single(t => t.Id == "gdpr-popup").Document!);
+        project.Pages.Add(Template("gdpr-popup").Document!);
         var cut = Editor(project, p => p.Add(c => c.OnExport, (LandingPageExportResult r) => exports.Add(r)));
 
-        await Call(cut, "ExportGdprModule"); // the page tab has no consent popup
-        Assert.Empty(exports);
+        Button(cut, "File", ".evnobex-lp-menubar").Click();
+        Assert.DoesNotContain(cut.FindAll(".evnobex-lp-menu-dropdown button"), b => b.TextContent == "Export GDPR Module (.js)"); // the page tab has no consent popup
+        Button(cut, "File", ".evnobex-lp-menubar").Click();
 
-        await Call(cut, "SwitchTab", Get<List<LandingPageTab>>(cut, "_tabs")[1].Id);
-        await Call(cut, "OnGdprCategoryToggled", GdprConsentCategory.Marketing, false);
-        await Call(cut, "OnGdprCategoryToggled", GdprConsentCategory.Necessary, false); // always on
-        await Call(cut, "OnGdprFrameworkToggled", GdprFrameworkBadge.IabTcf, true);
-        await Call(cut, "OnGdprFrameworkUrlChanged", "IabTcf", " https://example.com/tcf ");
-        await Call(cut, "OnGdprRenderLocationChanged", "Center modal");
-        await Call(cut, "OnGdprProviderChanged", "Cookie Information");
-        await Call(cut, "OnGdprAcceptAllLabelChanged", "Allow all");
-        await Call(cut, "OnGdprStorageKeyChanged", "  ");
+        cut.FindAll(".evnobex-lp-tab")[1].Click();
+        PageSettings(cut, "General");
+        Toggle(cut, "Marketing");
+        Toggle(cut, "IAB TCF (display only)");
+        Field(cut, "Policy URL").QuerySelector("input")!.Input(" https://example.com/tcf ");
+        Field(cut, "Shown as").QuerySelector("select")!.Change("Center modal");
+        Field(cut, "Consent provider").QuerySelector("select")!.Change("Cookie Information");
+        Field(cut, "\"Accept all\" label").QuerySelector("input")!.Input("Allow all");
+        Field(cut, "Storage key").QuerySelector("input")!.Input("  ");
 
-        await Call(cut, "ExportGdprModule");
+        await Menu(cut, "File", "Export GDPR Module (.js)");
         Assert.Equal(("cookie-consent.js", "export const consent = true;"), (exports[0].FileName, Encoding.UTF8.GetString(exports[0].HtmlData)));
         var popup = Arg(Module.VerifyInvoke("buildGdprModule"), 0);
         Assert.Equal(("cookie-consent", true, "<div>consent</div>"), (popup.GetProperty("slug").GetString(), popup.GetProperty("isGdpr").GetBoolean(), popup.GetProperty("html").GetString()));
@@ -194,7 +199,7 @@ public class LandingPageProjectTests : LandingPageTestBase
     }
 
     [Fact]
-    public async Task The_html_editor_shows_the_page_with_section_markers_and_edits_become_section_overrides_until_reset()
+    public void The_html_editor_shows_the_page_with_section_markers_and_edits_become_section_overrides_until_reset()
     {
         var project = ProjectOf("minimal");
         var header = project.Pages[0].Sections[0];
@@ -202,18 +207,19 @@ public class LandingPageProjectTests : LandingPageTestBase
             .SetResult("<div class=\"evnobex-lp-hero-inner\"><h1>Hi</h1><p>Text <b>bold</b></p></div>");
         var cut = Editor(project);
 
-        await Call(cut, "OnHtmlEditorPageModeClick");
-        await Call(cut, "LoadPageHtmlAsync");
-        var html = Get<string>(cut, "_htmlEditorContent");
-        Assert.Contains($"  <!-- ══ Section: Header ({header.Id}) ══ -->\n  <div class=\"evnobex-lp-hero-inner\">\n    <h1>Hi</h1>\n    <p>\n      Text\n      <b>bold</b>\n    </p>\n  </div>", html);
+        Button(cut, "HTML", ".evnobex-lp-panel-tabs").Click();
+        cut.FindAll(".evnobex-lp-editor-toggle input")[1].Change(true); // Entire page
+        string Text() => cut.Find(".evnobex-lp-html-textarea").GetAttribute("value")!;
+        cut.WaitForAssertion(() => Assert.Contains($"  <!-- ══ Section: Header ({header.Id}) ══ -->\n  <div class=\"evnobex-lp-hero-inner\">\n    <h1>Hi</h1>\n    <p>\n      Text\n      <b>bold</b>\n    </p>\n  </div>", Text()));
 
-        Set(cut, "_htmlEditorContent", html.Replace("<h1>Hi</h1>", "<h1>Hello</h1>"));
-        await Call(cut, "SaveHtmlEditorContent");
-        Assert.Contains("<h1>Hello</h1>", header.HtmlOverride);
-        Assert.Equal([header], Doc(cut).Sections.Where(s => !string.IsNullOrEmpty(s.HtmlOverride)));
-        Assert.True((bool)(await Call(cut, "HasAnyHtmlOverride"))!);
-        await Call(cut, "ResetHtmlOverride");
+        cut.Find(".evnobex-lp-html-textarea").Input(Text().Replace("<h1>Hi</h1>", "<h1>Hello</h1>"));
+        cut.WaitForAssertion(() => Assert.Contains("<h1>Hello</h1>", header.HtmlOverride), Saved);
+        Assert.Equal([header.Id], Reported!.Pages[0].Sections.Where(s => !string.IsNullOrEmpty(s.HtmlOverride)).Select(s => s.Id));
+        Assert.Equal("Hello", Section(cut, header.Id).QuerySelector("h1")!.TextContent);
+        Button(cut, "Reset to structured").Click();
         Assert.Equal("", header.HtmlOverride);
+        Assert.Empty(cut.FindAll(".evnobex-lp-editor-reset-btn"));
+        Assert.Equal("One idea, clearly told", Section(cut, header.Id).QuerySelector("h1")!.TextContent);
     }
 
     [Fact]
@@ -223,16 +229,16 @@ public class LandingPageProjectTests : LandingPageTestBase
         Services.AddSingleton<ITextAiClient>(ai);
         Services.AddSingleton<ILandingPageCloneFetcher>(new Fetcher());
         var cut = Editor(ProjectOf("minimal"));
+        var original = Shown(cut);
         await Root.InvokeAsync(() => Root.Instance.CultureState.SetCurrentCulture("de-DE"));
-        var original = Doc(cut).Sections.ToList();
+        IElement Primary() => cut.Find(".evnobex-lp-clone .evnobex-lp-btn-primary");
 
-        await Call(cut, "OpenCloneWithAi");
-        Set(cut, "_cloneUrl", "ftp://bakery.example");
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Ok));
-        Assert.Equal((CloneWithAiPhase.Error, "Enter a valid http(s) URL."), (Get<CloneWithAiPhase>(cut, "_cloneWithAiPhase"), Get<string>(cut, "_cloneErrorMessage")));
-        Assert.Equal("Retry", Get<string>(cut, "CloneYesLabel"));
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Ok));
-        Assert.Equal(CloneWithAiPhase.Input, Get<CloneWithAiPhase>(cut, "_cloneWithAiPhase"));
+        await Menu(cut, "File", "Clone with AI…");
+        cut.Find(".evnobex-lp-clone-url").Input("ftp://bakery.example");
+        await Primary().ClickAsync(new());
+        Assert.Equal(("Enter a valid http(s) URL.", "Retry"), (cut.Find(".evnobex-lp-clone .evnobex-lp-error").TextContent, Primary().TextContent));
+        await Primary().ClickAsync(new());
+        Assert.Equal("ftp://bakery.example", cut.Find(".evnobex-lp-clone-url").GetAttribute("value")); // back at the address to mend it
 
         // The analysis: an unknown template falls back to the first page template; at most 3 questions, each with 2-4 distinct options.
         ai.Replies.Enqueue("Here you go:\n{\"suggestedTemplateId\":\"shop\",\"rationale\":\"Eine Bäckerei.\",\"clarifyingQuestions\":[" +
@@ -240,38 +246,39 @@ public class LandingPageProjectTests : LandingPageTestBase
             "{\"id\":\"single\",\"text\":\"Nur eine?\",\"options\":[{\"id\":\"a\",\"text\":\"A\"}]}," +
             "{\"id\":\"cta\",\"text\":\"Ziel?\",\"options\":[{\"id\":\"order\",\"text\":\"Bestellen\"},{\"id\":\"visit\",\"text\":\"Besuchen\"}]}," +
             "{\"id\":\"late\",\"text\":\"Vierte?\",\"options\":[{\"id\":\"x\",\"text\":\"X\"},{\"id\":\"y\",\"text\":\"Y\"}]}]}");
-        Set(cut, "_cloneUrl", "https://bakery.example/\u200B");
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Ok));
-        Assert.Equal(CloneWithAiPhase.Review, Get<CloneWithAiPhase>(cut, "_cloneWithAiPhase"));
+        cut.Find(".evnobex-lp-clone-url").Input("https://bakery.example/\u200B");
+        await Primary().ClickAsync(new());
         Assert.Equal("https://bakery.example/", Fetcher.Url);
         Assert.Contains("culture code 'de-DE'", ai.Prompts[0]);
         Assert.Contains("Harbour Bakery", ai.Prompts[0]);
-        var analysis = Get<CloneWithAiAnalysis>(cut, "_cloneAnalysisResult");
-        Assert.Equal(["tone", "cta"], analysis.ClarifyingQuestions.Select(q => q.Id));
-        Assert.Equal(["warm", "formal"], analysis.ClarifyingQuestions[0].Options.Select(o => o.Id));
-        Assert.Equal(("business-landing", "Generate"), (Get<string>(cut, "_cloneChosenTemplateId"), Get<string>(cut, "CloneYesLabel")));
+        Assert.Equal("Eine Bäckerei.", cut.Find(".evnobex-lp-clone-rationale").TextContent);
+        var questions = cut.FindAll(".evnobex-lp-clone-question");
+        Assert.Equal(["Ton?", "Ziel?"], questions.Select(q => q.Children[0].TextContent));
+        Assert.Equal(["Warm", "Formell"], questions[0].QuerySelectorAll("button").Select(b => b.TextContent));
+        Assert.Equal("business-landing", cut.Find(".evnobex-lp-clone select").GetAttribute("value"));
 
         // Generation waits for every answer, then one undo step replaces the page with fresh ids.
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Ok));
-        Assert.Single(ai.Prompts);
-        var answers = Get<Dictionary<string, string>>(cut, "_cloneSelectedAnswers");
-        answers["tone"] = "warm";
-        answers["cta"] = "order";
-        var generated = LandingPageTemplates.GetAll().Single(t => t.Id == "recruitment").Sections;
+        Assert.Equal(("Generate", true), (Primary().TextContent, Primary().HasAttribute("disabled")));
+        Button(cut, "Warm", ".evnobex-lp-clone").Click();
+        Assert.True(Primary().HasAttribute("disabled"));
+        Button(cut, "Bestellen", ".evnobex-lp-clone").Click();
+        var generated = Template("recruitment").Sections;
         ai.Replies.Enqueue("```json\n" + JsonSerializer.Serialize(generated) + "\n```");
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Ok));
+        await Primary().ClickAsync(new());
         Assert.Contains("\"answerText\":\"Bestellen\"", ai.Prompts[1]);
-        Assert.False(Get<bool>(cut, "_showCloneWithAiDialog"));
-        var sections = Doc(cut).Sections;
+        Assert.Empty(cut.FindAll(".evnobex-lp-clone"));
+        var sections = Reported!.Pages[0].Sections;
         Assert.Equal(generated.Select(s => s.Label), sections.Select(s => s.Label));
-        Assert.Empty(generated.Select(s => s.Id).Intersect(sections.Select(s => s.Id)));
+        Assert.Empty(generated.Select(s => s.Id).Intersect(Shown(cut)));
         var roles = sections.Single(s => s.TrackingId == "open-roles");
         var grid = roles.SubComponents.Single(c => c.SubComponentType == "Grid");
         Assert.All(roles.SubComponents.Skip(2), c => Assert.Equal(grid.Id, c.ParentSubComponentId));
-        Assert.Equal("Clone from URL", History(cut).History[^1].Description);
+        Assert.Equal(4, Element(cut, grid.Id).QuerySelectorAll(".evnobex-lp-grid-cell-filled").Length);
+        Button(cut, "History", ".evnobex-lp-toolbar").Click();
+        Assert.Equal("Clone from URL", cut.FindAll(".evnobex-lp-history-item")[^1].TextContent);
 
-        await Call(cut, "OnKeyDown", "z", true, false);
-        Assert.Equal(original, Doc(cut).Sections);
+        await Key(cut, "z");
+        Assert.Equal(original, Shown(cut));
     }
 
     sealed class Fetcher : ILandingPageCloneFetcher
@@ -302,15 +309,18 @@ public class LandingPageProjectTests : LandingPageTestBase
     public async Task Clone_with_ai_without_a_fetcher_or_an_ai_vendor_says_so_and_keeps_the_page()
     {
         var cut = Editor(ProjectOf("minimal")); // no fetcher registered: the editor still opens
-        var sections = Doc(cut).Sections.ToList();
-        await Call(cut, "OpenCloneWithAi");
-        Set(cut, "_cloneUrl", "https://bakery.example/");
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Ok));
-        Assert.Equal(CloneWithAiPhase.NoKey, Get<CloneWithAiPhase>(cut, "_cloneWithAiPhase"));
+        var sections = Shown(cut);
+        await Menu(cut, "File", "Clone with AI…");
+        cut.Find(".evnobex-lp-clone-url").Input("https://bakery.example/");
+        await Button(cut, "Analyze", ".evnobex-lp-clone").ClickAsync(new());
+        Assert.Equal("Connect an AI vendor to continue.", cut.Find(".evnobex-lp-clone p").TextContent);
+        cut.FindComponent<EvnobexAiConnectCard>();
 
-        await Call(cut, "OnCloneWithAiClosed", Closed(EvnobexDialogueCloseReason.Cancel));
-        Assert.Equal((false, CloneWithAiPhase.Input), (Get<bool>(cut, "_showCloneWithAiDialog"), Get<CloneWithAiPhase>(cut, "_cloneWithAiPhase")));
-        Assert.Equal(sections, Doc(cut).Sections);
+        Button(cut, "Cancel", ".evnobex-lp-clone").Click();
+        Assert.Empty(cut.FindAll(".evnobex-lp-clone"));
+        Assert.Equal(sections, Shown(cut));
+        await Menu(cut, "File", "Clone with AI…");
+        Assert.Single(cut.FindAll(".evnobex-lp-clone-url")); // a new start at the address
     }
 
     [Fact]
@@ -320,14 +330,13 @@ public class LandingPageProjectTests : LandingPageTestBase
         byte[]? received = null;
         var cut = Editor(ProjectOf("minimal"), p => p.Add(c => c.OnSaveBptl, (byte[] b) => received = b));
 
-        await Call(cut, "OnKeyDown", "s", true, false);
+        await Key(cut, "s");
         Assert.Null(received);
-        Assert.True(Get<bool>(cut, "_showDemoFileOpsDialog"));
-        Assert.StartsWith("Saving .bptl files is disabled on the public demo.", Get<string>(cut, "_demoFileOpsMessage"));
-        Set(cut, "_showDemoFileOpsDialog", false);
-        await Call(cut, "OnKeyDown", "o", true, false);
-        Assert.False(Get<bool>(cut, "_showBptlFileInput"));
-        Assert.StartsWith("Opening .bptl files is disabled", Get<string>(cut, "_demoFileOpsMessage"));
+        Assert.StartsWith("Saving .bptl files is disabled on the public demo.", cut.Find(".evnobex-dialogue[aria-label='Not available'] p").TextContent);
+        Button(cut, "Close", ".evnobex-dialogue").Click();
+        await Menu(cut, "File", "Open .bptl…");
+        Assert.Empty(cut.FindComponents<InputFile>());
+        Assert.StartsWith("Opening .bptl files is disabled", cut.Find(".evnobex-dialogue[aria-label='Not available'] p").TextContent);
     }
 
     sealed class DemoNavigation : NavigationManager
