@@ -40,6 +40,16 @@ app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapStubTiles();
 app.MapStubLlm();
+// The landing-page builder's example project (a home and an about page), served as a .bptl file for its InitialBptlUrl.
+app.MapGet("/landing/sample.bptl", () => Results.File(BptlSerializer.Serialize(new LandingPageProject
+{
+    Name = "Northwind sample",
+    Pages =
+    [
+        new LandingPageDocument { Metadata = { Title = "Home", Slug = "home" }, Sections = LandingPageTemplates.GetAll().Single(t => t.Id == "business-landing").Sections },
+        new LandingPageDocument { Metadata = { Title = "About", Slug = "about" }, Sections = LandingPageTemplates.GetAll().Single(t => t.Id == "minimal").Sections },
+    ],
+}), "application/octet-stream", "sample.bptl"));
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 app.MapEvnobexServerMonitorHub(logFilePaths: [ExampleLogFile.FilePath]);
 app.MapEvnobexDataFlowHub();

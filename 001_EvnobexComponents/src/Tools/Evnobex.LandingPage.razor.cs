@@ -336,9 +336,11 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     }
 
     /// <summary>
-    /// The selection is cleared and a render awaited before export reads the editor DOM.
+    /// The selection is cleared and a render awaited before export reads the editor DOM. The page is
+    /// rendered as its visitors see it (View: real links, hidden items left out) until the caller puts
+    /// the returned mode back.
     /// </summary>
-    private async Task ClearSelectionForExport()
+    private async Task<LandingPageMode> ClearSelectionForExport()
     {
         _selectedSectionId = null;
         _selectedComponentId = null;
@@ -346,17 +348,29 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         _selectedSubFieldKey = null;
         _selectedGridId = null;
         _selectedCellIndex = null;
+        var mode = Mode;
+        Mode = LandingPageMode.View;
 
         await InvokeAsync(StateHasChanged);
         // Yielding gives the queued render a chance to run before the caller goes on.
         await Task.Yield();
+        return mode;
+    }
+
+    /// <summary>Hands an export to OnExport and downloads it as SaveMode says; without a handler it is always downloaded.</summary>
+    private async Task DeliverExportAsync(byte[] data, string fileName, Func<Task> download)
+    {
+        if (OnExport.HasDelegate && SaveMode != LandingPageSaveMode.Download)
+            await OnExport.InvokeAsync(new LandingPageExportResult { HtmlData = data, FileName = fileName });
+        if (!OnExport.HasDelegate || SaveMode != LandingPageSaveMode.Callback)
+            await download();
     }
 
     private async Task ExportHtml()
     {
         if (_jsModule is null) return;
 
-        await ClearSelectionForExport();
+        var mode = await ClearSelectionForExport();
 
         var popupSnapshots = await CapturePopupSnapshots();
         if (ContentThemeIsolation)
@@ -373,19 +387,13 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         var remoteGdprUrl = _doc.Behavior == LandingPageBehavior.Page ? _doc.RemoteGdprUrl : null;
         var html = await _jsModule.InvokeAsync<string?>(
             "exportFullHtml", _editorId, _doc.Metadata.Title, _doc.GlobalCss, themeCss, scripts, popupSnapshots, remoteGdprUrl);
+        Mode = mode;
+        StateHasChanged();
         if (html is null) return;
 
         var fileName = $"{(string.IsNullOrWhiteSpace(_doc.Metadata.Slug) ? "landing-page" : _doc.Metadata.Slug)}.html";
         var bytes = System.Text.Encoding.UTF8.GetBytes(html);
-        // A host handler receives the bytes instead of the browser downloading them.
-        if (OnExport.HasDelegate)
-        {
-            await OnExport.InvokeAsync(new LandingPageExportResult { HtmlData = bytes, FileName = fileName });
-        }
-        else
-        {
-            await _jsModule.InvokeVoidAsync("downloadHtml", html, fileName);
-        }
+        await DeliverExportAsync(bytes, fileName, () => _jsModule.InvokeVoidAsync("downloadHtml", html, fileName).AsTask());
     }
 
     /// <summary>
@@ -405,9 +413,11 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     {
         if (_jsModule is null || !IsCurrentTabGdprPopup) return;
 
-        await ClearSelectionForExport();
+        var mode = await ClearSelectionForExport();
 
         var popupSnapshots = await CapturePopupSnapshots();
+        Mode = mode;
+        StateHasChanged();
         var activeSlug = _doc.Metadata.Slug ?? "";
         object? gdpr = null;
         // Snapshots are plain objects, so their lowercase "slug" and "isGdpr" properties are read
@@ -436,18 +446,8 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         if (string.IsNullOrEmpty(js)) return;
 
         var fileName = $"{(string.IsNullOrWhiteSpace(activeSlug) ? "evnobex-gdpr" : activeSlug)}.js";
-        if (OnExport.HasDelegate)
-        {
-            await OnExport.InvokeAsync(new LandingPageExportResult
-            {
-                HtmlData = System.Text.Encoding.UTF8.GetBytes(js),
-                FileName = fileName
-            });
-        }
-        else
-        {
-            await _jsModule.InvokeVoidAsync("downloadText", js, fileName, "application/javascript;charset=utf-8");
-        }
+        await DeliverExportAsync(System.Text.Encoding.UTF8.GetBytes(js), fileName,
+            () => _jsModule.InvokeVoidAsync("downloadText", js, fileName, "application/javascript;charset=utf-8").AsTask());
     }
 
     /// <summary>
@@ -458,10 +458,10 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     {
         if (_jsModule is null) return;
 
-        await ClearSelectionForExport();
-
         var pageTabs = _tabs.Where(t => t.Document.Behavior == LandingPageBehavior.Page).ToList();
         if (pageTabs.Count == 0) return;
+
+        var mode = await ClearSelectionForExport();
 
         // Page tabs without a slug get one from the title, or from "page" when the title is blank.
         // This changes the documents themselves, so the slug stays after export.
@@ -535,6 +535,8 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                 try { await _jsModule.InvokeVoidAsync("waitForRender"); }
                 catch { /* re-selecting tab best-effort */ }
             }
+            Mode = mode;
+            StateHasChanged();
         }
 
         if (captured.Count == 0) return;
@@ -556,15 +558,9 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         var zipName = string.IsNullOrWhiteSpace(_project.Name) ? "landing-page-project" : _project.Name;
         var fileNameZip = SlugifyTitle(zipName, "project") + ".zip";
 
-        if (OnExport.HasDelegate)
-        {
-            await OnExport.InvokeAsync(new LandingPageExportResult { HtmlData = zipBytes, FileName = fileNameZip });
-        }
-        else
-        {
-            // The zip is sent to JavaScript as a Base64 string.
-            await _jsModule.InvokeVoidAsync("downloadBytesBase64", Convert.ToBase64String(zipBytes), fileNameZip, "application/zip");
-        }
+        // The zip is sent to JavaScript as a Base64 string.
+        await DeliverExportAsync(zipBytes, fileNameZip,
+            () => _jsModule.InvokeVoidAsync("downloadBytesBase64", Convert.ToBase64String(zipBytes), fileNameZip, "application/zip").AsTask());
     }
 
     private async Task ToggleFullscreen()

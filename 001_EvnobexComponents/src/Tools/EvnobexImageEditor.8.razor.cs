@@ -60,6 +60,12 @@ namespace Evnobex.Components.Tools
         /// </summary>
         [Parameter] public EventCallback<ImageEditorHostSaveResult> OnHostSave { get; set; }
 
+        /// <summary>An embedding host's .bpti document, opened in place of the New dialog.</summary>
+        [Parameter] public byte[]? PreloadBptiData { get; set; }
+
+        /// <summary>An embedding host's picture as a data: URL, opened as a document of its size when there is no .bpti.</summary>
+        [Parameter] public string? PreloadImageDataUrl { get; set; }
+
         /// <summary>Raised when the user picks an export format (PNG, JPEG, WebP or SVG).</summary>
         [Parameter] public EventCallback<ImageEditorExportResult> OnExport { get; set; }
 

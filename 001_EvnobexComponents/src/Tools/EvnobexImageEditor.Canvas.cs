@@ -299,12 +299,24 @@ namespace Evnobex.Components.Tools
             using var ms = new MemoryStream(); await stream.CopyToAsync(ms); byte[] bytes = ms.ToArray();
             _showNewCanvasDialog = false; _documentReady = true; await EnsureJsInitialized();
             var js = await GetJsModule(); string imageId = Guid.NewGuid().ToString("N"); var dims = await js.InvokeAsync<int[]>("uploadImage", imageId, bytes);
+            await PlaceImageAsDocument(imageId, dims, string.IsNullOrEmpty(file.Name) ? "Image" : System.IO.Path.GetFileNameWithoutExtension(file.Name), js);
+        }
+
+        /// <summary>Opens a picture given as a data: URL as the document, at the picture's size.</summary>
+        private async Task OpenImageAsDocument(string dataUrl, string name, IJSObjectReference js)
+        {
+            string imageId = Guid.NewGuid().ToString("N"); var dims = await js.InvokeAsync<int[]>("uploadImageFromBase64", imageId, dataUrl);
+            await PlaceImageAsDocument(imageId, dims, name, js);
+        }
+
+        private async Task PlaceImageAsDocument(string imageId, int[] dims, string name, IJSObjectReference js)
+        {
             // The canvas takes the image's size, as returned by uploadImage (index 0 is width, 1
             // is height). The image fills it at 0,0.
             _doc.CanvasWidth = dims[0]; _doc.CanvasHeight = dims[1];
             await js.InvokeVoidAsync("resize", _canvasRef, _overlayCanvasRef, dims[0], dims[1]);
             var imgObj = new ImageObject { ImageId = imageId, SourceWidth = dims[0], SourceHeight = dims[1], Width = dims[0], Height = dims[1], ZOrder = 0 };
-            var layer = _doc.ActiveLayer; layer.Name = string.IsNullOrEmpty(file.Name) ? "Image" : System.IO.Path.GetFileNameWithoutExtension(file.Name);
+            var layer = _doc.ActiveLayer; layer.Name = name;
             // This goes through the undo stack so the import can be undone.
             var cmd = new AddObjectCommand(imgObj, layer.Id); _undoRedo.Execute(cmd, _doc);
             var tab = _tabs.FirstOrDefault(t => t.Id == _activeTabId); if (tab != null) tab.Name = layer.Name;

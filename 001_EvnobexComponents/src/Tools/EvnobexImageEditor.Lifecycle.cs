@@ -43,6 +43,14 @@ public partial class EvnobexImageEditor
             _showNewCanvasDialog = false;
             _showBannerRecoveryDialog = true;
         }
+        // A host's own document or picture opens in place of the New dialog.
+        if (PreloadBptiData is { Length: > 0 } || !string.IsNullOrEmpty(PreloadImageDataUrl))
+        {
+            _isPreloaded = true;
+            _showNewCanvasDialog = false; _documentReady = true; await EnsureJsInitialized();
+            if (PreloadBptiData is { Length: > 0 } bpti) await LoadBptiFromBytes(bpti);
+            else await OpenImageAsDocument(PreloadImageDataUrl!, "Image", js);
+        }
         StateHasChanged();
     }
 

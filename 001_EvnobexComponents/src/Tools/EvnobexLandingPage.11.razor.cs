@@ -414,11 +414,13 @@ namespace Evnobex.Components.Tools
 
             var bytes = ms.ToArray();
             // An empty file, or one that does not deserialize, leaves the current project
-            // untouched.
-            if (bytes.Length == 0) return;
-
-            var project = BptlSerializer.DeserializeProject(bytes);
-            if (project == null) return;
+            // untouched, and the editor says why.
+            var project = bytes.Length == 0 ? null : BptlSerializer.DeserializeProject(bytes);
+            if (project == null)
+            {
+                ShowNotification(string.Format(L("LandingPage_OpenNotBptl", "{0} is not a .bptl project; the project is unchanged."), file.Name));
+                return;
+            }
 
             BuildTabsFromProject(project);
             NotifyDocumentChanged();

@@ -336,14 +336,16 @@ public class LandingPageEditingTests : LandingPageTestBase
         SelectInTree(cut, section, image);
         OpenGroup(cut, "Content");
 
+        var imageEditorModule = JSInterop.SetupModule("./_content/QualaRix/js/evnobexImageEditor.js");
+        imageEditorModule.Setup<int[]>("uploadImageFromBase64", _ => true).SetResult([640, 360]);
         Button(cut, "Edit image…", "[data-field=src]").Click();
         Assert.Single(cut.FindAll(".evnobex-lp-image-editor-popup"));
-        // No parameter hands the current picture to the image editor, so its decoding is only seen on the field.
-        object? Preload(string field) => typeof(EvnobexLandingPage).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(cut.Instance);
-        Assert.Equal("image/svg+xml", Preload("_imageEditorPreloadMime")); // the data URL is decoded for the editor
-        Assert.StartsWith("<svg", System.Text.Encoding.UTF8.GetString((byte[])Preload("_imageEditorPreloadRaster")!));
-
+        // The field's picture (an SVG data URL) opens in the editor in place of its New dialog.
         var editor = cut.FindComponent<EvnobexImageEditor>();
+        var preload = (string)imageEditorModule.VerifyInvoke("uploadImageFromBase64").Arguments[1]!;
+        Assert.StartsWith("<svg", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(preload["data:image/svg+xml;base64,".Length..])));
+        Assert.Empty(editor.FindAll("[data-dialog=new]"));
+
         await editor.InvokeAsync(() => editor.Instance.OnHostSave.InvokeAsync(new ImageEditorHostSaveResult([1, 2, 3], [4, 5], "image/png", 640, 360, "hero.bpti", "f1")));
         var img = Element(cut, image.Id).QuerySelector("img")!;
         Assert.Equal(("data:image/png;base64,BAU=", "width:640px;height:360px;object-fit:cover;"), (img.GetAttribute("src"), img.GetAttribute("style")));

@@ -191,7 +191,7 @@ public class LandingPageJobTests : LandingPageTestBase
         cut.WaitForAssertion(() => Assert.Equal("What it does", Section(cut, content.Id).QuerySelector("h2")!.TextContent), Saved);
         Assert.Equal("", header.HtmlOverride ?? "");
         Button(cut, "Reset to structured").Click();
-        Assert.Equal("What it is", Section(cut, content.Id).QuerySelector("h2")!.TextContent);
+        cut.WaitForAssertion(() => Assert.Equal("What it is", Section(cut, content.Id).QuerySelector("h2")!.TextContent));
         Assert.Equal("", Reported.Pages[0].Sections[1].HtmlOverride);
     }
 

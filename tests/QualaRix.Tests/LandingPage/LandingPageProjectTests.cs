@@ -90,6 +90,7 @@ public class LandingPageProjectTests : LandingPageTestBase
         await Menu(cut, "File", "Open .bptl…");
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary([1, 2, 3], "x.bptl"));
         Assert.Equal(minimal, Shown(cut));
+        Assert.Equal("x.bptl is not a .bptl project; the project is unchanged.", cut.Find(".evnobex-lp-toast").TextContent);
         Assert.Empty(cut.FindAll(".evnobex-dialogue"));
         await Menu(cut, "File", "Open .bptl…");
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(bytes, "site.bptl"));
@@ -132,9 +133,13 @@ public class LandingPageProjectTests : LandingPageTestBase
     [Fact]
     public async Task Exports_give_the_page_html_and_a_zip_of_all_pages_named_after_their_slugs()
     {
-        Module.Setup<string?>("exportFullHtml", _ => true).SetResult("<html><body>page</body></html>");
+        // The page is captured as its visitors see it: hidden elements left out, no editing chrome.
+        string? captured = null;
+        Module.Setup<string?>("exportFullHtml", _ => { captured ??= Root.Markup; return true; }).SetResult("<html><body>page</body></html>");
         var exports = new List<LandingPageExportResult>();
         var project = ProjectOf("minimal", "Launch Site");
+        var hidden = project.Pages[0].Sections[1].SubComponents[0];
+        hidden.IsVisible = false;
         project.Pages[0].Metadata.Slug = "";
         project.Pages[0].RemoteGdprUrl = "https://cdn.example.com/gdpr.js";
         project.Pages.Add(new LandingPageDocument { Metadata = { Title = "About", Slug = "about" } });
@@ -142,7 +147,11 @@ public class LandingPageProjectTests : LandingPageTestBase
         project.Pages.Add(new LandingPageDocument { Behavior = LandingPageBehavior.Popup, Sections = Template("empty-popup").Sections });
         var cut = Editor(project, p => p.Add(c => c.OnExport, (LandingPageExportResult r) => exports.Add(r)));
 
+        Assert.Contains(hidden.Id, cut.Markup);
         await Menu(cut, "File", "Export Current Page as HTML");
+        Assert.DoesNotContain(hidden.Id, captured);
+        Assert.DoesNotContain("evnobex-lp-drag-handle", captured);
+        Assert.Contains(hidden.Id, cut.Markup); // editing again afterwards
         Assert.Equal("landing-page.html", exports[0].FileName);
         Assert.Equal("<html><body>page</body></html>", Encoding.UTF8.GetString(exports[0].HtmlData));
         var call = Module.VerifyInvoke("exportFullHtml");
@@ -159,6 +168,13 @@ public class LandingPageProjectTests : LandingPageTestBase
         Assert.Equal(["launch-home.html", "about.html", "About-2.html"], zip.Entries.Select(e => e.FullName));
         Assert.Equal(4, Module.Invocations["exportFullHtml"].Count);
         Assert.Equal("Launch Home", cut.Find(".evnobex-lp-tab.active .evnobex-lp-tab-title").TextContent); // back on the first tab
+        Assert.Empty(Module.Invocations["downloadHtml"]); // SaveMode Callback: the host alone receives it
+
+        // SaveMode Both: the host receives the page and the browser downloads it.
+        var both = Editor(ProjectOf("minimal"), p => p.Add(c => c.SaveMode, LandingPageSaveMode.Both).Add(c => c.OnExport, (LandingPageExportResult r) => exports.Add(r)));
+        await Menu(both, "File", "Export Current Page as HTML");
+        Assert.Equal("landing-page.html", exports[^1].FileName);
+        Assert.Equal(["<html><body>page</body></html>", "landing-page.html"], Module.VerifyInvoke("downloadHtml").Arguments);
     }
 
     [Fact]

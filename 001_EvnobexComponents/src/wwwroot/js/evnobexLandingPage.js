@@ -1748,6 +1748,28 @@ function pageStyles(st, copy) {
     return texts;
 }
 
+/**
+ * The rules of the library's landing-page stylesheet that style the exported content (sections, cards,
+ * grids, menu), so the page looks as it did in the preview; rules of the editor's own chrome match
+ * nothing in the copy and stay behind.
+ */
+function contentRules(copy) {
+    const applies = rule => {
+        if (rule.selectorText) return rule.selectorText.split(",").some(sel => {
+            try { return copy.matches(sel) || !!copy.querySelector(sel); } catch { return false; }
+        });
+        return !!rule.cssRules && [...rule.cssRules].some(applies);
+    };
+    const texts = [];
+    for (const sheet of document.styleSheets) {
+        if (!/evnobex-landingpage/.test(sheet.href || "")) continue;
+        let rules;
+        try { rules = sheet.cssRules; } catch { continue; }
+        for (const rule of rules) if (applies(rule)) texts.push(rule.cssText);
+    }
+    return texts.join("\n");
+}
+
 /** Parts of the preview that a published page does not show. */
 function removeEditorOnly(node) {
     node.querySelectorAll(".evnobex-lp-section-hidden, .evnobex-lp-empty-page, .evnobex-lp-popup-header").forEach(n => n.remove());
@@ -1981,6 +2003,7 @@ export function exportFullHtml(id, title, globalCss, themeCss, scripts, popupSna
     const css = [
         variables ? `:root { ${variables} }` : "",
         EXPORT_CSS,
+        contentRules(copy),
         themeCss || "",
         ...styles,
         globalCss || ""
