@@ -504,21 +504,20 @@ public partial class EvnobexDataFlow : ComponentBase
             // Port tabs
             builder.OpenElement(274, "div");
             builder.AddAttribute(275, "class", "evnobex-df-port-tabs");
-            // One tab per port of the step. The active tab is chosen by direction, so a step is
-            // expected to have at most one port per direction; with two, only the first is ever
-            // edited.
+            // One tab per port of the step. The active tab is kept as a port id; until a tab is
+            // clicked it is the step's first IN port.
+            var activePort = _selectedStep.Ports.FirstOrDefault(p => p.Id == _activePortTab)
+                ?? _selectedStep.Ports.FirstOrDefault(p => p.Direction == PortDirection.In);
             foreach (var port in _selectedStep.Ports)
             {
                 var connInfo = GetPortConnectionInfo(_selectedStep.Id, port);
-                // The active tab is kept as a direction rather than a port, so it carries over
-                // when another step with the same directions is selected.
-                var isActive = _activePortTab == port.Direction;
+                var isActive = port.Id == activePort?.Id;
                 var isConfigured = port.Config != null;
                 builder.OpenElement(276, "button");
                 builder.AddAttribute(277, "class", $"evnobex-df-port-tab {(isActive ? "active" : "")} {(isConfigured ? "configured" : "")}");
                 // This is a field assignment with no extra call; the EventCallback makes the
                 // component re-render after the click.
-                builder.AddAttribute(278, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _activePortTab = port.Direction));
+                builder.AddAttribute(278, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _activePortTab = port.Id));
                 builder.OpenElement(279, "span");
                 builder.AddAttribute(280, "class", $"evnobex-df-port-dir-{port.Direction.ToString().ToLower()}");
                 builder.AddContent(281, port.Direction);
@@ -536,7 +535,6 @@ public partial class EvnobexDataFlow : ComponentBase
             builder.CloseElement();
 
             // Active port panel
-            var activePort = _selectedStep.Ports.FirstOrDefault(p => p.Direction == _activePortTab);
             if (activePort != null)
             {
                 builder.OpenElement(286, "div");
@@ -605,7 +603,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 builder.CloseElement();
 
                 // Connector selection
-                if (!ReadOnly && _activePortTab != PortDirection.Error)
+                if (!ReadOnly && activePort.Direction != PortDirection.Error)
                 {
                     var stepType = _selectedStep.StepType;
                     // Filter and Router steps get no connector picker either; their ports are
@@ -661,7 +659,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 }
 
                 // Port configuration
-                if (_selectedStep.StepType == ConnectorType.Filter && _activePortTab != PortDirection.Error)
+                if (_selectedStep.StepType == ConnectorType.Filter && activePort.Direction != PortDirection.Error)
                 {
                     builder.AddContent(332, RenderFilterInheritanceLabel(_selectedStep, activePort));
                 }
@@ -673,7 +671,7 @@ public partial class EvnobexDataFlow : ComponentBase
                 {
                     builder.AddContent(334, RenderConnectorProps(activePort.Config, activePort.Direction));
                 }
-                else if (_activePortTab != PortDirection.Error)
+                else if (activePort.Direction != PortDirection.Error)
                 {
                     builder.OpenElement(335, "div");
                     builder.AddAttribute(336, "class", "evnobex-df-port-add-config");
@@ -681,7 +679,7 @@ public partial class EvnobexDataFlow : ComponentBase
                     builder.AddAttribute(338, "class", "evnobex-df-port-add-label");
                     builder.AddContent(339, L("DataFlow_NoConfigFor", "No configuration for"));
                     builder.AddContent(340, " ");
-                    builder.AddContent(341, _activePortTab);
+                    builder.AddContent(341, activePort.Direction);
                     builder.AddContent(342, " ");
                     builder.AddContent(343, L("DataFlow_Port", "port"));
                     builder.CloseElement();

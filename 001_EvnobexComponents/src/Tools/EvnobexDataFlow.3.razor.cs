@@ -163,7 +163,7 @@ namespace Evnobex.Components.Tools
             // earlier test results, so nothing from the previous step is shown.
             _selectedStep = _activeFlow?.Steps.FirstOrDefault(s => s.Id == nodeId);
             _selectedConnection = null;
-            _activePortTab = PortDirection.In;
+            _activePortTab = null;
             _testConnectionResult = null;
             _portTestResults.Clear();
             _testingPortId = null;

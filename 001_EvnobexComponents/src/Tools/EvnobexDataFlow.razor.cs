@@ -49,7 +49,7 @@ namespace Evnobex.Components.Tools
         private string? _testingPortId;
 
         // ── UI Panel State ──
-        private PortDirection _activePortTab = PortDirection.In;
+        private string? _activePortTab;
         private bool _fileMenuOpen;
         private bool _isFullscreen;
         private bool _showFilterHelp;

@@ -244,6 +244,65 @@ public class DataFlowDesignerTests : BunitContext
     }
 
     [Fact]
+    public async Task Each_route_tab_of_a_split_router_edits_its_own_route_and_the_export_holds_both()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        NewFlow(cut);
+        AddFromPalette(cut, "file");
+        AddFromPalette(cut, "router");
+        var nodes = Sent("setNodes");
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[1])));
+        IElement Pattern() => cut.Find(".evnobex-df-port-panel .evnobex-df-filter-row input[type=text]");
+        (string?, string?) Tab(int tab)
+        {
+            cut.FindAll(".evnobex-df-port-tab")[tab].Click();
+            return (Field(cut, "Route Name").GetAttribute("value"), Pattern().GetAttribute("value"));
+        }
+
+        Tab(1);
+        Field(cut, "Route Name").Change("CSV files");
+        Pattern().Change("*.csv");
+        Tab(2);
+        Field(cut, "Route Name").Change("XML files");
+        Pattern().Change("*.xml");
+        Assert.Single(cut.FindAll(".evnobex-df-port-tab.active"));
+        Assert.Equal(("CSV files", "*.csv"), Tab(1));
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[0])));
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[1])));
+        Assert.Equal(("XML files", "*.xml"), Tab(2));
+        Assert.Equal(("CSV files", "*.csv"), Tab(1));
+
+        cut.Find(".evnobex-df-btn-menu").Click();
+        cut.FindAll(".evnobex-df-menu-item")[2].Click(); // Export
+        var routes = JsonDocument.Parse((byte[])_module.Invocations["downloadFile"].Single().Arguments[1]!)
+            .RootElement.GetProperty("steps")[1].GetProperty("ports")[0].GetProperty("config").GetProperty("routes");
+        Assert.Equal(["CSV files:*.csv", "XML files:*.xml"], routes.EnumerateArray().Select(r =>
+            r.GetProperty("name").GetString() + ":" + r.GetProperty("filters")[0].GetProperty("pattern").GetString()));
+    }
+
+    [Fact]
+    public async Task Each_IN_tab_of_a_merge_router_shows_its_own_port()
+    {
+        var cut = RenderPage();
+        var designer = Designer(cut);
+        NewFlow(cut);
+        AddFromPalette(cut, "file");
+        AddFromPalette(cut, "routermerge");
+        var nodes = Sent("setNodes");
+        await cut.InvokeAsync(() => designer.OnConnectionCreated(Id(nodes[0]), PortId(nodes[0], "out"), Id(nodes[1]), PortId(nodes[1], "source-2")));
+        cut.WaitForAssertion(() => Assert.Equal(1, Sent("setConnections").GetArrayLength()));
+        await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[1])));
+
+        Assert.Contains("not connected", cut.Find(".evnobex-df-port-status-row").TextContent);
+        cut.FindAll(".evnobex-df-port-tab")[1].Click(); // source-2
+        Assert.Contains("→ File Step", cut.Find(".evnobex-df-port-status-row").TextContent);
+        Assert.Equal([false, true, false, false], cut.FindAll(".evnobex-df-port-tab").Select(t => t.ClassList.Contains("active")));
+        cut.FindAll(".evnobex-df-port-tab")[0].Click(); // source-1
+        Assert.Contains("not connected", cut.Find(".evnobex-df-port-status-row").TextContent);
+    }
+
+    [Fact]
     public void A_flow_is_renamed_inline_and_New_asks_to_save_unsaved_changes_first()
     {
         var cut = RenderPage();
