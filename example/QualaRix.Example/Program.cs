@@ -2,6 +2,7 @@ using System.Text.Json.Serialization;
 using Evnobex.Ai;
 using Evnobex.Ai.Abstractions;
 using Evnobex.Components.Tools;
+using Evnobex.Components.Tools.Abstractions;
 using Evnobex.Services;
 using Evnobex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
@@ -24,6 +25,8 @@ builder.Services.AddSignalR();
 builder.Services.Configure<HubOptions>(o => o.MaximumReceiveMessageSize = 32 * 1024 * 1024);
 // The stand-in AI vendor (stubs/QualaRix.Stubs) fills the connect card's "OpenAI" slot once a key is pasted.
 builder.Services.AddEvnobexAi(o => o.Services.AddSingleton<IAiClientFactory, StandInAiClientFactory>());
+// The landing-page builder's Clone with AI fetches the page to clone with the HttpClient above and reads it with AngleSharp.
+builder.Services.AddScoped<ILandingPageCloneFetcher, LandingPageCloneFetcher>();
 // Data-flow hub: connector configs keep their concrete type (the designer's client registers the same).
 builder.Services.Configure<JsonHubProtocolOptions>(o =>
 {

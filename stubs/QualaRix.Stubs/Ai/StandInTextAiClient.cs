@@ -1,5 +1,9 @@
 // Stands in for an AI vendor's text (chat) endpoint: the reply restates the last request with its word
-// and character counts and tells how much of the conversation came with it.
+// and character counts and tells how much of the conversation came with it. The landing-page builder's
+// "Clone with AI" prompts (template analysis and page generation) get JSON computed from the template
+// catalogue or schema, source page and answers they carry instead (see StandInCloneAnswers), and the
+// theme builder's "AI theme" prompt gets a theme JSON object of the sections its scope rule asks for,
+// computed from the description (see StandInThemeAnswers).
 using Evnobex.Ai.Abstractions;
 
 namespace QualaRix.Stubs.Ai;
@@ -11,6 +15,8 @@ public sealed class StandInTextAiClient(string apiKey) : StandInAiClient(apiKey)
     {
         ct.ThrowIfCancellationRequested();
         if (RefuseKey<string>() is { } refused) return Task.FromResult(refused);
+        if (StandInCloneAnswers.TryAnswer(prompt) is { } json) return Task.FromResult(AiResult<string>.Success(json));
+        if (StandInThemeAnswers.TryAnswer(prompt) is { } theme) return Task.FromResult(AiResult<string>.Success(theme));
 
         var (userTurns, assistantTurns, request) = ReadPrompt(prompt);
         var reply = $"[{ModelName(options)}] You asked: \"{request}\" ({CountWords(request)} words, {request.Length} characters). "

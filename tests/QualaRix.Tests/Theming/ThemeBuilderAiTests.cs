@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Bunit;
 using Evnobex.Ai;
 using Evnobex.Ai.Abstractions;
@@ -68,6 +69,31 @@ public class ThemeBuilderAiTests : BunitContext, IClassFixture<WebApplicationFac
         Assert.Null(_client.Prompt); // the vendor key won over the registered client
         Assert.Empty(cut.FindAll(".evnobex-tb-ai-no-provider"));
         Assert.False(cut.Find(".evnobex-tb-ai-generate").HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public async Task The_stand_in_vendor_answers_with_a_theme_computed_from_the_description()
+    {
+        JSInterop.Setup<string?>("sessionStorage.getItem", "evnobex.ai.byok.openai").SetResult("sk-stand-in");
+        var cut = Render<EvnobexThemeBuilder>();
+        string Var(string name) => Regex.Match(cut.Find(".evnobex-tb-preview").GetAttribute("style")!, name + ": ([^;]+);").Groups[1].Value;
+
+        await Generate(cut, "a warm sunset over the sea", "Colors");
+        cut.WaitForAssertion(() => Assert.Equal("Applied 23 field(s) from AI.", cut.Find(".evnobex-tb-status").TextContent));
+        var sunset = Var("--evnobex-color-primary");
+        Assert.Matches("^#[0-9a-f]{6}$", sunset);
+        Assert.Matches(@"^rgba\(\d+,\d+,\d+,0\.25\)$", Var("--evnobex-focus-shadow"));
+        Assert.Equal("inherit", Var("--evnobex-font-family"));
+
+        await Generate(cut, "a cold night in the mountains", "Everything");
+        cut.WaitForAssertion(() => Assert.Equal("Applied 35 field(s) from AI.", cut.Find(".evnobex-tb-status").TextContent));
+        Assert.Matches("^#[0-9a-f]{6}$", Var("--evnobex-color-primary"));
+        Assert.NotEqual(sunset, Var("--evnobex-color-primary"));
+        Assert.NotEqual("inherit", Var("--evnobex-font-family"));
+        Assert.Matches(@"^\d*\.?\d+rem$", Var("--evnobex-font-size-md"));
+        Assert.Matches("^[1-9]00$", Var("--evnobex-font-weight-bold"));
+        Assert.Matches(@"^\d*\.?\d+s$", Var("--evnobex-transition-speed"));
+        Assert.Matches(@"^\d*\.?\d+rem$", Var("--evnobex-padding-x"));
     }
 
     [Fact]
