@@ -27,6 +27,7 @@ public sealed class EvnobexCultureState : INotifyPropertyChanged
 				return;
 			_decimalSeparatorOverride = value;
 			RaisePropertyChanged(nameof(DecimalSeparatorOverride));
+			CultureChanged?.Invoke();
 		}
 	}
 
@@ -41,12 +42,17 @@ public sealed class EvnobexCultureState : INotifyPropertyChanged
 				return;
 			_thousandsSeparatorOverride = value;
 			RaisePropertyChanged(nameof(ThousandsSeparatorOverride));
+			CultureChanged?.Invoke();
 		}
 	}
 
 	/// <summary>Whether the culture has been explicitly locked via <see cref="SetCultureCodeOverride"/>.</summary>
 	public bool IsCultureLocked => !string.IsNullOrEmpty(_cultureCodeOverride);
 
+	/// <summary>
+	/// Raised when what <see cref="GetCultureInfo"/> formats with changes: the culture, or a decimal or
+	/// thousands separator override.
+	/// </summary>
 	public event Action? CultureChanged;
 	public event PropertyChangedEventHandler? PropertyChanged;
 

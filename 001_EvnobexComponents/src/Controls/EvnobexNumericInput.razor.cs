@@ -465,8 +465,13 @@ namespace Evnobex.Components.Controls
         /// </summary>
         private void OnCultureChanged()
         {
-            // Re-render the component when culture changes to display new resource strings
-            InvokeAsync(StateHasChanged);
+            // Re-render the component when culture changes to display new resource strings; the
+            // formatted preview is refreshed first, as it holds text formatted for the old culture.
+            InvokeAsync(() =>
+            {
+                UpdateFormattedValue();
+                StateHasChanged();
+            });
         }
 
         /// <summary>

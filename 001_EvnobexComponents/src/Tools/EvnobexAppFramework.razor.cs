@@ -60,7 +60,7 @@ public class EvnobexAppFramework : ComponentBase, IAsyncDisposable
     [Parameter] public string BottomBarHeight { get; set; } = "60px";
 
     /// <summary>Per-item padding inside the mobile bottom-icons bar.</summary>
-    [Parameter] public string BottomItemPadding { get; set; } = "6px 4px";
+    [Parameter] public string BottomItemPadding { get; set; } = "6px 2px";
 
     /// <summary>Extra margin applied to each bottom-bar item.</summary>
     [Parameter] public string BottomItemMargin { get; set; } = "0";
@@ -583,7 +583,7 @@ public class EvnobexAppFramework : ComponentBase, IAsyncDisposable
                 --evnobex-appfw-menu-width: 260px;
                 --evnobex-appfw-header-height: 56px;
                 --evnobex-appfw-bottom-height: 60px;
-                --evnobex-appfw-bottom-item-padding: 6px 4px;
+                --evnobex-appfw-bottom-item-padding: 6px 2px;
                 --evnobex-appfw-bottom-item-margin: 0;
 
                 position: relative;
