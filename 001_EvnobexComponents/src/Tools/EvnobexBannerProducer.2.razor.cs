@@ -570,10 +570,10 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 
 	private async Task OnUploadedFiles(List<Controls.EvnobexUploadFile> files)
 	{
-		// This needs a pending target. Only the first file is used.
+		// This needs a pending target. The list still holds earlier picks, so the newest file is used.
 		if (_pendingImageReplace == null || _jsModule == null || files.Count == 0) return;
 
-		var file = files[0];
+		var file = files[^1];
 		if (file.BrowserFile == null || !file.IsValid) return;
 
 		using var ms = new MemoryStream();
@@ -587,6 +587,7 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 		var sizes = await _jsModule.InvokeAsync<int[]>("uploadImage", newImageId, bytes);
 
 		_pendingImageReplace.ImageId = newImageId;
+		_pendingImageReplace.Crop = null;
 		// Without a reported size, the old source dimensions are kept.
 		if (sizes != null && sizes.Length >= 2)
 		{
@@ -648,6 +649,7 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 			var sizes = await _jsModule.InvokeAsync<int[]>("uploadImage", newImageId, bytes);
 
 			_pendingImageReplace.ImageId = newImageId;
+			_pendingImageReplace.Crop = null;
 			if (sizes != null && sizes.Length >= 2)
 			{
 				_pendingImageReplace.SourceWidth = sizes[0];
@@ -781,6 +783,7 @@ public partial class EvnobexBannerProducer : Common.EvnobexResponsiveComponentBa
 		var sizes = await _jsModule.InvokeAsync<int[]>("uploadImage", newImageId, imageData);
 
 		_pendingImageReplace.ImageId = newImageId;
+		_pendingImageReplace.Crop = null;
 		if (sizes != null && sizes.Length >= 2)
 		{
 			_pendingImageReplace.SourceWidth = sizes[0];

@@ -113,12 +113,12 @@ public partial class EvnobexBannerProducer : EvnobexResponsiveComponentBase, IAs
         // An out-of-range index yields null instead of a snapshot.
         if (idx < 0 || idx >= _bannerStates.Count) return null;
         var doc = _bannerStates[idx].ResolvedDocument;
-        // Only text content and image id and source size are captured, keyed by object id in "N"
-        // format. Position, font and color are not part of the snapshot.
+        // Only text content and image id, source size and crop are captured, keyed by object id in
+        // "N" format. Position, font and color are not part of the snapshot.
         var texts = doc.Layers.SelectMany(l => l.Objects).OfType<TextObject>()
             .Select(t => new { id = t.Id.ToString("N"), text = t.Text }).ToList();
         var images = doc.Layers.SelectMany(l => l.Objects).OfType<ImageObject>()
-            .Select(i => new { id = i.Id.ToString("N"), imageId = i.ImageId, w = i.SourceWidth, h = i.SourceHeight }).ToList();
+            .Select(i => new { id = i.Id.ToString("N"), imageId = i.ImageId, w = i.SourceWidth, h = i.SourceHeight, crop = i.Crop }).ToList();
         return JsonSerializer.Serialize(new { texts, images });
     }
 
@@ -136,6 +136,7 @@ public partial class EvnobexBannerProducer : EvnobexResponsiveComponentBase, IAs
         foreach (var obj in _bannerStates[idx].ResolvedDocument.Layers.SelectMany(l => l.Objects).OfType<ImageObject>())
         {
             obj.ImageId = imageId;
+            obj.Crop = null;
             // A width or height of zero or less keeps the object's existing source size.
             if (srcW > 0) obj.SourceWidth = srcW;
             if (srcH > 0) obj.SourceHeight = srcH;

@@ -44,12 +44,13 @@ namespace Evnobex.Components.Tools
                 // wins.
                 foreach (var t in doc.RootElement.GetProperty("texts").EnumerateArray())
                     oldTexts[t.GetProperty("id").GetString() ?? ""] = t.GetProperty("text").GetString() ?? "";
-                var oldImages = new Dictionary<string, (string imgId, int w, int h)>();
+                var oldImages = new Dictionary<string, (string imgId, int w, int h, CropRect? crop)>();
                 foreach (var im in doc.RootElement.GetProperty("images").EnumerateArray())
                     oldImages[im.GetProperty("id").GetString() ?? ""] =
                         (im.GetProperty("imageId").GetString() ?? "",
                          im.GetProperty("w").GetInt32(),
-                         im.GetProperty("h").GetInt32());
+                         im.GetProperty("h").GetInt32(),
+                         im.GetProperty("crop").Deserialize<CropRect>());
 
                 var doc2 = _bannerStates[bannerIdx].ResolvedDocument;
                 // Snapshot ids must use the "N" format (32 hex digits, no hyphens); objects
@@ -59,7 +60,7 @@ namespace Evnobex.Components.Tools
                         txt.Text = old;
                 foreach (var img in doc2.Layers.SelectMany(l => l.Objects).OfType<ImageObject>())
                     if (oldImages.TryGetValue(img.Id.ToString("N"), out var old))
-                    { img.ImageId = old.imgId; img.SourceWidth = old.w; img.SourceHeight = old.h; }
+                    { img.ImageId = old.imgId; img.SourceWidth = old.w; img.SourceHeight = old.h; img.Crop = old.crop; }
             }
             // Redraw once, after every banner is restored.
             await RenderActiveBanner();

@@ -32,6 +32,8 @@ public partial class EvnobexImageEditor
     /// <summary>Banner sizes of the host, added to or replacing the built-in presets.</summary>
     [Parameter] public List<BannerFormatPreset>? BannerTemplateFormats { get; set; }
     [Parameter] public BannerFormatsMode BannerTemplateFormatsMode { get; set; }
+    /// <summary>Pictures the File menu's image library offers.</summary>
+    [Parameter] public List<ImageLibraryItem>? ImageLibraryItems { get; set; }
 
     // ── Document and history ─────────────────────────────────────────
     private UndoRedoStack _undoRedo = new();

@@ -442,8 +442,9 @@ public partial class EvnobexImageEditor
                 case "n": await SetTool(EditorTool.Pen); break;
                 case "k": await SetTool(EditorTool.Calligraphy); break;
                 case "q": await SetTool(EditorTool.MagicWand); break;
-                case "x": SwapForeBackColors(); StateHasChanged(); break;
+                case "x": SwapForeBackColors(); break;
             }
+            StateHasChanged();
         }
     }
 

@@ -55,6 +55,9 @@ public class BannerProducerPageTests : BunitContext
     List<JsonElement> Drawn() => JsonSerializer.SerializeToElement(_bp.Invocations["renderProducerCanvas"].Last().Arguments[1])
         .EnumerateArray().SelectMany(l => l.GetProperty("objects").EnumerateArray()).ToList();
 
+    /// <summary>The crop of the first picture drawn: Null once a replaced picture is drawn whole.</summary>
+    JsonValueKind DrawnCrop() => Drawn().First(o => o.GetProperty("type").GetString() == "image").GetProperty("crop").ValueKind;
+
     List<string> DrawnTexts() => Drawn().Where(o => o.GetProperty("type").GetString() == "text").Select(o => o.GetProperty("text").GetString()!).ToList();
 
     void Select(IRenderedComponent<EvnobexRoot> cut, string type, int nth = 0)
@@ -171,24 +174,30 @@ public class BannerProducerPageTests : BunitContext
         Assert.Equal(Png, _bp.Invocations["uploadImage"].Last().Arguments[1]);
         Assert.Empty(cut.FindAll(".evnobex-bp-modal"));
         Assert.Equal(newId, Drawn().First(o => o.GetProperty("type").GetString() == "image").GetProperty("imageId").GetString());
+        Assert.Equal(JsonValueKind.Null, DrawnCrop());
 
         // The page answers OnImageLibraryRequest with a file of its own.
         cut.Find("#bp-library-mode").Change("host");
+        cut.FindAll(".evnobex-bp-banner-item")[1].Click();
         Select(cut, "image");
         cut.FindAll(".evnobex-bp-property-panel .evnobex-bp-btn-full")[1].Click();
-        Assert.Contains("expected 640×480", cut.Find("#bp-pending-request").TextContent);
+        Assert.Contains("expected 800×600", cut.Find("#bp-pending-request").TextContent);
         cut.Find("#bp-pending-request button[data-name='Forest']").Click();
         var forest = File.ReadAllBytes(Path.Combine(new ExampleWebRoot().WebRootPath, "banner", "forest.svg"));
         cut.WaitForAssertion(() => Assert.Equal(forest, _bp.Invocations["uploadImage"].Last().Arguments[1]));
         Assert.Empty(cut.FindAll("#bp-pending-request"));
+        Assert.Equal(JsonValueKind.Null, DrawnCrop());
 
-        // From disk.
+        // From disk, after a refused file.
+        cut.FindAll(".evnobex-bp-banner-item")[2].Click();
         Select(cut, "image");
         var uploads = _bp.Invocations["uploadImage"].Count;
         cut.FindAll(".evnobex-bp-property-panel .evnobex-bp-btn-full")[0].Click();
+        cut.FindComponent<EvnobexUpload>().FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("notes", "notes.txt"));
         cut.FindComponent<EvnobexUpload>().FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "photo.png", contentType: "image/png"));
         cut.WaitForAssertion(() => Assert.Equal(uploads + 1, _bp.Invocations["uploadImage"].Count));
         Assert.Equal(Png, _bp.Invocations["uploadImage"].Last().Arguments[1]);
+        Assert.Equal(JsonValueKind.Null, DrawnCrop());
     }
 
     [Fact]
@@ -246,10 +255,12 @@ public class BannerProducerPageTests : BunitContext
         cut.WaitForAssertion(() => Assert.Single(Drawn().Where(o => o.GetProperty("type").GetString() == "image").Select(o => o.GetProperty("imageId").GetString()).Distinct()));
         var aiImage = (string)_bp.Invocations["uploadImage"].Last().Arguments[0]!;
         Assert.All(Drawn().Where(o => o.GetProperty("type").GetString() == "image"), o => Assert.Equal(aiImage, o.GetProperty("imageId").GetString()));
+        Assert.Equal(JsonValueKind.Null, DrawnCrop());
 
         var undo = cut.Find(".evnobex-bp-toolbar-right button[title='Undo last AI change']");
         undo.Click();
         Assert.Equal(["photo", "logo"], Drawn().Where(o => o.GetProperty("type").GetString() == "image").Select(o => o.GetProperty("imageId").GetString()));
+        Assert.Equal(JsonValueKind.Object, DrawnCrop());
         Assert.All(DrawnTexts(), t => Assert.Equal(reply, t));
         cut.Find(".evnobex-bp-toolbar-right button[title='Undo last AI change']").Click();
         Assert.Equal(before, DrawnTexts());
@@ -258,6 +269,19 @@ public class BannerProducerPageTests : BunitContext
         // The unselected rectangle banner kept its own text all along.
         cut.FindAll(".evnobex-bp-banner-item")[5].Click();
         Assert.Equal("Spring Sale", DrawnTexts()[0]);
+    }
+
+    [Fact]
+    public void A_closed_ai_panel_is_hidden_so_the_toolbar_under_it_takes_clicks()
+    {
+        var cut = OpenPage();
+        cut.Find(".evnobex-bp-toolbar-right button[title^='AI assistant']").Click();
+        cut.Find(".evnobex-bp-ai-chat-panel .evnobex-ai-chat-close").Click();
+
+        Assert.Contains("evnobex-ai-chat-shell-hidden", cut.Find(".evnobex-bp-ai-chat-panel").ClassList);
+        Assert.Contains(cut.FindAll("style"), s => s.TextContent.Contains(".evnobex-bp-ai-chat-panel.evnobex-ai-chat-shell-hidden { display: none; }"));
+        cut.Find(".evnobex-bp-toolbar-right .evnobex-bp-btn-secondary").Click();
+        Assert.Single(_bp.Invocations["downloadBannersAsZip"]);
     }
 
     [Fact]

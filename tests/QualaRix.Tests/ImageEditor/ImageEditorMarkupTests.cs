@@ -122,6 +122,56 @@ public class ImageEditorMarkupTests : BunitContext
     }
 
     [Fact]
+    public async Task The_tool_keys_highlight_their_tool_in_the_palette()
+    {
+        var cut = await Started();
+        await Canvas(cut, e => e.OnKeyDown("e", false, false, false));
+        Assert.Equal("Ellipse", cut.Find(".evnobex-ie-tool.active").GetAttribute("data-tool"));
+        await Canvas(cut, e => e.OnKeyDown("b", false, false, false));
+        Assert.Equal("Rectangle", cut.Find(".evnobex-ie-tool.active").GetAttribute("data-tool"));
+    }
+
+    [Fact]
+    public async Task The_image_library_replaces_the_selected_picture_or_adds_the_chosen_ones_fitted_each_its_own_undo_step()
+    {
+        JSInterop.SetupModule("./_content/QualaRix/js/evnobexImageLibrary.js").Setup<byte[]>("fetchImageAsBytes", _ => true).SetResult([1, 2, 3]);
+        _module.Setup<int[]>("uploadImage", _ => true).SetResult([1600, 900]);
+        var cut = await Started();
+        cut.Render(p => p.Add(e => e.ImageLibraryItems, [new() { Url = "a.png" }, new() { Url = "b.png" }]));
+        async Task Choose(params int[] picks)
+        {
+            await cut.Find("[data-menu=file]").ClickAsync(new());
+            await cut.Find("[data-action=library]").ClickAsync(new());
+            foreach (var i in picks) await cut.FindAll("[data-dialog=library] .evnobex-il-item")[i].ClickAsync(new());
+            await cut.Find("[data-dialog=library] .evnobex-il-btn-primary").ClickAsync(new());
+        }
+        async Task<List<string>> SavedImages()
+        {
+            await cut.Find("[data-menu=file]").ClickAsync(new());
+            await cut.Find("[data-action=save]").ClickAsync(new());
+            var doc = BpttSerializer.DeserializeBpti((byte[])_module.Invocations["downloadBlob"].Last().Arguments[0]!)!;
+            // 1600×900 fits 80 % of the 800×600 canvas at 640×360.
+            Assert.All(doc.Layers.SelectMany(l => l.Objects), o => Assert.Equal((80, 120, 640, 360), (o.X, o.Y, o.Width, o.Height)));
+            return doc.Layers.SelectMany(l => l.Objects).Select(o => o.ImageId!).ToList();
+        }
+        string Uploaded(int nth) => (string)_module.Invocations["uploadImage"][nth].Arguments[0]!;
+
+        await Choose(0, 1);
+        Assert.Equal([Uploaded(0), Uploaded(1)], await SavedImages());
+
+        await Canvas(cut, e => e.OnPointerDown(400, 300, 0, false));
+        await Canvas(cut, e => e.OnPointerUp(400, 300));
+        await Choose(0);
+        Assert.Empty(cut.FindAll("[data-dialog=library]"));
+        Assert.Equal([Uploaded(0), Uploaded(2)], await SavedImages());
+
+        await cut.Find("[data-action=undo]").ClickAsync(new());
+        Assert.Equal([Uploaded(0)], await SavedImages());
+        await cut.Find("[data-action=undo]").ClickAsync(new());
+        Assert.Empty(await SavedImages());
+    }
+
+    [Fact]
     public async Task Text_is_edited_in_place_and_the_committed_text_shows_in_the_properties()
     {
         var cut = await Started();

@@ -1598,7 +1598,8 @@ export function drawRulers(rulerH, rulerV, canvasW, canvasH, zoom, panX, panY) {
 // ───────────────────────────── Images and masks ─────────────────────────────
 
 export async function uploadImage(id, bytes) {
-    const bmp = await createImageBitmap(new Blob([bytes]));
+    // createImageBitmap decodes no SVG, so what it refuses is read as SVG through an <img>.
+    const bmp = await createImageBitmap(new Blob([bytes])).catch(() => loadImage(URL.createObjectURL(new Blob([bytes], { type: 'image/svg+xml' }))));
     const c = newCanvas(bmp.width, bmp.height);
     c.getContext('2d').drawImage(bmp, 0, 0);
     images.set(id, c);
