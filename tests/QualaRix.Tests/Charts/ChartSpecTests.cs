@@ -190,4 +190,31 @@ public class ChartSpecTests : ChartTestBase
         Assert.Equal((0.76, 4.24), (Math.Round(spec.XScale!.DomainMin, 6), Math.Round(spec.XScale.DomainMax, 6)));
         Assert.Equal("(1, 2)", spec.Elements[0].Label);
     }
+
+    [Fact]
+    public void D3_mode_sends_lighting_light_vector_and_item_rotation()
+    {
+        var spec = SpecOf<EvnobexChartPie>(p => p.Add(c => c.Data, [new("A", 1)]).Add(c => c.RenderMode, EvnobexChartRenderMode.D3)
+            .Add(c => c.EnableLighting, false).Add(c => c.LightDirectionX, -2).Add(c => c.LightSpread, 8).Add(c => c.Item3DRotationX, 55).Add(c => c.Item3DRotationZ, 10));
+
+        Assert.Equal(("D3", false), (spec.RenderMode, spec.EnableLighting));
+        Assert.Equal((-2, 1, 0.7, 8, 1, 1), (spec.LightDirectionX, spec.LightDirectionY, spec.LightDirectionZ, spec.LightSpread, spec.LightDiffuse, spec.LightDistance));
+        Assert.Equal((55, -30, 10), (spec.Item3DRotationX, spec.Item3DRotationY, spec.Item3DRotationZ));
+    }
+
+    [Fact]
+    public void Drag_rotate_is_on_unless_switched_off()
+    {
+        Assert.True(SpecOf<EvnobexChartBar>(p => p.Add(c => c.Data, [new("Q1", 1)])).EnableDragRotate);
+        Render<EvnobexChartBar>(p => p.Add(c => c.Data, [new("Q1", 1)]).Add(c => c.EnableDragRotate, false));
+        Assert.False(((EvnobexChartRenderSpec)Module.Invocations["initChart"][1].Arguments[1]!).EnableDragRotate);
+    }
+
+    [Fact]
+    public void Zoom_is_on_unless_switched_off()
+    {
+        Assert.True(SpecOf<EvnobexChartLine>(p => p.Add(c => c.Data, [new("Jan", 1)])).EnableZoom);
+        Render<EvnobexChartScatter>(p => p.Add(c => c.Data, [new(1, 2)]).Add(c => c.EnableZoom, false));
+        Assert.False(((EvnobexChartRenderSpec)Module.Invocations["initChart"][1].Arguments[1]!).EnableZoom);
+    }
 }

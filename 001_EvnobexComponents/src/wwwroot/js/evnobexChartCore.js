@@ -1,7 +1,8 @@
 // Browser side of the QualaRix charts. EvnobexChartBase sends a render spec (chartType, scales, elements,
 // tooltips, timeline and a per-type payload whose keys are read exactly as the C# writes them); this module draws it
 // on the chart's canvas with the Canvas 2D API, shows the tooltip HTML the spec carries and calls back
-// NotifyElementClick / NotifyElementHover / NotifyHoverEnd. 3D, lighting, zoom and drag-rotate are drawn flat.
+// NotifyElementClick / NotifyElementHover / NotifyHoverEnd. In D3 the items are drawn as solids seen from the item
+// rotation (a drag turns them) and shaded from the light; the wheel zooms a data area, a double-click restores it.
 const charts = new Map();
 const FONT = "system-ui, -apple-system, 'Segoe UI', sans-serif";
 const FALLBACK_COLORS = ["#2E7D32", "#1565C0", "#EF6C00", "#6A1B9A", "#C62828", "#00838F", "#F9A825", "#5D4037"];
@@ -14,14 +15,21 @@ export function initChart(id, spec, dotNetRef) {
     const container = document.getElementById(id);
     const canvas = container?.querySelector("canvas.evnobex-chart-canvas");
     if (!canvas) return;
-    const st = { id, container, canvas, spec, dotNetRef, hits: [], hoverId: null, tooltip: null, ants: 0, antsTimer: 0, frame: 0 };
+    const st = { id, container, canvas, spec, dotNetRef, hits: [], hoverId: null, tooltip: null, ants: 0, antsTimer: 0, frame: 0,
+        turn: { x: 0, y: 0 }, drag: null, zoom: null, plot: null, clip: null };
     st.play = timelineOf(spec, null);
     st.onMove = e => onMove(st, e);
     st.onLeave = () => endHover(st);
     st.onClick = e => onClick(st, e);
+    st.onDown = e => onDown(st, e);
+    st.onWheel = e => onWheel(st, e);
+    st.onDblClick = () => { if (st.zoom) { st.zoom = null; draw(st); } };
     canvas.addEventListener("mousemove", st.onMove);
     canvas.addEventListener("mouseleave", st.onLeave);
     canvas.addEventListener("click", st.onClick);
+    canvas.addEventListener("mousedown", st.onDown);
+    canvas.addEventListener("wheel", st.onWheel, { passive: false });
+    canvas.addEventListener("dblclick", st.onDblClick);
     st.resize = new ResizeObserver(() => draw(st));
     st.resize.observe(container);
     charts.set(id, st);
@@ -46,6 +54,9 @@ export function destroyChart(id) {
     st.canvas.removeEventListener("mousemove", st.onMove);
     st.canvas.removeEventListener("mouseleave", st.onLeave);
     st.canvas.removeEventListener("click", st.onClick);
+    st.canvas.removeEventListener("mousedown", st.onDown);
+    st.canvas.removeEventListener("wheel", st.onWheel);
+    st.canvas.removeEventListener("dblclick", st.onDblClick);
     st.resize.disconnect();
     clearInterval(st.antsTimer);
     cancelAnimationFrame(st.frame);
@@ -66,6 +77,7 @@ function draw(st) {
     ctx.setTransform(dpr, 0, 0, dpr, 0, 0);
     ctx.clearRect(0, 0, w, h);
     st.hits = [];
+    st.plot = st.clip = null;
     const box = { left: 0, top: 4, right: w, bottom: h };
 
     if (spec.showTitle && spec.title) {
@@ -82,7 +94,10 @@ function draw(st) {
         drawTimeline(ctx, st, box.bottom, w);
     }
     const drawer = DRAWERS[spec.chartType];
-    if (drawer) drawer(ctx, st, box, spec.payload || {});
+    if (!drawer) return;
+    ctx.save();
+    drawer(ctx, st, box, spec.payload || {});
+    ctx.restore();
 }
 
 const colorsOf = spec => spec.palette?.colors?.length ? spec.palette.colors.map(c => c.hex) : FALLBACK_COLORS;
@@ -229,8 +244,11 @@ function hitAt(st, x, y) {
     const ctx = st.canvas.getContext("2d");
     const dpr = window.devicePixelRatio || 1;
     ctx.setTransform(dpr, 0, 0, dpr, 0, 0);
-    for (let i = st.hits.length - 1; i >= 0; i--)
+    const c = st.clip; // a zoomed data area hides the items outside it
+    for (let i = st.hits.length - 1; i >= 0; i--) {
+        if (c && !st.hits[i].action && (x < c.left || x > c.right || y < c.top || y > c.bottom)) continue;
         if (ctx.isPointInPath(st.hits[i].path, x * dpr, y * dpr)) return st.hits[i];
+    }
     return null;
 }
 
@@ -240,7 +258,26 @@ function notify(st, method, ...args) {
     st.dotNetRef?.invokeMethodAsync(method, ...args).catch(() => { });
 }
 
+function onDown(st, e) {
+    st.drag = { x: e.clientX, y: e.clientY, moved: false };
+    if (st.spec.enableDragRotate && st.spec.renderMode === "D3") e.preventDefault();
+}
+
 function onMove(st, e) {
+    const drag = st.drag;
+    if (drag && e.buttons === 1 && st.spec.enableDragRotate && st.spec.renderMode === "D3") {
+        const dx = e.clientX - drag.x, dy = e.clientY - drag.y;
+        if (drag.moved || Math.abs(dx) + Math.abs(dy) > 3) {
+            drag.moved = true;
+            st.turn.y += dx / 2;
+            st.turn.x += dy / 2;
+            drag.x = e.clientX;
+            drag.y = e.clientY;
+            endHover(st);
+            draw(st);
+            return;
+        }
+    }
     const hit = hitAt(st, e.offsetX, e.offsetY);
     st.canvas.style.cursor = hit ? "pointer" : "";
     if (!hit || hit.action) { endHover(st); return; }
@@ -260,6 +297,7 @@ function endHover(st) {
 }
 
 function onClick(st, e) {
+    if (st.drag?.moved) { st.drag = null; return; }
     const hit = hitAt(st, e.offsetX, e.offsetY);
     if (hit?.action === "play") { togglePlay(st); return; }
     if (hit?.action === "seek") {
@@ -282,6 +320,18 @@ function onClick(st, e) {
         const text = st.spec.elements.map(el => `${el.label}\t${el.value}`).join("\n");
         navigator.clipboard?.writeText(text).catch(() => { });
     }
+}
+
+// The wheel zooms the data area around the pointer; zooming out to the whole domain ends the zoom.
+function onWheel(st, e) {
+    const p = st.plot;
+    if (!st.spec.enableZoom || !p || e.offsetX < p.left || e.offsetX > p.right || e.offsetY < p.top || e.offsetY > p.bottom) return;
+    e.preventDefault();
+    const f = e.deltaY < 0 ? 0.8 : 1.25;
+    const around = (d, v) => [v + (d[0] - v) * f, v + (d[1] - v) * f];
+    const x = around(p.xd, p.ix(e.offsetX)), y = around(p.yd, p.iy(e.offsetY));
+    st.zoom = x[1] - x[0] >= p.full.x[1] - p.full.x[0] ? null : { x, y };
+    draw(st);
 }
 
 function showTooltip(st, id, clientX, clientY) {
@@ -333,7 +383,15 @@ function setAnts(st) {
 // the area with its x / y mapping functions. xTicks / yTicks are [{ v, label }] in data units; inset keeps the
 // domain that many pixels inside the axes (room for large bubbles).
 function cartesian(ctx, st, box, xDomain, yDomain, xTicks, yTicks, xGuides, inset = 0) {
-    const spec = st.spec;
+    const spec = st.spec, zoom = spec.enableZoom && st.zoom, full = { x: xDomain, y: yDomain };
+    if (zoom) {
+        // Category axes keep the categories in view; value and date axes get ticks for the zoomed range.
+        xTicks = ["bar", "boxWhisker", "line"].includes(spec.chartType) ? xTicks.filter(t => t.v >= zoom.x[0] && t.v <= zoom.x[1])
+            : niceTicks(zoom.x, spec.chartType === "dateAxis");
+        if (yTicks.length) yTicks = niceTicks(zoom.y, false);
+        xDomain = zoom.x;
+        yDomain = zoom.y;
+    }
     const tickFont = `${spec.tickLabelFontSize}px ${FONT}`;
     const axisFont = `${spec.axisLabelFontSize}px ${FONT}`;
     const labelColor = spec.axisLabelColor || "#374151";
@@ -396,7 +454,26 @@ function cartesian(ctx, st, box, xDomain, yDomain, xTicks, yTicks, xGuides, inse
         ctx.fillText(spec.yAxisLabel, 0, 0);
         ctx.restore();
     }
+    Object.assign(p, { full, xd: xDomain, yd: yDomain, ix: linear(left + inset, right - inset, ...xDomain), iy: linear(bottom - inset, top + inset, ...yDomain) });
+    st.plot = p;
+    if (zoom) {
+        ctx.beginPath();
+        ctx.rect(left, top, right - left, bottom - top);
+        ctx.clip();
+        st.clip = p;
+    }
     return p;
+}
+
+// About five ticks at 1-2-5 steps inside the domain; date axes (.NET ticks) step by hours, days or weeks.
+function niceTicks([a, b], date) {
+    const raw = (b - a) / 5, day = 864e9, pow = 10 ** Math.floor(Math.log10(raw));
+    const step = date ? [day / 24, day / 4, day, 2 * day, 7 * day, 14 * day, 28 * day].find(s => s >= raw) ?? 91 * day
+        : [1, 2, 5, 10].find(m => m * pow >= raw) * pow;
+    const ticks = [];
+    for (let v = Math.ceil(a / step) * step; v <= b && ticks.length < 20; v += step)
+        ticks.push({ v, label: date ? formatTicks(v).slice(step < day ? 5 : 0, step < day ? 16 : 10) : String(Number(v.toPrecision(12))) });
+    return ticks;
 }
 
 const domainOf = (scale, fallback) => scale ? [scale.domainMin, scale.domainMax] : fallback;
@@ -430,7 +507,7 @@ function marker(ctx, st, id, x, y, r, color, alpha = 1) {
     const path = new Path2D();
     path.arc(x, y, Math.max(r, 0.5), 0, Math.PI * 2);
     ctx.globalAlpha = alpha;
-    ctx.fillStyle = color;
+    ctx.fillStyle = st.spec.renderMode === "D3" ? sphereFill(ctx, st, color, x, y, r) : color;
     ctx.fill(path);
     ctx.globalAlpha = 1;
     if (st.spec.showItemBorder) { ctx.strokeStyle = st.spec.itemBorderColor; ctx.lineWidth = 1; ctx.stroke(path); }
@@ -477,8 +554,8 @@ function drawLineSeries(ctx, st, p, points, o) {
     ctx.lineWidth = o.thickness;
     ctx.lineJoin = "round";
     ctx.stroke();
-    points.forEach((q, k) => {
-        const [x, y] = pts[k];
+    depthOrder(st, points.length, k => pts[k]).forEach(k => {
+        const q = points[k], [x, y] = pts[k];
         if (o.markers) marker(ctx, st, q.id, x, y, o.markerRadius, color);
         else addHit(st, q.id, circlePath(x, y, 6));
         if (st.spec.showDataLabels) dataLabel(ctx, st.spec, formatNet(q.y, st.spec.dataLabelFormat), x, y - o.markerRadius - 3);
@@ -491,6 +568,119 @@ function circlePath(x, y, r) {
     return path;
 }
 
+// ---- D3: solids seen from the item rotation, each face shaded from the light ----
+
+// Maps a point of an item's own frame (x right, y up, z toward the viewer) into the view: turned by Item3DRotationZ,
+// then Item3DRotationY, then Item3DRotationX, plus what a drag added.
+function rotator(st) {
+    const s = st.spec, r = Math.PI / 180;
+    const ax = (s.item3DRotationX + st.turn.x) * r, ay = (s.item3DRotationY + st.turn.y) * r, az = s.item3DRotationZ * r;
+    return ([x, y, z]) => {
+        [x, y] = [x * Math.cos(az) - y * Math.sin(az), x * Math.sin(az) + y * Math.cos(az)];
+        [x, z] = [x * Math.cos(ay) + z * Math.sin(ay), z * Math.cos(ay) - x * Math.sin(ay)];
+        [y, z] = [y * Math.cos(ax) - z * Math.sin(ax), y * Math.sin(ax) + z * Math.cos(ax)];
+        return [x, y, z];
+    };
+}
+
+// Indices 0..n-1; in D3 from far to near by where the rotation puts each item's screen point xy(i).
+function depthOrder(st, n, xy) {
+    const order = Array.from({ length: n }, (_, i) => i);
+    if (st.spec.renderMode !== "D3") return order;
+    const rot = rotator(st), z = order.map(i => { const [x, y] = xy(i); return rot([x, -y, 0])[2]; });
+    return order.sort((a, b) => z[a] - z[b]);
+}
+
+// The colour of a face with view normal n: without lighting the flat colour; with it, darker the more the face turns
+// from the light (diffuse weight, dimmed by distance), and whiter where it mirrors the light (narrower as spread grows).
+function shade(ctx, st, color, n) {
+    const s = st.spec;
+    if (!s.enableLighting) return color;
+    const unit = v => { const l = Math.hypot(...v) || 1; return v.map(c => c / l); };
+    const dot = (a, b) => a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
+    const L = unit([s.lightDirectionX, s.lightDirectionY, s.lightDirectionZ]), H = unit([L[0], L[1], L[2] + 1]), N = unit(n);
+    const reach = 1 / Math.max(0.1, s.lightDistance);
+    const diffuse = 0.55 + 0.45 * s.lightDiffuse * Math.max(0, dot(N, L)) * reach;
+    const gloss = 0.6 * Math.max(0, dot(N, H)) ** Math.max(1, s.lightSpread) * reach;
+    ctx.fillStyle = color;
+    const hex = ctx.fillStyle;
+    if (hex[0] !== "#") return color;
+    const rgb = [1, 3, 5].map(k => Math.round(clamp(parseInt(hex.slice(k, k + 2), 16) * diffuse * (1 - gloss) + 255 * gloss, 0, 255)));
+    return `rgb(${rgb.join(",")})`;
+}
+
+function polygon(ctx, st, id, pts, color, n, seam) {
+    const path = new Path2D();
+    pts.forEach(([x, y], k) => path[k ? "lineTo" : "moveTo"](x, y));
+    path.closePath();
+    ctx.fillStyle = shade(ctx, st, color, n);
+    ctx.fill(path);
+    // Wall strips are outlined in their own colour so no seams show between them.
+    ctx.strokeStyle = seam ? ctx.fillStyle : st.spec.showItemBorder ? st.spec.itemBorderColor : "rgba(255,255,255,0.6)";
+    ctx.lineWidth = seam ? 0.5 : 1;
+    ctx.stroke(path);
+    addHit(st, id, path);
+}
+
+// A bar as a box: the front face is the bar, the depth runs back along the rotated view axis, and the side and the
+// top (or bottom) that face the viewer are drawn.
+function box3d(ctx, st, id, x, y, w, h, color) {
+    const rot = rotator(st), d = rot([0, 0, -w * 0.75]), ox = d[0], oy = -d[1];
+    const sides = [[ox > 0 ? [[x + w, y], [x + w, y + h]] : [[x, y], [x, y + h]], [Math.sign(ox), 0, 0]],
+        [oy < 0 ? [[x, y], [x + w, y]] : [[x, y + h], [x + w, y + h]], [0, oy < 0 ? 1 : -1, 0]]];
+    for (const [[a, b], n] of sides)
+        polygon(ctx, st, id, [a, b, [b[0] + ox, b[1] + oy], [a[0] + ox, a[1] + oy]], color, rot(n));
+    polygon(ctx, st, id, [[x, y], [x + w, y], [x + w, y + h], [x, y + h]], color, rot([0, 0, 1]));
+}
+
+// Pie and donut as an extruded disc or ring lying in its x-z plane: the wall strips facing the viewer (inner ones,
+// seen through the hole, first), then the cap facing the viewer. Each face is a hit region of its slice.
+function pie3d(ctx, st, values, total, cx, cy, R, r0) {
+    const spec = st.spec, rot = rotator(st), T = R * 0.2;
+    const at = (r, a, y) => { const [x, yy] = rot([r * Math.cos(a), y, r * Math.sin(a)]); return [cx + x, cy - yy]; };
+    const up = rot([0, 1, 0])[2] >= 0 ? 1 : -1;
+    const slices = [];
+    let a = -Math.PI / 2;
+    values.forEach((v, i) => {
+        const a1 = a + v / total * Math.PI * 2;
+        if (a1 > a) slices.push({ i, a0: a, a1, n: Math.max(2, Math.ceil((a1 - a) / 0.08)) });
+        a = a1;
+    });
+    const angle = (s, k) => s.a0 + (s.a1 - s.a0) * k / s.n;
+    for (const [r, out] of [[r0, -1], [R, 1]]) {
+        if (r <= 0) continue;
+        for (const s of slices)
+            for (let k = 0; k < s.n; k++) {
+                const b0 = angle(s, k), b1 = angle(s, k + 1), m = (b0 + b1) / 2;
+                const n = rot([out * Math.cos(m), 0, out * Math.sin(m)]);
+                if (n[2] > 0) polygon(ctx, st, s.i, [at(r, b0, T / 2), at(r, b1, T / 2), at(r, b1, -T / 2), at(r, b0, -T / 2)], colorAt(spec, s.i), n, true);
+            }
+    }
+    const y = up * T / 2;
+    for (const s of slices) {
+        const outer = Array.from({ length: s.n + 1 }, (_, k) => at(R, angle(s, k), y));
+        const inner = r0 > 0 ? Array.from({ length: s.n + 1 }, (_, k) => at(r0, angle(s, s.n - k), y)) : [at(0, 0, y)];
+        polygon(ctx, st, s.i, [...outer, ...inner], colorAt(spec, s.i), rot([0, up, 0]));
+        if (spec.showDataLabels && s.a1 - s.a0 > 0.2) {
+            const [lx, ly] = at(r0 > 0 ? (r0 + R) / 2 : R * 0.65, (s.a0 + s.a1) / 2, y);
+            dataLabel(ctx, spec, formatNet(values[s.i], spec.dataLabelFormat), lx, ly, "middle", spec.dataLabelColor || "#ffffff");
+        }
+    }
+}
+
+// A point as a sphere: lit from the light's side when lighting is on, else a disc of its flat colour.
+function sphereFill(ctx, st, color, x, y, r) {
+    const s = st.spec;
+    if (!s.enableLighting) return color;
+    const l = Math.hypot(s.lightDirectionX, s.lightDirectionY, s.lightDirectionZ) || 1;
+    const lx = s.lightDirectionX / l, ly = s.lightDirectionY / l;
+    const g = ctx.createRadialGradient(x + lx * r * 0.5, y - ly * r * 0.5, 0, x, y, Math.max(r, 0.5));
+    g.addColorStop(0, shade(ctx, st, color, [lx, ly, s.lightDirectionZ / l + 1]));
+    g.addColorStop(0.4, shade(ctx, st, color, [lx, ly, s.lightDirectionZ / l]));
+    g.addColorStop(1, shade(ctx, st, color, [-lx, -ly, 0]));
+    return g;
+}
+
 // ---- chart types ----
 
 const DRAWERS = {
@@ -501,12 +691,12 @@ const DRAWERS = {
         const p = cartesian(ctx, st, box, xDomain, yDomain, categoryTicks(labels), ticksOf(spec.yScale), false);
         const base = p.y(clamp(0, yDomain[0], yDomain[1]));
         const color = colorAt(spec, 0);
-        labels.forEach((label, i) => {
+        depthOrder(st, labels.length, i => [p.x(i), 0]).forEach(i => {
             if (!visible(st, i)) return;
             const band = p.x(i + 1) - p.x(i);
             const from = d.rangeBar ? p.y(d.lows[i]) : base;
             const to = d.rangeBar ? p.y(d.highs[i]) : p.y(d.values[i]);
-            fillRect(ctx, st, i, p.x(i) + band * 0.15, Math.min(from, to), band * 0.7, Math.max(1, Math.abs(to - from)), color);
+            (spec.renderMode === "D3" ? box3d : fillRect)(ctx, st, i, p.x(i) + band * 0.15, Math.min(from, to), band * 0.7, Math.max(1, Math.abs(to - from)), color);
             if (spec.showDataLabels) {
                 const text = d.rangeBar
                     ? `${formatNet(d.lows[i], spec.dataLabelFormat)}–${formatNet(d.highs[i], spec.dataLabelFormat)}`
@@ -564,9 +754,9 @@ const DRAWERS = {
         const spec = st.spec;
         const p = cartesian(ctx, st, box, domainOf(spec.xScale, [0, 1]), domainOf(spec.yScale, [0, 1]),
             ticksOf(spec.xScale), ticksOf(spec.yScale), true, d.maxRadius / 2);
-        (d.xs || []).forEach((x, i) => {
+        depthOrder(st, (d.xs || []).length, i => [p.x(d.xs[i]), p.y(d.ys[i])]).forEach(i => {
             if (!visible(st, i)) return;
-            const r = d.minRadius + (d.maxRadius - d.minRadius) * Math.sqrt(Math.max(0, d.sizes[i]) / d.maxSize);
+            const x = d.xs[i], r = d.minRadius + (d.maxRadius - d.minRadius) * Math.sqrt(Math.max(0, d.sizes[i]) / d.maxSize);
             const cx = p.x(x), cy = p.y(d.ys[i]);
             marker(ctx, st, i, cx, cy, r, colorAt(spec, d.colorByIndex ? i : 0), d.bubbleOpacity);
             if (spec.showDataLabels) dataLabel(ctx, spec, d.labels[i] || formatNet(d.sizes[i], spec.dataLabelFormat), cx, cy, "middle");
@@ -759,9 +949,9 @@ const DRAWERS = {
         const spec = st.spec;
         const p = cartesian(ctx, st, box, domainOf(spec.xScale, [0, 1]), domainOf(spec.yScale, [0, 1]),
             ticksOf(spec.xScale), ticksOf(spec.yScale), true);
-        clipTo(ctx, p, () => (d.xs || []).forEach((x, i) => {
+        clipTo(ctx, p, () => depthOrder(st, (d.xs || []).length, i => [p.x(d.xs[i]), p.y(d.ys[i])]).forEach(i => {
             if (!visible(st, i)) return;
-            const cx = p.x(x), cy = p.y(d.ys[i]);
+            const cx = p.x(d.xs[i]), cy = p.y(d.ys[i]);
             marker(ctx, st, i, cx, cy, d.markerSize / 2, colorAt(spec, d.colorByIndex ? i : 0), d.markerOpacity);
             if (spec.showDataLabels) dataLabel(ctx, spec, d.labels[i] || formatNet(d.ys[i], spec.dataLabelFormat), cx, cy - d.markerSize / 2 - 3);
         }));
@@ -849,6 +1039,7 @@ const DRAWERS = {
         if (!(total > 0)) return;
         const cx = (box.left + box.right) / 2, cy = (box.top + box.bottom) / 2;
         const R = Math.max(10, Math.min(box.right - box.left, box.bottom - box.top) / 2 - 10), r0 = R * d.innerRadius;
+        if (spec.renderMode === "D3") return pie3d(ctx, st, values, total, cx, cy, R * 0.9, r0 * 0.9);
         let a = -Math.PI / 2;
         values.forEach((v, i) => {
             const a1 = a + v / total * Math.PI * 2;
