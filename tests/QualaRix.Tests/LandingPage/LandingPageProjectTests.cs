@@ -215,7 +215,7 @@ public class LandingPageProjectTests : LandingPageTestBase
     }
 
     [Fact]
-    public void The_html_editor_shows_the_page_with_section_markers_and_edits_become_section_overrides_until_reset()
+    public async Task The_html_editor_shows_the_page_with_section_markers_and_edits_become_section_overrides_until_reset()
     {
         var project = ProjectOf("minimal");
         var header = project.Pages[0].Sections[0];
@@ -232,7 +232,7 @@ public class LandingPageProjectTests : LandingPageTestBase
         cut.WaitForAssertion(() => Assert.Contains("<h1>Hello</h1>", header.HtmlOverride), Saved);
         Assert.Equal([header.Id], Reported!.Pages[0].Sections.Where(s => !string.IsNullOrEmpty(s.HtmlOverride)).Select(s => s.Id));
         Assert.Equal("Hello", Section(cut, header.Id).QuerySelector("h1")!.TextContent);
-        Button(cut, "Reset to structured").Click();
+        await Button(cut, "Reset to structured").ClickAsync(new()); // queued behind the debounced save's render
         Assert.Equal("", header.HtmlOverride);
         Assert.Empty(cut.FindAll(".evnobex-lp-editor-reset-btn"));
         Assert.Equal("One idea, clearly told", Section(cut, header.Id).QuerySelector("h1")!.TextContent);
