@@ -336,6 +336,27 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
     }
 
     /// <summary>
+    /// Writes a field edit and holds it as the pending change: edits of the same field keep the value
+    /// from before the first one, an edit of another field pushes the former first. After 800ms of
+    /// quiet the debounce timer pushes it as one undo step.
+    /// </summary>
+    private void RecordFieldEdit(string entityId, LandingPageField field, string value)
+    {
+        if (_pendingFieldCommand != null && (_pendingFieldCommand.EntityId != entityId || _pendingFieldCommand.FieldKey != field.Key))
+            FlushPendingFieldCommand();
+        _pendingFieldCommand = new LpChangeFieldValueCommand(entityId, field.Key, field.Label, _pendingFieldCommand?.OldValue ?? field.Value, value);
+        field.Value = value;
+        _fieldDebounceTimer?.Cancel();
+        _fieldDebounceTimer = new CancellationTokenSource();
+        var token = _fieldDebounceTimer.Token;
+        Task.Delay(800, token).ContinueWith(_ =>
+        {
+            if (token.IsCancellationRequested) return;
+            InvokeAsync(() => { FlushPendingFieldCommand(); StateHasChanged(); });
+        }, token);
+    }
+
+    /// <summary>
     /// The selection is cleared and a render awaited before export reads the editor DOM. The page is
     /// rendered as its visitors see it (View: real links, hidden items left out) until the caller puts
     /// the returned mode back.

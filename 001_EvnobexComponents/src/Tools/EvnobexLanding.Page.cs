@@ -99,8 +99,11 @@ public partial class EvnobexLandingPage
     /// </summary>
     private void OnFieldChanged(LandingPageField field, string value)
     {
-        // The value is written before the notification so that listeners see the new value.
-        field.Value = value;
+        // The value is written before the notification so that listeners see the new value. A field of
+        // a section or sub-component becomes an undo step.
+        var ownerId = FindSubComponentOwningField(field)?.Id ?? _doc.Sections.FirstOrDefault(s => s.Fields.Contains(field))?.Id;
+        if (ownerId != null) RecordFieldEdit(ownerId, field, value);
+        else field.Value = value;
         NotifyDocumentChanged();
 
         // If an Image sub-component's `src` (or equivalent image URL field)

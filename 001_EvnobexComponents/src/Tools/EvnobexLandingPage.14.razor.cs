@@ -167,6 +167,9 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                     }
 
                     builder.OpenElement(b++, "div");
+                    // Cells and handles are keyed, so that a column change never turns a handle, with
+                    // the inline position the script gave it, into a cell.
+                    builder.SetKey("cell-" + ci);
                     builder.AddAttribute(b++, "class", cellClass);
                     builder.AddAttribute(b++, "data-grid-id", sc.Id);
                     builder.AddAttribute(b++, "data-cell-index", ci.ToString(CultureInfo.InvariantCulture));
@@ -206,6 +209,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                     for (var handle = 0; handle < columns - 1; handle++)
                     {
                         builder.OpenElement(b++, "div");
+                        builder.SetKey("handle-" + handle);
                         builder.AddAttribute(b++, "class", "evnobex-lp-grid-resize-handle");
                         builder.AddAttribute(b++, "data-handle-index", handle.ToString(CultureInfo.InvariantCulture));
                         builder.CloseElement();
@@ -310,6 +314,12 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                     builder.OpenElement(b++, "div");
                     builder.AddAttribute(b++, "data-subcomponent-id", button.Id);
                     builder.AddAttribute(b++, "data-tracking-id", button.TrackingId);
+                    // Exported pages close the popup from this mark; the consent runtime drops these
+                    // buttons for its own.
+                    if (linkType == "ClosePopup")
+                    {
+                        builder.AddAttribute(b++, "data-evnobex-popup-close", "");
+                    }
                     if (popupTarget != null)
                     {
                         builder.AddAttribute(b++, "data-popup-target", pageSlug ?? "");

@@ -438,7 +438,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                 var field = sub.Fields.FirstOrDefault(f => f.Key == fieldKey);
                 if (field != null)
                 {
-                    field.Value = cleanHtml;
+                    RecordFieldEdit(sub.Id, field, cleanHtml ?? "");
                     NotifyDocumentChanged();
                 }
             }
@@ -448,7 +448,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             var field = sec.Fields.FirstOrDefault(f => f.Key == fieldKey);
             if (field != null)
             {
-                field.Value = cleanHtml;
+                RecordFieldEdit(sec.Id, field, cleanHtml ?? "");
                 NotifyDocumentChanged();
             }
         }

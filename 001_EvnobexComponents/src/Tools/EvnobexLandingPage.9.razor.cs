@@ -486,7 +486,8 @@ namespace Evnobex.Components.Tools
         /// <summary>Write the current tab list back into the project's pages (for Save).</summary>
         private LandingPageProject BuildProjectFromTabs()
         {
-            SaveTabState();
+            // The pages are the tabs' documents; no SaveTabState here, which would flush the pending
+            // field edit at every notification and split a burst of typing into many undo steps.
             _project.Pages = _tabs.Select(t => t.Document).ToList();
             return _project;
         }
@@ -545,6 +546,8 @@ namespace Evnobex.Components.Tools
         /// <summary>Commit the rename draft to the target tab's Document.Metadata.Title and exit edit mode.</summary>
         private void CommitTabRename(LandingPageTab tab)
         {
+            // A blur that follows Enter or Escape finds the rename ended and changes nothing.
+            if (_editingTabIdValue != tab.Id) return;
             var newTitle = (_renameDraft ?? "").Trim();
             if (!string.IsNullOrEmpty(newTitle))
             {

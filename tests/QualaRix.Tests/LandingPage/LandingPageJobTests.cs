@@ -305,6 +305,34 @@ public class LandingPageJobTests : LandingPageTestBase
     }
 
     [Fact]
+    public async Task A_burst_of_typing_is_one_undo_step_and_a_pending_edit_is_undone_at_once()
+    {
+        var project = ProjectOf("business-landing");
+        var (header, features) = (project.Pages[0].Sections[0], project.Pages[0].Sections[1]);
+        var cut = Editor(project);
+        string Heading() => Section(cut, features.Id).QuerySelector("h2[data-field-key=heading]")!.TextContent;
+        var before = Heading();
+        Button(cut, "History", ".evnobex-lp-toolbar").Click();
+        string[] Steps() => [.. cut.FindAll(".evnobex-lp-history-item").Select(s => s.TextContent)];
+
+        await cut.InvokeAsync(() => cut.Instance.OnInlineTextChanged(features.Id, "heading", "Why", null));
+        await cut.InvokeAsync(() => cut.Instance.OnInlineTextChanged(features.Id, "heading", "Why Northwind", null));
+        cut.WaitForAssertion(() => Assert.Equal(["Start", "Change Heading"], Steps()), Saved);
+        await Key(cut, "z");
+        Assert.Equal(before, Heading());
+        await Key(cut, "y");
+        Assert.Equal("Why Northwind", Heading());
+
+        // Undo right after a property-panel edit makes it its own step first, then undoes it.
+        SelectInTree(cut, header, header.SubComponents[0]);
+        OpenGroup(cut, "Content");
+        cut.Find("[data-field=css_class] input").Input("lead");
+        await Key(cut, "z");
+        Assert.Equal("", Value(header.SubComponents[0], "css_class"));
+        Assert.Equal(["Start", "Change Heading", "Change CSS Class"], Steps());
+    }
+
+    [Fact]
     public void Undo_and_redo_from_the_toolbar_and_the_history_panel_going_back_to_any_step()
     {
         var cut = Editor(ProjectOf("minimal"));

@@ -1659,13 +1659,14 @@ export function disposePageLifecycle(id) {
 export async function toggleFullscreen(id) {
     const root = document.getElementById(id);
     if (!root) return false;
-    if (root.classList.contains(FULLSCREEN)) {
-        root.classList.remove(FULLSCREEN);
-        return false;
-    }
+    // The markup also sets the fallback class while full screen: the browser's full screen is left first.
     if (document.fullscreenElement === root) {
         try { await document.exitFullscreen(); } catch { }
         return document.fullscreenElement === root;
+    }
+    if (root.classList.contains(FULLSCREEN)) {
+        root.classList.remove(FULLSCREEN);
+        return false;
     }
     try {
         if (typeof root.requestFullscreen === "function") {
@@ -2127,6 +2128,8 @@ function gdprRuntime(cfg) {
         if (cfg.html) {
             var body = element("div", "evnobex-gdpr-body");
             body.innerHTML = cfg.html;
+            // The popup's own close buttons give way to the consent buttons below, which record the choice.
+            body.querySelectorAll("[data-evnobex-popup-close]").forEach(function (el) { el.remove(); });
             box.appendChild(body);
         }
         if (s.frameworks && s.frameworks.length) {

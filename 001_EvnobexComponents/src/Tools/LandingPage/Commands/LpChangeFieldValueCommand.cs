@@ -4,6 +4,9 @@ namespace Evnobex.Components.Tools;
 public class LpChangeFieldValueCommand(string entityId, string fieldKey, string fieldLabel, string oldValue, string newValue) : ILandingPageCommand
 {
     public string Description => $"Change {fieldLabel}";
+    public string EntityId => entityId;
+    public string FieldKey => fieldKey;
+    public string OldValue => oldValue;
     public string? DescriptionKey => null;
     public string[]? DescriptionArgs => null;
 
