@@ -149,6 +149,10 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                 }
 
                 var cellCount = columns * rows;
+                // Cells and handles each stand in a region of their own with fixed sequence numbers,
+                // so that a column or row change never turns a handle, with the inline position the
+                // script gave it, into a cell.
+                builder.OpenRegion(b++);
                 for (var ci = 0; ci < cellCount; ci++)
                 {
                     var cellChildren = s.SubComponents
@@ -166,13 +170,10 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                         cellClass += " evnobex-lp-grid-cell-droptarget";
                     }
 
-                    builder.OpenElement(b++, "div");
-                    // Cells and handles are keyed, so that a column change never turns a handle, with
-                    // the inline position the script gave it, into a cell.
-                    builder.SetKey("cell-" + ci);
-                    builder.AddAttribute(b++, "class", cellClass);
-                    builder.AddAttribute(b++, "data-grid-id", sc.Id);
-                    builder.AddAttribute(b++, "data-cell-index", ci.ToString(CultureInfo.InvariantCulture));
+                    builder.OpenElement(0, "div");
+                    builder.AddAttribute(1, "class", cellClass);
+                    builder.AddAttribute(2, "data-grid-id", sc.Id);
+                    builder.AddAttribute(3, "data-cell-index", ci.ToString(CultureInfo.InvariantCulture));
 
                     var cellSettings = PeekCellSettings(sc, ci);
                     if (cellSettings != null)
@@ -182,38 +183,40 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
                                         + (!string.IsNullOrWhiteSpace(cellSettings.BackgroundColor) ? "background-color:" + cellSettings.BackgroundColor + ";" : "");
                         if (cellStyle.Length > 0)
                         {
-                            builder.AddAttribute(b++, "style", cellStyle);
+                            builder.AddAttribute(4, "style", cellStyle);
                         }
                     }
 
                     if (Mode == LandingPageMode.Edit)
                     {
-                        builder.AddEventPreventDefaultAttribute(b++, "ondragover", isDropTarget);
-                        builder.AddAttribute(b++, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this,
+                        builder.AddEventPreventDefaultAttribute(5, "ondragover", isDropTarget);
+                        builder.AddAttribute(6, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this,
                             () => OnPaletteDropOnGridCell(capturedSec, capturedGridId, capturedCellIdx)));
                     }
 
                     if (Mode == LandingPageMode.Edit && cellChildren.Count == 0)
                     {
-                        builder.AddMarkupContent(b++, $"<span class=\"evnobex-lp-grid-cell-hint\">Cell {ci + 1}</span>");
+                        builder.AddMarkupContent(7, $"<span class=\"evnobex-lp-grid-cell-hint\">Cell {ci + 1}</span>");
                     }
                     if (cellChildren.Count > 0)
                     {
-                        builder.AddContent(b++, RenderSubComponentsList(s, cellChildren));
+                        builder.AddContent(8, RenderSubComponentsList(s, cellChildren));
                     }
                     builder.CloseElement();
                 }
+                builder.CloseRegion();
 
                 if (Mode == LandingPageMode.Edit && columns > 1)
                 {
+                    builder.OpenRegion(b++);
                     for (var handle = 0; handle < columns - 1; handle++)
                     {
-                        builder.OpenElement(b++, "div");
-                        builder.SetKey("handle-" + handle);
-                        builder.AddAttribute(b++, "class", "evnobex-lp-grid-resize-handle");
-                        builder.AddAttribute(b++, "data-handle-index", handle.ToString(CultureInfo.InvariantCulture));
+                        builder.OpenElement(0, "div");
+                        builder.AddAttribute(1, "class", "evnobex-lp-grid-resize-handle");
+                        builder.AddAttribute(2, "data-handle-index", handle.ToString(CultureInfo.InvariantCulture));
                         builder.CloseElement();
                     }
+                    builder.CloseRegion();
                 }
 
                 builder.CloseElement();

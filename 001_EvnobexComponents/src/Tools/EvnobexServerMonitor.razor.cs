@@ -1685,6 +1685,9 @@ public class EvnobexServerMonitor : EvnobexResponsiveComponentBase, IAsyncDispos
         padding: 8px 10px;
         border-bottom: 1px solid var(--evnobex-mon-border);
         background: var(--evnobex-mon-header-bg);
+        /* The host's controls take the monitor's text colour on its header background. */
+        --evnobex-color-text: var(--evnobex-mon-text);
+        color: var(--evnobex-mon-text);
     }
 
     /* ── Filter sheet body (Tablet/Mobile EvnobexSummonablePanel content) ── */
