@@ -309,12 +309,12 @@ public class EvnobexAiConnectCard : ComponentBase, IAsyncDisposable
             try
             {
                 var m = await GetModuleAsync();
-                // The anonymous object reaches JS as { vendor, key }. Errors are swallowed, so the
-                // callback below still fires when activateKey throws.
+                // The anonymous object reaches JS as { vendor, key }. If activateKey or the import
+                // throws, the method returns and the callback below does not fire.
                 await m.InvokeVoidAsync("activateKey",
                     new { vendor, key });
             }
-            catch { }
+            catch { return; }
         }
         else
         {
