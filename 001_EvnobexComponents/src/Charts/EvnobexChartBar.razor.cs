@@ -91,7 +91,7 @@ public class EvnobexChartBar : EvnobexChartBase
         }
         var values = Data.Select(p => p.Value).ToList();
         // Plain bars include zero in the domain. Range bars use the raw lowest Low.
-        return (Math.Min(0, values.Min()), values.Max());
+        return (Math.Min(0, values.Min()), Math.Max(0, values.Max()));
     }
 
     /// <summary>
