@@ -90,6 +90,7 @@ public class EvnobexIcon : ComponentBase, IAsyncDisposable
         // first render.
         if (firstRender)
         {
+            _hasRendered = true;
             // Check library on first render
             if (!string.IsNullOrEmpty(Icon))
             {
@@ -101,7 +102,7 @@ public class EvnobexIcon : ComponentBase, IAsyncDisposable
     protected override async Task OnParametersSetAsync()
     {
         // Re-check library if icon changed
-        if (_jsModule != null && !string.IsNullOrEmpty(Icon))
+        if ((_jsModule != null || _hasRendered) && !string.IsNullOrEmpty(Icon))
         {
             var iconPrefix = GetIconPrefix(Icon);
             // A change within the same library, such as one fa icon to another, triggers no new
@@ -114,6 +115,8 @@ public class EvnobexIcon : ComponentBase, IAsyncDisposable
     }
 
     private string? _lastCheckedPrefix;
+
+    private bool _hasRendered;
 
     private async Task CheckLibrary()
     {
