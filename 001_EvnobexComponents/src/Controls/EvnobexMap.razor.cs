@@ -174,7 +174,8 @@ namespace Evnobex.Components.Controls
                 _dotNetRef ??= DotNetObjectReference.Create(this);
 
                 // Build initial marker data
-                var markersData = _markers.Select(m => BuildMarkerData(m)).ToArray();
+                var initMarkers = _markers.ToList();
+                var markersData = initMarkers.Select(m => BuildMarkerData(m)).ToArray();
 
                 await _jsModule.InvokeVoidAsync("init",
                     _containerId,
@@ -193,9 +194,13 @@ namespace Evnobex.Components.Controls
                     });
 
                 // The flag is set only after init completes. Markers that register while init is
-                // pending are only stored, not sent, because the marker snapshot for init was
-                // taken earlier.
+                // pending are not in the init snapshot, so they are sent separately below.
                 _jsInitialized = true;
+                foreach (var marker in _markers.Except(initMarkers).ToList())
+                {
+                    if (_markers.Contains(marker))
+                        await _jsModule.InvokeVoidAsync("addMarker", _containerId, BuildMarkerData(marker));
+                }
                 // Seeding the caches from the parameters lets the first OnViewChanged detect
                 // changes against the initial view and gives ZoomIn/ZoomOut a base value.
                 _currentCenter = Center;
@@ -203,11 +208,14 @@ namespace Evnobex.Components.Controls
                 _prevTileProvider = TileProvider;
 
                 // Push already-registered shapes to JS now that we're initialised
-                foreach (var shape in _shapes)
-                    await PushShapeToJs(shape);
+                foreach (var shape in _shapes.ToList())
+                {
+                    if (_shapes.Contains(shape))
+                        await PushShapeToJs(shape);
+                }
 
                 // Notify plugins
-                foreach (var plugin in _plugins)
+                foreach (var plugin in _plugins.ToList())
                     await plugin.OnMapInitialized();
             }
             catch (InvalidOperationException)
