@@ -117,8 +117,8 @@ public partial class EvnobexMultiSelect : IDisposable
 
     private bool ShowAddCustomOption =>
         AllowCustom && !string.IsNullOrEmpty(_filterText) &&
-        !Items.Any(i => i.Equals(_filterText, StringComparison.OrdinalIgnoreCase)) &&
-        !Value.Any(v => v.Equals(_filterText, StringComparison.OrdinalIgnoreCase));
+        !Items.Any(i => i.Equals(_filterText.Trim(), StringComparison.OrdinalIgnoreCase)) &&
+        !Value.Any(v => v.Equals(_filterText.Trim(), StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// The "Add" row sits after the real items at index FilteredItems.Count. Valid focus indexes
