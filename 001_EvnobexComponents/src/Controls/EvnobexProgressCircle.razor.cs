@@ -1,11 +1,12 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Routing;
 using System.Globalization;
 using System.Net;
 using QualaRix;
 
 namespace Evnobex.Components.Controls
 {
-    public class EvnobexProgressCircle : ComponentBase
+    public class EvnobexProgressCircle : ComponentBase, IDisposable
     {
         [Parameter] public bool Enabled { get; set; } = true;
         [Parameter] public double Value { get; set; }
@@ -63,6 +64,8 @@ namespace Evnobex.Components.Controls
         private double RadiusValue => (ViewBoxSize - (StrokeWidth * (200.0 / EffectiveDiameter))) / 2.0;
 
         private string Radius => RadiusValue.ToString("0.###", CultureInfo.InvariantCulture);
+
+        private string ScaledStrokeWidth => (StrokeWidth * (200.0 / EffectiveDiameter)).ToString("0.###", CultureInfo.InvariantCulture);
 
         private string Circumference => (2.0 * Math.PI * RadiusValue).ToString("0.###", CultureInfo.InvariantCulture);
 
@@ -271,9 +274,27 @@ namespace Evnobex.Components.Controls
 
         protected override void OnInitialized()
         {
-            // Captured once, on initialisation, so the fragment url() references above use the URI
-            // the page had when the component was created.
-            _svgBaseUrl = NavigationManager.Uri;
+            // Captured on initialisation and refreshed on every navigation, without its fragment,
+            // so the fragment url() references above use the URI of the current page.
+            _svgBaseUrl = StripFragment(NavigationManager.Uri);
+            NavigationManager.LocationChanged += OnLocationChanged;
+        }
+
+        private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
+        {
+            _svgBaseUrl = StripFragment(e.Location);
+            _ = InvokeAsync(StateHasChanged);
+        }
+
+        private static string StripFragment(string uri)
+        {
+            var index = uri.IndexOf('#');
+            return index < 0 ? uri : uri.Substring(0, index);
+        }
+
+        public void Dispose()
+        {
+            NavigationManager.LocationChanged -= OnLocationChanged;
         }
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
@@ -340,7 +361,7 @@ namespace Evnobex.Components.Controls
                 __builder.AddAttribute(33, "r", Radius);
                 __builder.AddAttribute(34, "fill", "none");
                 __builder.AddAttribute(35, "stroke", TrackColor);
-                __builder.AddAttribute(36, "stroke-width", (object)StrokeWidth);
+                __builder.AddAttribute(36, "stroke-width", ScaledStrokeWidth);
                 __builder.AddAttribute(37, "class", "evnobex-progress-circle-track");
                 __builder.CloseElement();		// circle
                 __builder.AddMarkupContent(38, "\n\n            \n            ");
@@ -354,7 +375,7 @@ namespace Evnobex.Components.Controls
                 // so the url() reference resolves against the current page, not a document base
                 // URI that may differ from it.
                 __builder.AddAttribute(44, "stroke", ("url(" + _svgBaseUrl + "#" + _gradientId + ")"));
-                __builder.AddAttribute(45, "stroke-width", (object)StrokeWidth);
+                __builder.AddAttribute(45, "stroke-width", ScaledStrokeWidth);
                 __builder.AddAttribute(46, "stroke-dasharray", Circumference);
                 __builder.AddAttribute(47, "stroke-dashoffset", DashOffset);
                 __builder.AddAttribute(48, "stroke-linecap", StrokeLinecap);
