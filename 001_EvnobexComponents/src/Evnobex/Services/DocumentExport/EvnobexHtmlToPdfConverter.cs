@@ -132,9 +132,12 @@ namespace Evnobex.Services.DocumentExport
             // The bar top is taken after the page check, so the bar starts on the same page as the
             // text.
             float barTop = _cursorY;
+            var startPage = _currentPage;
             var fontName = PdfFont.ResolveBuiltInName("Helvetica", italic: true);
             var text = StripInlineHtml(block.InnerHtml);
             RenderWrappedText(text, fontName, fontSize, ContentLeft + indent, ContentWidth - indent, "#555555");
+            if (_currentPage != startPage)
+                barTop = _currentPage.Height - _currentPage.MarginTop;
 
             // Draw left bar
             float barBottom = _cursorY;
@@ -158,7 +161,13 @@ namespace Evnobex.Services.DocumentExport
 
             var text = StripInlineHtml(block.InnerHtml);
             var fontName = PdfFont.ResolveBuiltInName("Courier", false, false);
-            var lines = WrapText(text, fontName, fontSize, ContentWidth - padding * 2);
+            var lines = (text.Length == 0 ? Array.Empty<string>() : text.Split('\n'))
+                .SelectMany(l =>
+                {
+                    var wrapped = WrapText(l.TrimEnd('\r'), fontName, fontSize, ContentWidth - padding * 2);
+                    return wrapped.Count > 0 ? wrapped : new List<string> { "" };
+                })
+                .ToList();
             var codeHeight = lines.Count * lineHeight + padding * 2;
 
             // The whole block, with its padding, is reserved in one check, so its background and
@@ -323,16 +332,30 @@ namespace Evnobex.Services.DocumentExport
             // PDF y grows upward, so _cursorY counts down from the top margin and every block
             // subtracts the height it used.
             cs.MoveTextTo(x, _cursorY - fontSize); // align top of first line text to _cursorY
+            int drawn = 0;
             for (int i = 0; i < lines.Count; i++)
             {
-                if (i == 0)
+                if (drawn > 0 && _cursorY - (drawn + 1) * lineHeight < _currentPage.MarginBottom)
+                {
+                    cs.EndText();
+                    NewPage();
+                    cs = _currentPage.ContentStream;
+                    cs.BeginText();
+                    cs.SetFont(fontName, fontSize);
+                    cs.SetLeading(lineHeight);
+                    cs.SetFillColorHex(colorHex);
+                    cs.MoveTextTo(x, _cursorY - fontSize);
+                    drawn = 0;
+                }
+                if (drawn == 0)
                     cs.ShowText(lines[i]);
                 else
                     cs.NextLineShowText(lines[i]);
+                drawn++;
             }
             cs.EndText();
             // For example, 3 lines at 11pt move the cursor 3 × 16.5 = 49.5.
-            _cursorY -= lines.Count * lineHeight;
+            _cursorY -= drawn * lineHeight;
         }
 
         private void RenderInlineSpans(List<InlineSpan> spans, float fontSize, float x, float maxWidth)
