@@ -1228,10 +1228,10 @@ public partial class EvnobexDataFlow : ComponentBase
             builder.AddAttribute(686, "type", "text");
             builder.AddAttribute(687, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnRenameDialogKeyDown));
             builder.AddAttribute(688, "autofocus");
-            // This dialog input is bound on change, unlike the inline rename input.
-            // OnRenameDialogKeyDown may run before the change event reaches _renameValue.
+            // This dialog input is bound on every keystroke, like the inline rename input, so
+            // _renameValue is current when OnRenameDialogKeyDown runs.
             builder.AddAttribute(689, "value", BindConverter.FormatValue(_renameValue));
-            builder.AddAttribute(690, "onchange", EventCallback.Factory.CreateBinder(this, value => _renameValue = value, _renameValue));
+            builder.AddAttribute(690, "oninput", EventCallback.Factory.CreateBinder(this, value => _renameValue = value, _renameValue));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.CloseElement();
