@@ -191,6 +191,7 @@ namespace Evnobex.Components.Tools
                 // in place. The canvas already shows the new position, so it is not pushed again
                 // here; the flow is only marked unsaved.
                 _activeFlow.Steps[idx] = _activeFlow.Steps[idx] with { CanvasX = x, CanvasY = y };
+                if (_selectedStep?.Id == nodeId) _selectedStep = _activeFlow.Steps[idx];
                 MarkUnsaved();
             }
         }
