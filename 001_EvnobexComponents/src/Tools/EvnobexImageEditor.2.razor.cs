@@ -234,9 +234,9 @@ public partial class EvnobexImageEditor
     {
         // Only the preview is skipped when the layer is obscured; EndShapeCreate still commits the
         // shape.
+        _dragLastX = x; _dragLastY = y;
         if (IsActiveLayerObscured()) return;
 
-        _dragLastX = x; _dragLastY = y;
         var module = await GetJsModule();
         double snapX = Snap(x), snapY = Snap(y);
         double snapStartX = Snap(_dragStartX), snapStartY = Snap(_dragStartY);
