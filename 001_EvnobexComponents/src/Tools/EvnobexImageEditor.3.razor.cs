@@ -440,6 +440,7 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
         if (shapes.Count < 2) return;
         var layer = _doc.Layers.FirstOrDefault(l => l.Objects.Contains(shapes[0]));
         if (layer == null) return;
+        var layerB = _doc.Layers.FirstOrDefault(l => l.Objects.Contains(shapes[1])) ?? layer;
         var js = await GetJsModule();
         var shapeAData = SerializeObject(shapes[0]);
         var shapeBData = SerializeObject(shapes[1]);
@@ -448,7 +449,7 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
         if (result == null) return;
         var cmds = new List<IEditorCommand>();
         cmds.Add(new RemoveObjectCommand(shapes[0], layer.Id));
-        cmds.Add(new RemoveObjectCommand(shapes[1], layer.Id));
+        cmds.Add(new RemoveObjectCommand(shapes[1], layerB.Id));
         var newImg = new ImageObject
         {
             X = result.X, Y = result.Y, Width = result.Width, Height = result.Height,
