@@ -414,10 +414,16 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
         if (file == null) return;
 
         // The whole file, up to MaxProjectFileSize, is buffered in memory before it is parsed.
-        await using var stream = file.OpenReadStream(MaxProjectFileSize);
-        using var ms = new MemoryStream();
-        await stream.CopyToAsync(ms);
-        await LoadBpttFromBytes(ms.ToArray());
+        byte[] bytes;
+        try
+        {
+            await using var stream = file.OpenReadStream(MaxProjectFileSize);
+            using var ms = new MemoryStream();
+            await stream.CopyToAsync(ms);
+            bytes = ms.ToArray();
+        }
+        catch (IOException) { return; }
+        await LoadBpttFromBytes(bytes);
     }
 
     private async Task OnLoadBpti(InputFileChangeEventArgs e)
@@ -430,11 +436,16 @@ public partial class EvnobexImageEditor : EvnobexResponsiveComponentBase, IAsync
         var file = e.File;
         if (file == null) return;
 
-        await using var stream = file.OpenReadStream(MaxProjectFileSize);
-        using var ms = new MemoryStream();
-        await stream.CopyToAsync(ms);
-        // Decoded as UTF-8 to match the encoding BuildBptiBytes writes.
-        var data = System.Text.Encoding.UTF8.GetString(ms.ToArray());
+        string data;
+        try
+        {
+            await using var stream = file.OpenReadStream(MaxProjectFileSize);
+            using var ms = new MemoryStream();
+            await stream.CopyToAsync(ms);
+            // Decoded as UTF-8 to match the encoding BuildBptiBytes writes.
+            data = System.Text.Encoding.UTF8.GetString(ms.ToArray());
+        }
+        catch (IOException) { return; }
 
         BptiDocument? bpti;
         try

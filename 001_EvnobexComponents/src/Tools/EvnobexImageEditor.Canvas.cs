@@ -327,8 +327,9 @@ namespace Evnobex.Components.Tools
             _loadedFileName = e.File.Name; _loadedFileId = Guid.NewGuid().ToString("N");
             _hasFileHandle = false;
             var file = e.File; if (file == null) return;
-            await using var stream = file.OpenReadStream(maxAllowedSize: MaxProjectFileSize);
-            using var ms = new MemoryStream(); await stream.CopyToAsync(ms); byte[] data = ms.ToArray();
+            byte[] data;
+            try { await using var stream = file.OpenReadStream(maxAllowedSize: MaxProjectFileSize); using var ms = new MemoryStream(); await stream.CopyToAsync(ms); data = ms.ToArray(); }
+            catch (IOException) { return; }
             _showNewCanvasDialog = false; _documentReady = true; await EnsureJsInitialized(); await LoadBpttFromBytes(data);
         }
 
@@ -337,8 +338,9 @@ namespace Evnobex.Components.Tools
             _loadedFileName = e.File.Name; _loadedFileId = Guid.NewGuid().ToString("N");
             _hasFileHandle = false;
             var file = e.File; if (file == null) return;
-            await using var stream = file.OpenReadStream(maxAllowedSize: MaxProjectFileSize);
-            using var ms = new MemoryStream(); await stream.CopyToAsync(ms); byte[] data = ms.ToArray();
+            byte[] data;
+            try { await using var stream = file.OpenReadStream(maxAllowedSize: MaxProjectFileSize); using var ms = new MemoryStream(); await stream.CopyToAsync(ms); data = ms.ToArray(); }
+            catch (IOException) { return; }
             _showNewCanvasDialog = false; _documentReady = true; await EnsureJsInitialized(); await LoadBptiFromBytes(data);
         }
 
