@@ -41,12 +41,12 @@ namespace Evnobex.Components.Tools
             // Snap each individually-dragged edge
             if (snapLeft)
             {
-                double best = double.MaxValue;
-                // The distance is measured from the current newX, which moves with each accepted
-                // point, so a later point wins only if it is closer than the last one taken.
+                double best = double.MaxValue, origX = newX;
+                // The distance is measured from the original left edge, so the nearest point
+                // within the threshold wins.
                 // Moving the left edge adds the same shift to the width, so the right edge stays
                 // put.
-                foreach (var px in xPts) { double d = Math.Abs(newX - px); if (d < gridThreshold && d < best) { best = d; newW += newX - px; newX = px; } }
+                foreach (var px in xPts) { double d = Math.Abs(origX - px); if (d < gridThreshold && d < best) { best = d; newW += newX - px; newX = px; } }
             }
             if (snapRight)
             {
@@ -54,17 +54,18 @@ namespace Evnobex.Components.Tools
                 // The left edge (newX, possibly just snapped) stays fixed and only the width
                 // changes. right is not refreshed after a left snap, because a left snap leaves
                 // the right edge where it was.
-                foreach (var px in xPts) { double d = Math.Abs(right - px); if (d < gridThreshold && d < best) { best = d; newW = px - newX; right = px; } }
+                foreach (var px in xPts) { double d = Math.Abs(right - px); if (d < gridThreshold && d < best) { best = d; newW = px - newX; } }
             }
             if (snapTop)
             {
                 double best = double.MaxValue;
-                foreach (var py in yPts) { double d = Math.Abs(newY - py); if (d < gridThreshold && d < best) { best = d; newH += newY - py; newY = py; } }
+                double origY = newY;
+                foreach (var py in yPts) { double d = Math.Abs(origY - py); if (d < gridThreshold && d < best) { best = d; newH += newY - py; newY = py; } }
             }
             if (snapBottom)
             {
                 double best = double.MaxValue;
-                foreach (var py in yPts) { double d = Math.Abs(bottom - py); if (d < gridThreshold && d < best) { best = d; newH = py - newY; bottom = py; } }
+                foreach (var py in yPts) { double d = Math.Abs(bottom - py); if (d < gridThreshold && d < best) { best = d; newH = py - newY; } }
             }
             // Center-snap: if both sides are being snapped, use centered position
             if (snapLeft && snapRight)
