@@ -267,12 +267,12 @@ public partial class EvnobexImageEditor
                     // The before image is read before the transform and the after image after it,
                     // so MaskPaintCommand holds both. A null result becomes an empty string.
                     string beforeB64 = await jsm.InvokeAsync<string>("getImageAsBase64", _dragObjectLayer.MaskImageId) ?? "";
-                    // Pivot is the object's original center in mask space
-                    double pivotX = _dragObjStartX + _dragObjStartW / 2.0 - _dragMaskStartOffsetX;
-                    // The pivot is the original centre minus the mask's start offset, which puts
-                    // it in mask-bitmap coordinates. Example: X 100, W 200, offset 30 gives pivotX
-                    // 170.
-                    double pivotY = _dragObjStartY + _dragObjStartH / 2.0 - _dragMaskStartOffsetY;
+                    // Pivot is the object's original top-left corner in mask space
+                    double pivotX = _dragObjStartX - _dragMaskStartOffsetX;
+                    // The pivot is the original top-left corner minus the mask's start offset, which puts
+                    // it in mask-bitmap coordinates. Example: X 100, offset 30 gives pivotX
+                    // 70.
+                    double pivotY = _dragObjStartY - _dragMaskStartOffsetY;
                     await jsm.InvokeVoidAsync("transformMaskBitmap",
                         _dragObjectLayer.MaskImageId,
                         scaleX, scaleY, 0.0, pivotX, pivotY,
