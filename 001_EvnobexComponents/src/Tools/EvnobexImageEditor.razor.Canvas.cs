@@ -584,8 +584,8 @@ public partial class EvnobexImageEditor
             _dragHandle = -1; // whole-object move
             _dragStartX = x;
             _dragStartY = y;
-            _dragObjStartX = hit.X;
-            _dragObjStartY = hit.Y;
+            _dragObjStartX = _selectedObject?.X ?? hit.X;
+            _dragObjStartY = _selectedObject?.Y ?? hit.Y;
             var allSelected = _doc.AllSelectedObjects();
             if (allSelected.Count > 1)
             {
@@ -600,7 +600,7 @@ public partial class EvnobexImageEditor
                 _dragMultiStarts = null;
             }
             // The mask offset is recorded so a linked mask can move with the object.
-            _dragObjectLayer = _doc.Layers.FirstOrDefault(l => l.Objects.Contains(hit));
+            _dragObjectLayer = _doc.Layers.FirstOrDefault(l => l.Objects.Contains(_selectedObject ?? hit));
             _dragMaskStartOffsetX = _dragObjectLayer?.MaskOffsetX ?? 0;
             _dragMaskStartOffsetY = _dragObjectLayer?.MaskOffsetY ?? 0;
             if (_autoSelect)
