@@ -554,8 +554,10 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         var sectionTag = before.LastIndexOf("<!-- ══ Section: ", StringComparison.Ordinal);
         if (sectionTag < 0) return;
         // 17 is the length of "<!-- ══ Section: ". The section id is read from the last
-        // parenthesised pair between that header and the cursor.
-        var afterTag = before[(sectionTag + 17)..];
+        // parenthesised pair inside that header.
+        var afterTag = _htmlEditorContent[(sectionTag + 17)..];
+        var headerEnd = afterTag.IndexOf(" ══ -->", StringComparison.Ordinal);
+        if (headerEnd >= 0) afterTag = afterTag[..headerEnd];
         var openParen = afterTag.LastIndexOf('(');
         var closeParen = afterTag.LastIndexOf(')');
         if (openParen >= 0 && closeParen > openParen)
