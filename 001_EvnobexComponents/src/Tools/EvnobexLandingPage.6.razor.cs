@@ -125,7 +125,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         if (idx < 0) return "";
         int braceOpen = css.IndexOf('{', idx);
         if (braceOpen < 0) return "";
-        int depth = 0, braceClose = braceOpen;
+        int depth = 0, braceClose = css.Length;
         // Depth counting skips nested blocks so the matching closing brace is found. For "m { a {
         // x } }", depth reaches 0 only at the last brace.
         for (int i = braceOpen; i < css.Length; i++)
@@ -159,7 +159,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
             int depth = 0;
             int braceOpen = existingGlobalCss.IndexOf('{', existingIdx);
             if (braceOpen < 0) return existingGlobalCss + "\n" + newBlock;
-            int braceClose = braceOpen;
+            int braceClose = existingGlobalCss.Length - 1;
             for (int i = braceOpen; i < existingGlobalCss.Length; i++)
             {
                 if (existingGlobalCss[i] == '{') depth++;
@@ -184,7 +184,7 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         int depth = 0;
         int braceOpen = existingGlobalCss.IndexOf('{', idx);
         if (braceOpen < 0) return existingGlobalCss;
-        int braceClose = braceOpen;
+        int braceClose = existingGlobalCss.Length - 1;
         for (int i = braceOpen; i < existingGlobalCss.Length; i++)
         {
             if (existingGlobalCss[i] == '{') depth++;
