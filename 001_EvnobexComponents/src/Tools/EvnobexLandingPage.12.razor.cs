@@ -83,19 +83,19 @@ namespace Evnobex.Components.Tools
         // Background mode
         private void OnBgAnimationClick() => SetBackgroundMode(LandingPageBackgroundMode.Animation);
         private void OnBgImageClick() => SetBackgroundMode(LandingPageBackgroundMode.Image);
-        private void OnBgAnimatedChanged(bool v) { _doc.Background.Animated = v; OnBackgroundPropertyChanged(); }
-        private void OnBgColorInput1(string v) { _doc.Background.BackgroundColor = v; OnBackgroundPropertyChanged(); }
+        private void OnBgAnimatedChanged(bool v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.Animated = v; OnBackgroundPropertyChanged(); }
+        private void OnBgColorInput1(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundColor = v; OnBackgroundPropertyChanged(); }
         /// <summary>
         /// Each click appends the same fixed colour, so the list can hold duplicates.
         /// </summary>
-        private void OnAddRandomColorClick() { _doc.Background.Colors.Add("rgba(128,128,255,0.5)"); OnBackgroundPropertyChanged(); }
-        private void OnBgImageUrlInput(string v) { _doc.Background.ImageUrl = v; OnBackgroundPropertyChanged(); }
-        private void OnBgImagePickClick() => OpenImageLibrary("bg-image", url => { _doc.Background.ImageUrl = url; OnBackgroundPropertyChanged(); });
-        private void OnBgSizeChanged(string v) { _doc.Background.BackgroundSize = v; OnBackgroundPropertyChanged(); }
-        private void OnBgPositionChanged(string v) { _doc.Background.BackgroundPosition = v; OnBackgroundPropertyChanged(); }
-        private void OnBgRepeatChanged(string v) { _doc.Background.BackgroundRepeat = v; OnBackgroundPropertyChanged(); }
-        private void OnBgAttachmentChanged(string v) { _doc.Background.BackgroundAttachment = v; OnBackgroundPropertyChanged(); }
-        private void OnBgImageBgColorInput(string v) { _doc.Background.ImageBackgroundColor = v; OnBackgroundPropertyChanged(); }
+        private void OnAddRandomColorClick() { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.Colors.Add("rgba(128,128,255,0.5)"); OnBackgroundPropertyChanged(); }
+        private void OnBgImageUrlInput(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.ImageUrl = v; OnBackgroundPropertyChanged(); }
+        private void OnBgImagePickClick() => OpenImageLibrary("bg-image", url => { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.ImageUrl = url; OnBackgroundPropertyChanged(); });
+        private void OnBgSizeChanged(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundSize = v; OnBackgroundPropertyChanged(); }
+        private void OnBgPositionChanged(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundPosition = v; OnBackgroundPropertyChanged(); }
+        private void OnBgRepeatChanged(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundRepeat = v; OnBackgroundPropertyChanged(); }
+        private void OnBgAttachmentChanged(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundAttachment = v; OnBackgroundPropertyChanged(); }
+        private void OnBgImageBgColorInput(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.ImageBackgroundColor = v; OnBackgroundPropertyChanged(); }
         /// <summary>
         /// The sequence numbers 0 and 1 are fixed literals, as Blazor's diffing expects. The label
         /// text is added as content, so it is encoded, not parsed as markup.

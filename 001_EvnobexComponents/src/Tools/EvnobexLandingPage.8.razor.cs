@@ -281,6 +281,9 @@ namespace Evnobex.Components.Tools
             _ => string.IsNullOrWhiteSpace(enumName) ? fallback : enumName,
         };
 
+        // Background settings as they were before the first change of the pending debounced burst.
+        private LandingPageBackgroundConfig? _bgPendingBefore;
+
         private void OnBackgroundEnabledChanged(bool enabled)
         {
             // before is null when no background exists yet.
@@ -304,6 +307,7 @@ namespace Evnobex.Components.Tools
         {
             // Background setters do nothing until enabling has created the config.
             if (_doc.Background == null) return;
+            _bgPendingBefore ??= _doc.Background.Clone();
             _doc.Background.Mode = mode;
             OnBackgroundPropertyChanged();
         }
@@ -311,6 +315,7 @@ namespace Evnobex.Components.Tools
         private void OnBgAnimationStyleChanged(string style)
         {
             if (_doc.Background == null) return;
+            _bgPendingBefore ??= _doc.Background.Clone();
             _doc.Background.AnimationStyle = style;
             OnBackgroundPropertyChanged();
         }
@@ -318,6 +323,7 @@ namespace Evnobex.Components.Tools
         private void OnBgSpeedChangedSlider(double v)
         {
             if (_doc.Background == null) return;
+            _bgPendingBefore ??= _doc.Background.Clone();
             _doc.Background.Speed = v;
             OnBackgroundPropertyChanged();
         }
@@ -325,6 +331,7 @@ namespace Evnobex.Components.Tools
         private void OnBgScaleChangedSlider(double v)
         {
             if (_doc.Background == null) return;
+            _bgPendingBefore ??= _doc.Background.Clone();
             _doc.Background.Scale = v;
             OnBackgroundPropertyChanged();
         }
@@ -332,6 +339,7 @@ namespace Evnobex.Components.Tools
         private void OnBgIntensityChangedSlider(double v)
         {
             if (_doc.Background == null) return;
+            _bgPendingBefore ??= _doc.Background.Clone();
             _doc.Background.Intensity = v;
             OnBackgroundPropertyChanged();
         }
@@ -359,7 +367,8 @@ namespace Evnobex.Components.Tools
                 // are marshalled through InvokeAsync.
                 InvokeAsync(() =>
                 {
-                    _undoRedo.Push(new LpChangeBackgroundCommand(null, snapshot));
+                    _undoRedo.Push(new LpChangeBackgroundCommand(_bgPendingBefore, snapshot));
+                    _bgPendingBefore = null;
                     NotifyDocumentChanged();
                     StateHasChanged();
                 });
