@@ -489,6 +489,8 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         {
             // Direct field on section (like "text") — use section ID as "component"
             _selectedComponentId = sectionId;
+            _selectedGridId = null;
+            _selectedCellIndex = null;
         }
         // Set only when the sub-component is one of the card types checked in IsCardSubField.
         _selectedSubFieldKey = (!string.IsNullOrEmpty(subComponentId) && IsCardSubField(subComponentId, fieldKey)) ? fieldKey : null;
@@ -548,6 +550,8 @@ public partial class EvnobexLandingPage : EvnobexResponsiveComponentBase, IAsync
         else
         {
             _selectedComponentId = sectionId;
+            _selectedGridId = null;
+            _selectedCellIndex = null;
         }
         _selectedSubFieldKey = (!string.IsNullOrEmpty(subComponentId) && IsCardSubField(subComponentId, fieldKey)) ? fieldKey : null;
 

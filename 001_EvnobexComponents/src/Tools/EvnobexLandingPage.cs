@@ -352,6 +352,8 @@ namespace Evnobex.Components.Tools
                 return;
 
             _selectedSectionId = sectionId;
+            _selectedGridId = null;
+            _selectedCellIndex = null;
             _selectedSection = _doc.Sections.FirstOrDefault(s => s.Id == sectionId);
             _selectedComponentId = sectionId;
             _selectedFieldKey = null;
