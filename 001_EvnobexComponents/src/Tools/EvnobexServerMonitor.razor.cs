@@ -1882,6 +1882,14 @@ public class EvnobexServerMonitor : EvnobexResponsiveComponentBase, IAsyncDispos
             // disposes the collectors, and clearing the state collections afterwards drops the
             // only references to them.
             StopCollection();
+            if (EffectiveSandbox && _hubConnection is not null)
+            {
+                foreach (var state in _orderedStates.Where(s => !s.IsLocal))
+                {
+                    try { await _hubConnection.InvokeAsync("UnsubscribeFromServer", state.ServerId); } catch { }
+                }
+                try { await _hubConnection.InvokeAsync("StopMonitoring"); } catch { }
+            }
             InitializeServerStates();
             SaveModuleState();
 
@@ -2130,6 +2138,17 @@ public class EvnobexServerMonitor : EvnobexResponsiveComponentBase, IAsyncDispos
             .WithUrl(NavigationManager.ToAbsoluteUri(HubUrl))
             .WithAutomaticReconnect()
             .Build();
+
+        _hubConnection.Reconnected += _ => InvokeAsync(async () =>
+        {
+            if (EffectiveSandbox) return;
+            if (!IsServerMode)
+                await StartHubMonitoring();
+            foreach (var state in _orderedStates.Where(s => !s.IsLocal))
+            {
+                try { await _hubConnection!.InvokeAsync("SubscribeToServer", state.ServerId); } catch { }
+            }
+        });
 
         _hubConnection.On<ServerMetricsSnapshot>("ReceiveMetrics", snapshot =>
         {
