@@ -358,6 +358,8 @@ public partial class EvnobexThemeBuilder : EvnobexResponsiveComponentBase, IAsyn
     private RenderFragment RenderUnitInput(string label, string value, Action<string> setter) => builder =>
     {
         var (numPart, unitPart) = SplitValueAndUnit(value);
+        // A unit not in the dropdown, such as a keyword, is replaced by the first one, as the slider does.
+        if (!CssUnits.Contains(unitPart)) unitPart = CssUnits[0];
 
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "evnobex-tb-field");
@@ -418,7 +420,7 @@ public partial class EvnobexThemeBuilder : EvnobexResponsiveComponentBase, IAsyn
         value = value.Trim();
 
         // Find the last numeric (digit, dot or dash) character; the unit follows it
-        int unitStart = value.Length;
+        int unitStart = 0;
         // Scanning from the end means a trailing unit containing no digits is kept intact, while
         // anything numeric-looking before it stays in the number part.
         for (int i = value.Length - 1; i >= 0; i--)
@@ -523,14 +525,18 @@ public partial class EvnobexThemeBuilder : EvnobexResponsiveComponentBase, IAsyn
         // renderer's context with InvokeAsync before touching _config or JS interop.
         _saveDebounce.Elapsed += async (_, _) =>
         {
-            await InvokeAsync(async () =>
+            try
             {
-                var jsm = await GetJsModule();
-                // The config is serialised at the moment the timer fires, not when the change was
-                // made, so it captures the latest state.
-                var json = JsonSerializer.Serialize(_config);
-                await jsm.InvokeVoidAsync("saveThemeConfig", LocalStorageKey, json);
-            });
+                await InvokeAsync(async () =>
+                {
+                    var jsm = await GetJsModule();
+                    // The config is serialised at the moment the timer fires, not when the change was
+                    // made, so it captures the latest state.
+                    var json = JsonSerializer.Serialize(_config);
+                    await jsm.InvokeVoidAsync("saveThemeConfig", LocalStorageKey, json);
+                });
+            }
+            catch { /* circuit disconnected or component disposed before the save ran */ }
         };
         _saveDebounce.Start();
     }
