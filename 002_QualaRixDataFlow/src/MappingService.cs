@@ -216,7 +216,7 @@ public static class MappingEngine
         {
             sb.AppendLine("  <row>");
             foreach (var (k, v) in item.Metadata)
-                sb.AppendLine($"    <{k}>{System.Security.SecurityElement.Escape(v)}</{k}>");
+                sb.AppendLine($"    <{System.Xml.XmlConvert.EncodeLocalName(k)}>{System.Security.SecurityElement.Escape(v)}</{System.Xml.XmlConvert.EncodeLocalName(k)}>");
             sb.AppendLine("  </row>");
         }
         sb.AppendLine("</rows>");
