@@ -23,6 +23,18 @@ public partial class EvnobexDataFlow : ComponentBase
             .WithAutomaticReconnect()
             .Build();
 
+        // A reconnect gets a new connection id, so monitoring and the subscriptions are sent again.
+        _hubConnection.Reconnected += _ => InvokeAsync(async () =>
+        {
+            try
+            {
+                await _hubConnection.InvokeAsync("StartFlowMonitoring", StatusIntervalMs);
+                foreach (var service in Services?.Where(s => s.IsEnabled) ?? [])
+                    await _hubConnection.InvokeAsync("SubscribeToService", service.Domain);
+            }
+            catch (Exception) { }
+        });
+
         _hubConnection.On<List<DataFlowDefinition>>("ReceiveFlowList", flows =>
             _ = InvokeAsync(async () =>
             {
