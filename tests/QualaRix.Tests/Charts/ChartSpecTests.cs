@@ -18,6 +18,10 @@ public class ChartSpecTests : ChartTestBase
         Assert.Equal([120, 150, 90, 180], spec.Elements.Select(e => e.Value));
         Assert.Equal((0, 198), (spec.YScale!.DomainMin, spec.YScale.DomainMax));
         Assert.Equal(["0", "50", "100", "150"], spec.YScale.TickLabels);
+        // Bars below zero hang from the zero line, which the axis keeps in view.
+        Render<EvnobexChartBar>(p => p.Add(c => c.Data, [new("A", -10), new("B", -50)]));
+        var negative = (EvnobexChartRenderSpec)Module.Invocations["initChart"].Last().Arguments[1]!;
+        Assert.True(negative.YScale!.DomainMin <= -50 && negative.YScale.DomainMax >= 0);
         Assert.Equal(("Intrinsic", "Svg", "Hover", "Default"), (spec.Fit, spec.RenderMode, spec.TooltipMode, spec.Palette.Name));
 
         var chart = Render<EvnobexChartBar>(p => p.Add(c => c.Data, [new("Q1", 120)]).Add(c => c.Title, "Sales"));

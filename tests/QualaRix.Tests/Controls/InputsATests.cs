@@ -260,6 +260,9 @@ public class InputsATests : BunitContext
         Assert.Equal(new[] { "Klingon" }, value);
         Assert.Contains("evnobex-chip-outlined", cut.Find(".evnobex-multiselect-input-wrapper .evnobex-chip").ClassList);
 
+        // A chosen or listed entry typed with a trailing space is not offered again as custom.
+        cut.Find("input").Input("Klingon ");
+        Assert.Empty(cut.FindAll(".evnobex-multiselect-add-custom"));
         cut.Find("input").Input("english");
         Assert.Empty(cut.FindAll(".evnobex-multiselect-add-custom"));
         cut.Find("input").KeyDown(Key("Enter"));

@@ -116,7 +116,9 @@ public class DataFlowDesignerTests : BunitContext
         await cut.InvokeAsync(() => designer.OnConnectionDeleted(Id(Sent("setConnections")[0])));
         cut.WaitForAssertion(() => Assert.Equal(0, Sent("setConnections").GetArrayLength()));
 
+        // The selected step is dragged before it is deleted.
         await cut.InvokeAsync(() => designer.OnNodeSelected(Id(nodes[1])));
+        await cut.InvokeAsync(() => designer.OnNodeMoved(Id(nodes[1]), 400, 320));
         cut.Find(".evnobex-df-btn-danger").Click();
         Assert.Equal("Delete Step", cut.Find(".evnobex-df-dialog-title").TextContent);
         cut.Find(".evnobex-df-dialog .evnobex-df-btn-primary").Click();

@@ -51,6 +51,10 @@ public class MappingEngineTests
         var xml = Assert.Single(MappingEngine.Apply(Rows(), new ConnectionMappingConfig { Mode = MappingMode.FormatExport, Format = DataExportFormat.Xml }));
         Assert.Contains("<name>&lt;Bob&gt;</name>", Text(xml));
         Assert.Equal("application/xml", xml.ContentType);
+        // Column names that are no XML names (a space, a leading digit) are encoded, so the file still parses.
+        var columns = Assert.Single(MappingEngine.Apply([new DataFlowItem { Metadata = new() { ["First Name"] = "Ann", ["1st"] = "x" } }],
+            new ConnectionMappingConfig { Mode = MappingMode.FormatExport, Format = DataExportFormat.Xml }));
+        Assert.Equal("Ann", System.Xml.Linq.XDocument.Parse(Text(columns)).Descendants("First_x0020_Name").Single().Value);
     }
 
     [Fact]

@@ -234,6 +234,12 @@ public class LandingPageEditingTests : LandingPageTestBase
         await Choose(cut, Field(cut, "Repeat"), "repeat-x");
         Assert.Equal("background-image:url('bg.png');background-size:contain;background-position:center;background-repeat:repeat-x;background-attachment:scroll;",
             cut.Find(".evnobex-lp-page-content").GetAttribute("style"));
+
+        // A block still missing its closing brace, as while typing, runs to the end of the page CSS.
+        project.Pages[0].GlobalCss = $"{sel} {{ color: red;";
+        var typing = Editor(project);
+        await typing.InvokeAsync(() => typing.Instance.ApplyElementCssProperty(sel, "width", "50%"));
+        Assert.Equal($"{sel} {{\ncolor: red;\n  width: 50%;\n}}", Reported!.Pages[0].GlobalCss);
     }
 
     [Fact]

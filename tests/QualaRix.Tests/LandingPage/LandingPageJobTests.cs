@@ -183,6 +183,10 @@ public class LandingPageJobTests : LandingPageTestBase
         await Choose(cut, Field(cut, "Background colour"), "#112233");
         var background = cut.FindComponent<EvnobexBackground>().Instance;
         Assert.Equal((false, "#112233"), (background.Animated, background.BackgroundColor));
+        // After the pause the changes are one undo step, which brings back the settings from before them.
+        await Task.Delay(700);
+        await Key(cut, "z");
+        Assert.True(cut.FindComponent<EvnobexBackground>().Instance.Animated);
 
         // The HTML tab edits the section of the picked element: the edit becomes that section's override until reset.
         Button(cut, "HTML", ".evnobex-lp-panel-tabs").Click();

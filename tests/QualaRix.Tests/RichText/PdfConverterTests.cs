@@ -74,6 +74,8 @@ public class PdfConverterTests
         // Code: a grey box, then Courier 10 pt inside its padding.
         Assert.Matches(@"0.96 0.96 0.96 rg\n50 [\d.]+ 495.28 [\d.]+ re\nf\nBT\n/Courier 10 Tf", page);
         Assert.True(At("/Courier 10 Tf") < At("(var x = 1;) Tj"));
+        // Each source line of a code block is a line of its own.
+        Assert.Contains("(a) Tj\n(b) '", Pdf.Read(new EvnobexHtmlToPdfConverter().ConvertToBytes("<pre>a\nb</pre>")).Pages[0]);
         // Lists: the marker 8 pt in, the item at 24 pt; a bullet is WinAnsi 149 (octal 225).
         Assert.Matches(@"1 0 0 1 58 [\d.]+ Tm\n\(\\225\) Tj", page);
         Assert.Matches(@"1 0 0 1 58 [\d.]+ Tm\n\(2\.\) Tj", page);
@@ -107,6 +109,13 @@ public class PdfConverterTests
         Assert.StartsWith("BT\n/Helvetica 11 Tf\n16.5 TL\n0 0 0 rg\n1 0 0 1 50 780.89 Tm\n", pdf.Pages[1]);
         var lowest = Regex.Matches(pdf.Pages[0], @"1 0 0 1 50 ([\d.]+) Tm").Min(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture));
         Assert.True(lowest - 16.5 + 11 >= 50);
+
+        // A list item that wraps past the bottom margin goes on at the top of a new page.
+        var item = string.Join(" ", Enumerable.Repeat("wrapping", 600));
+        var list = Pdf.Read(new EvnobexHtmlToPdfConverter().ConvertToBytes($"<p>Intro</p><ul><li>{item}</li></ul>"));
+        Assert.Equal(2, list.Pages.Count);
+        Assert.Equal(600, list.Pages.Sum(p => Regex.Matches(p, "wrapping").Count));
+        Assert.StartsWith("BT\n/Helvetica 11 Tf\n16.5 TL\n0 0 0 rg\n1 0 0 1 74 780.89 Tm\n(wrapping", list.Pages[1]);
 
         var empty = Pdf.Read(new EvnobexHtmlToPdfConverter().ConvertToBytes("", null));
         Assert.Equal("", Assert.Single(empty.Pages));

@@ -28,6 +28,8 @@ public class ThemePresetsRegistryTerminalTests
         Assert.Equal(54, components.Length);
         Assert.Equal(components.Length, components.Select(c => c.Name).Distinct().Count());
         Assert.All(components, c => Assert.NotEmpty(c.CssClasses));
+        // Overrides are stored by key, so no two properties of a component share one.
+        Assert.All(components, c => Assert.Equal(c.OverridableProperties.Length, c.OverridableProperties.Select(p => p.CssProperty).Distinct().Count()));
         Assert.Equal(["EvnobexTab", "EvnobexDialogue", "EvnobexError"], EvnobexThemeComponentRegistry.GetByCategory(EvnobexComponentCategory.Layout).Select(c => c.Name));
         Assert.Equal(["EvnobexLoader", "EvnobexProgressBar", "EvnobexProgressCircle"], EvnobexThemeComponentRegistry.GetByCategory(EvnobexComponentCategory.Progress).Select(c => c.Name));
         Assert.Equal("Date Input", EvnobexThemeComponentRegistry.GetCategoryDisplayName(EvnobexComponentCategory.DateInput));
