@@ -61,11 +61,11 @@ namespace Evnobex.Components.Controls
         /// giving radius (200 - 25) / 2 = 87.5, so the stroke's outer edge touches the viewBox
         /// edge.
         /// </summary>
-        private double RadiusValue => (ViewBoxSize - (StrokeWidth * (200.0 / EffectiveDiameter))) / 2.0;
+        private double RadiusValue => (ViewBoxSize - (StrokeWidth * ((double)ViewBoxSize / EffectiveDiameter))) / 2.0;
 
         private string Radius => RadiusValue.ToString("0.###", CultureInfo.InvariantCulture);
 
-        private string ScaledStrokeWidth => (StrokeWidth * (200.0 / EffectiveDiameter)).ToString("0.###", CultureInfo.InvariantCulture);
+        private string ScaledStrokeWidth => (StrokeWidth * ((double)ViewBoxSize / EffectiveDiameter)).ToString("0.###", CultureInfo.InvariantCulture);
 
         private string Circumference => (2.0 * Math.PI * RadiusValue).ToString("0.###", CultureInfo.InvariantCulture);
 
@@ -356,8 +356,8 @@ namespace Evnobex.Components.Controls
                 __builder.AddMarkupContent(29, "\n\n            \n            ");
                 // Background track circle
                 __builder.OpenElement(30, "circle");
-                __builder.AddAttribute(31, "cx", (object)Center);
-                __builder.AddAttribute(32, "cy", (object)Center);
+                __builder.AddAttribute(31, "cx", Center);
+                __builder.AddAttribute(32, "cy", Center);
                 __builder.AddAttribute(33, "r", Radius);
                 __builder.AddAttribute(34, "fill", "none");
                 __builder.AddAttribute(35, "stroke", TrackColor);
@@ -367,8 +367,8 @@ namespace Evnobex.Components.Controls
                 __builder.AddMarkupContent(38, "\n\n            \n            ");
                 // Progress arc
                 __builder.OpenElement(39, "circle");
-                __builder.AddAttribute(40, "cx", (object)Center);
-                __builder.AddAttribute(41, "cy", (object)Center);
+                __builder.AddAttribute(40, "cx", Center);
+                __builder.AddAttribute(41, "cy", Center);
                 __builder.AddAttribute(42, "r", Radius);
                 __builder.AddAttribute(43, "fill", "none");
                 // The gradient is referenced through the full page URI rather than a bare fragment
@@ -381,7 +381,7 @@ namespace Evnobex.Components.Controls
                 __builder.AddAttribute(48, "stroke-linecap", StrokeLinecap);
                 // The arc starts at the 3 o'clock position by default, so it is rotated -90
                 // degrees about the centre to start filling from the top.
-                __builder.AddAttribute(49, "transform", ("rotate(-90 " + (object)Center + " " + (object)Center + ")"));
+                __builder.AddAttribute(49, "transform", "rotate(-90 " + Center + " " + Center + ")");
                 __builder.AddAttribute(50, "class", "evnobex-progress-circle-progress");
                 __builder.AddAttribute(51, "style", GlowFilterStyle);
                 __builder.CloseElement();		// circle
