@@ -84,7 +84,7 @@ namespace Evnobex.Components.Tools
         private void OnBgAnimationClick() => SetBackgroundMode(LandingPageBackgroundMode.Animation);
         private void OnBgImageClick() => SetBackgroundMode(LandingPageBackgroundMode.Image);
         private void OnBgAnimatedChanged(bool v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.Animated = v; OnBackgroundPropertyChanged(); }
-        private void OnBgColorInput1(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundColor = v; OnBackgroundPropertyChanged(); }
+        private void OnBgColorInput(string v) { _bgPendingBefore ??= _doc.Background.Clone(); _doc.Background.BackgroundColor = v; OnBackgroundPropertyChanged(); }
         /// <summary>
         /// Each click appends the same fixed colour, so the list can hold duplicates.
         /// </summary>
@@ -146,7 +146,7 @@ namespace Evnobex.Components.Tools
         }
 
         private void OnOpenLeftPanel() { _leftPanelCollapsed = false; }
-        private void OnCollapseRightPanel() { _rightPanelCollapsed = false; }
+        private void OnOpenRightPanel() { _rightPanelCollapsed = false; }
 
         // Selected component filters
         private bool IsSelectedComponent(LandingPageSubComponent sc) => sc.Id == _selectedComponentId;
