@@ -1,4 +1,4 @@
-// EvnobexImageEditor.razor.cs — Code behind for the EvnobexImageEditor Blazor component.
+// EvnobexImageEditor.PanelHandlers.cs — Part of the code behind for the EvnobexImageEditor Blazor component.
 //
 // This part holds the AI chat panel fragments, the mobile tool list/grid fragments and the
 // small event handlers used by the toolbar, tabs, snap/align menus, history and adjustment panels.
