@@ -61,11 +61,13 @@ namespace Evnobex.Components.Controls
         /// giving radius (200 - 25) / 2 = 87.5, so the stroke's outer edge touches the viewBox
         /// edge.
         /// </summary>
-        private double RadiusValue => (ViewBoxSize - (StrokeWidth * ((double)ViewBoxSize / EffectiveDiameter))) / 2.0;
+        private double RadiusValue => (ViewBoxSize - ScaledStrokeWidthValue) / 2.0;
 
         private string Radius => RadiusValue.ToString("0.###", CultureInfo.InvariantCulture);
 
-        private string ScaledStrokeWidth => (StrokeWidth * ((double)ViewBoxSize / EffectiveDiameter)).ToString("0.###", CultureInfo.InvariantCulture);
+        private double ScaledStrokeWidthValue => StrokeWidth * ((double)ViewBoxSize / EffectiveDiameter);
+
+        private string ScaledStrokeWidth => ScaledStrokeWidthValue.ToString("0.###", CultureInfo.InvariantCulture);
 
         private string Circumference => (2.0 * Math.PI * RadiusValue).ToString("0.###", CultureInfo.InvariantCulture);
 

@@ -23,16 +23,17 @@ public partial class EvnobexDataFlow : ComponentBase
             .WithAutomaticReconnect()
             .Build();
 
+        async Task StartMonitoring()
+        {
+            await _hubConnection.InvokeAsync("StartFlowMonitoring", StatusIntervalMs);
+            foreach (var service in Services?.Where(s => s.IsEnabled) ?? [])
+                await _hubConnection.InvokeAsync("SubscribeToService", service.Domain);
+        }
+
         // A reconnect gets a new connection id, so monitoring and the subscriptions are sent again.
         _hubConnection.Reconnected += _ => InvokeAsync(async () =>
         {
-            try
-            {
-                await _hubConnection.InvokeAsync("StartFlowMonitoring", StatusIntervalMs);
-                foreach (var service in Services?.Where(s => s.IsEnabled) ?? [])
-                    await _hubConnection.InvokeAsync("SubscribeToService", service.Domain);
-            }
-            catch (Exception) { }
+            try { await StartMonitoring(); } catch (Exception) { }
         });
 
         _hubConnection.On<List<DataFlowDefinition>>("ReceiveFlowList", flows =>
@@ -74,9 +75,7 @@ public partial class EvnobexDataFlow : ComponentBase
         try
         {
             await _hubConnection.StartAsync();
-            await _hubConnection.InvokeAsync("StartFlowMonitoring", StatusIntervalMs);
-            foreach (var service in Services?.Where(s => s.IsEnabled) ?? [])
-                await _hubConnection.InvokeAsync("SubscribeToService", service.Domain);
+            await StartMonitoring();
         }
         catch (Exception)
         {
