@@ -388,7 +388,8 @@ public partial class EvnobexDateTimeSelector : ComponentBase, IDisposable
         // combines them with the chosen date.
         if (!Value.HasValue) return;
         var newValue = Value.Value.Date.AddHours(_selectedHour).AddMinutes(_selectedMinute);
-        if (IsDateTimeOutOfRange(newValue))
+        // A blocked hour, such as one that AM/PM moved past MaxHour, is snapped as in SelectDate.
+        if (IsDateTimeOutOfRange(newValue) || !IsHourAvailable(newValue.Hour))
         {
             newValue = ClampDateTime(newValue);
             _selectedHour = newValue.Hour;
@@ -442,13 +443,17 @@ public partial class EvnobexDateTimeSelector : ComponentBase, IDisposable
     {
         if (MinDate.HasValue && dateTime < MinDate.Value) dateTime = MinDate.Value;
         if (MaxDate.HasValue && dateTime > MaxDate.Value) dateTime = MaxDate.Value;
-        // Hour snapping runs after the range clamp and always searches forward. The minutes are
-        // kept, and if no hour is available the time is left unchanged.
+        // Hour snapping runs after the range clamp and searches forward, or backward where forward
+        // leaves MinDate..MaxDate (past MaxDate, or round midnight below MinDate). The minutes are
+        // kept, and if no hour in range is available the time is left unchanged.
         if (!IsHourAvailable(dateTime.Hour))
         {
+            var day = dateTime;
+            bool InRange(int? hour) => hour != null && !IsDateTimeOutOfRange(day.Date.AddHours(hour.Value).AddMinutes(day.Minute));
             var snapped = FindNextAvailableHour(dateTime.Hour, 1);
-            if (snapped != null)
-                dateTime = dateTime.Date.AddHours(snapped.Value).AddMinutes(dateTime.Minute);
+            if (!InRange(snapped)) snapped = FindNextAvailableHour(dateTime.Hour, -1);
+            if (InRange(snapped))
+                dateTime = dateTime.Date.AddHours(snapped!.Value).AddMinutes(dateTime.Minute);
         }
         return dateTime;
     }

@@ -53,9 +53,9 @@ namespace Evnobex.Components.Controls
             }
         }
 
-        // Static: WebGL support is a property of the device/browser, not per-instance.
-        // We only need to confirm it once.
-        private static bool?   _webGLSupported;
+        // WebGL support is a property of the browser, so each loader asks its own: the server holds
+        // the loaders of every user's browser.
+        private bool?          _webGLSupported;
         private bool           _prevIsLoading = true;
         /// <summary>
         /// A unique id per instance lets several loaders share the one JS module without their
@@ -434,8 +434,8 @@ namespace Evnobex.Components.Controls
 
             try
             {
-                // A loader first rendered hidden returned above; once it shows a canvas it is set up here.
-                if (firstRender || (UseWebGL && _jsModule == null))
+                // A loader first rendered hidden returned above; once it shows it is set up here.
+                if (firstRender || !_webGLSupported.HasValue)
                 {
                     // The module reference is kept for the component's lifetime and released in
                     // DisposeAsync.
@@ -446,9 +446,6 @@ namespace Evnobex.Components.Controls
                     // Skip JS call after first visit — capability doesn't change mid-session.
                     if (!_webGLSupported.HasValue)
                     {
-                        // The result is cached in a static field, so only the first loader in the
-                        // session pays for this call; later instances read the cached value on
-                        // their first render.
                         _webGLSupported = await _jsModule.InvokeAsync<bool>("checkWebGLSupport");
 
                         if (_webGLSupported == true)
@@ -465,8 +462,8 @@ namespace Evnobex.Components.Controls
                         }
                     }
 
-                    // Reached only when support was already known before this instance rendered,
-                    // so the first render already emitted a canvas and init can run at once.
+                    // Detection that finds support returns above, so the canvas renders first; init
+                    // runs here only for support that was known before it.
                     if (_webGLSupported == true && !_webGLInitialized)
                     {
                         _prevShape     = Shape;
@@ -495,9 +492,9 @@ namespace Evnobex.Components.Controls
             }
             catch
             {
-                // Any failure in import, detection or init resets the static flag, so every loader
-                // instance falls back to CSS animation for the rest of the session, not just this
-                // one. Re-rendering swaps the canvas for the CSS markup.
+                // Any failure in import, detection or init clears the flag, so this loader falls
+                // back to CSS animation for the rest of its life. Re-rendering swaps the canvas for
+                // the CSS markup.
                 _webGLSupported = false;
                 _needsWebGLInit  = false;
                 StateHasChanged();

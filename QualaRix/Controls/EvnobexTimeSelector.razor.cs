@@ -227,14 +227,19 @@ public class EvnobexTimeSelector : ComponentBase, IDisposable
         if (Max.HasValue && time > Max.Value)
             time = Max.Value;
 
-        // The blocked-hour shift runs after the Min/Max clamp and always searches forward. It
-        // keeps the minutes and drops any seconds. If no hour is available, the time is returned
+        // The blocked-hour shift runs after the Min/Max clamp and searches forward, or backward
+        // where forward leaves Min..Max (past Max, or round midnight below Min). It keeps the
+        // minutes and drops any seconds. If no hour in range is available, the time is returned
         // unchanged.
         if (!IsHourAvailable(time.Hours))
         {
+            var minutes = time.Minutes;
+            bool InRange(int? hour) => hour.HasValue
+                && !(new TimeSpan(hour.Value, minutes, 0) < Min) && !(new TimeSpan(hour.Value, minutes, 0) > Max);
             int? nextAvailable = FindNextAvailableHour(time.Hours, 1);
-            if (nextAvailable.HasValue)
-                time = new TimeSpan(nextAvailable.Value, time.Minutes, 0);
+            if (!InRange(nextAvailable)) nextAvailable = FindNextAvailableHour(time.Hours, -1);
+            if (InRange(nextAvailable))
+                time = new TimeSpan(nextAvailable!.Value, time.Minutes, 0);
         }
 
         return time;

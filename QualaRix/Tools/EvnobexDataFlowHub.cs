@@ -119,11 +119,13 @@ namespace Evnobex.Components.Tools
         }
 
         /// <summary>
-        /// Asks the target service to test a connector's connectivity on behalf of the caller.
+        /// Asks the target service to test a connector's connectivity on behalf of the caller. The
+        /// config, credentials included, goes only to the service's own connections, not to the
+        /// clients that monitor it.
         /// </summary>
         public async Task TestConnection(string serviceId, ConnectorConfig config)
         {
-            await Clients.Group($"dataflow-{serviceId}").SendAsync(
+            await Clients.Group($"dataflow-service-{serviceId}").SendAsync(
                 "TestConnectionRequest",
                 Context.ConnectionId,
                 config);
@@ -168,6 +170,14 @@ namespace Evnobex.Components.Tools
         public async Task SubscribeToService(string serviceId)
         {
             await Groups.AddToGroupAsync(Context.ConnectionId, $"dataflow-{serviceId}");
+        }
+
+        /// <summary>
+        /// A service registers to receive the connection tests sent to its id.
+        /// </summary>
+        public async Task RegisterService(string serviceId)
+        {
+            await Groups.AddToGroupAsync(Context.ConnectionId, $"dataflow-service-{serviceId}");
         }
 
         /// <summary>

@@ -659,8 +659,10 @@ namespace Evnobex.Components.Tools
                 }).ToList()
             };
 
-            // The copy is placed directly after its source.
+            // The copy is placed directly after its source. An active banner after the source moves
+            // up one place, so its index does too.
             _bannerTemplate.Banners.Insert(index + 1, copy);
+            if (index < _bannerTemplate.ActiveBannerIndex) _bannerTemplate.ActiveBannerIndex++;
             await SwitchBanner(index + 1);
         }
 

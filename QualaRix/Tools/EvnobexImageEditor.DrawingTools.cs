@@ -358,8 +358,8 @@ namespace Evnobex.Components.Tools
                     Width = _doc.CanvasWidth,
                     Height = _doc.CanvasHeight,
                 };
-                destLayer.Objects.Clear();
-                destLayer.Objects.Add(imgObj);
+                // The replacement is a history step of its own, so undo brings the objects back.
+                _undoRedo.Execute(new ReplaceLayerObjectsCommand(_doc.Layers.IndexOf(destLayer), [imgObj], "Clone stamp"), _doc);
             }
 
             var pts = _currentDrawPoints.Select(p => new { x = p.X, y = p.Y }).ToArray();

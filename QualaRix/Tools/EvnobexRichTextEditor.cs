@@ -180,8 +180,8 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
             EvnobexAppState.CultureChanged += OnCultureChanged;
 
         // The active language is tracked internally, so switching works even if the parent never
-        // feeds ActiveLanguage back.
-        _activeLanguageInternal = ActiveLanguage;
+        // feeds ActiveLanguage back. Without an ActiveLanguage the first available language is active.
+        _activeLanguageInternal = ActiveLanguage ?? AvailableLanguages?.FirstOrDefault();
         InitLanguageDisplayNames();
         if (LanguageContent != null)
         {
@@ -828,8 +828,8 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
         // Save current content
         {
             string currentHtml = await _jsModule.InvokeAsync<string>("getHtml", _editorId);
-            // _activeLanguageInternal must be non-null here. It is seeded from ActiveLanguage in
-            // OnInitialized.
+            // _activeLanguageInternal must be non-null here. It is seeded from ActiveLanguage, or the
+            // first available language, in OnInitialized.
             _languageStore[_activeLanguageInternal!] = currentHtml;
         }
 
@@ -949,8 +949,8 @@ public class EvnobexRichTextEditor : ComponentBase, IAsyncDisposable
     /// <summary>Get all stored language content.</summary>
     public async Task<Dictionary<string, string>> GetAllLanguageContentAsync()
     {
-        // Save current editor content first
-        if (_jsModule != null)
+        // Save current editor content first, when there is a language to file it under
+        if (_jsModule != null && _activeLanguageInternal != null)
         {
             // The live editor HTML is stored first so the returned copy includes unsaved edits to
             // the active language.

@@ -1,6 +1,6 @@
 // Stands in for a remote QualaRix data-flow worker: the separate service that runs the connectors and
-// answers the designer's connection tests through the data-flow hub. This one joins the hub group of
-// one service id and tests a connector config by trying to reach what it names: a TCP connection to
+// answers the designer's connection tests through the data-flow hub. This one registers under one
+// service id and tests a connector config by trying to reach what it names: a TCP connection to
 // its host and port, an HTTP request to its URL, or a look for its local directory or file.
 using System.Data.Common;
 using System.Net.Sockets;
@@ -15,8 +15,8 @@ using QualaRix.DataFlow;
 namespace QualaRix.Stubs;
 
 /// <summary>
-/// Connects to the hub at <paramref name="hubPath"/> on the address this app listens on, subscribes
-/// to <paramref name="serviceId"/> and answers each TestConnectionRequest with PushTestConnectionResult.
+/// Connects to the hub at <paramref name="hubPath"/> on the address this app listens on, registers
+/// as <paramref name="serviceId"/> and answers each TestConnectionRequest with PushTestConnectionResult.
 /// </summary>
 public sealed class DataFlowWorkerStub(IServer server, IHostApplicationLifetime lifetime, string hubPath, string serviceId) : BackgroundService
 {
@@ -50,12 +50,12 @@ public sealed class DataFlowWorkerStub(IServer server, IHostApplicationLifetime 
             var (success, error) = await TestAsync(config, stoppingToken);
             await connection.InvokeAsync("PushTestConnectionResult", callerId, success, error, stoppingToken);
         });
-        connection.Reconnected += _ => connection.InvokeAsync("SubscribeToService", serviceId, stoppingToken);
+        connection.Reconnected += _ => connection.InvokeAsync("RegisterService", serviceId, stoppingToken);
 
         try
         {
             await connection.StartAsync(stoppingToken);
-            await connection.InvokeAsync("SubscribeToService", serviceId, stoppingToken);
+            await connection.InvokeAsync("RegisterService", serviceId, stoppingToken);
         }
         catch (Exception ex) when (ex is HttpRequestException or InvalidOperationException)
         {

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Bunit;
 using Evnobex.Components.Common;
 using Evnobex.Components.Controls;
@@ -22,8 +21,6 @@ public class CommonRenderingTests : BunitContext
     public CommonRenderingTests()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        // The loader caches WebGL support in a static field; each test starts from "not yet checked".
-        typeof(EvnobexLoader).GetField("_webGLSupported", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
     }
 
     private BunitJSInterop? _responsiveModule;
@@ -293,6 +290,12 @@ public class CommonRenderingTests : BunitContext
     {
         var module = JSInterop.SetupModule(LoaderModule);
         module.Setup<bool>("checkWebGLSupport").SetResult(true);
+        // Another user's browser, without WebGL, does not decide for this one.
+        using (var other = new BunitContext())
+        {
+            other.JSInterop.SetupModule(LoaderModule).Setup<bool>("checkWebGLSupport").SetResult(false);
+            Assert.NotEmpty(other.Render<EvnobexLoader>().FindAll(".evnobex-loader-spinner"));
+        }
 
         var cut = Render<EvnobexLoader>(p => p
             .Add(x => x.Shape, EvnobexLoaderShape.DnaHelix)

@@ -28,7 +28,7 @@ public class DatesTests : BunitContext
         DateTime? value = null;
         var cut = Render<EvnobexRoot>(p => p.AddChildContent<EvnobexDateTimeSelector>(c => c
             .Add(x => x.MinHour, 8).Add(x => x.MaxHour, 18).Add(x => x.HoursNotAvailable, NoonBlocked)
-            .Add(x => x.ValueChanged, v => value = v)));
+            .Add(x => x.Use24HourFormat, false).Add(x => x.ValueChanged, v => value = v)));
         Assert.Contains("Select date and time...", cut.Markup);
 
         cut.Find(".evnobex-datetime-selector-input").Click();
@@ -39,6 +39,9 @@ public class DatesTests : BunitContext
         for (var i = 0; i < 4; i++)
             cut.FindAll(".evnobex-datetime-selector-spin-btn")[0].Click();
         Assert.Equal(first.AddHours(14), value);
+        // AM moves 14 to 2, below MinHour, so the hour snaps forward to 8.
+        cut.Find(".evnobex-datetime-selector-ampm-btn").Click();
+        Assert.Equal(first.AddHours(8), value);
     }
 
     [Fact]
@@ -48,7 +51,7 @@ public class DatesTests : BunitContext
         var cut = Render<EvnobexRoot>(p => p.AddChildContent<EvnobexDateTimeSelector>(c => c
             .Add(x => x.Value, new DateTime(2030, 5, 15, 9, 0, 0))
             .Add(x => x.MinDate, new DateTime(2030, 5, 10, 14, 30, 0))
-            .Add(x => x.MaxDate, new DateTime(2030, 5, 20))
+            .Add(x => x.MaxDate, new DateTime(2030, 5, 20, 12, 0, 0)).Add(x => x.HoursNotAvailable, [12])
             .Add(x => x.ValueChanged, v => value = v)));
         cut.Find(".evnobex-datetime-selector-input").Click();
 
@@ -58,6 +61,9 @@ public class DatesTests : BunitContext
 
         Day(cut, 10).Click();
         Assert.Equal(new DateTime(2030, 5, 10, 14, 30, 0), value);
+        // Clamped to 12:00, a blocked hour: the snap goes back to 11, not on past MaxDate.
+        Day(cut, 20).Click();
+        Assert.Equal(new DateTime(2030, 5, 20, 11, 0, 0), value);
     }
 
     [Fact]
@@ -198,6 +204,10 @@ public class DatesTests : BunitContext
 
         cut.FindAll(".evnobex-time-selector-spin-btn")[0].Click();
         Assert.Equal(new TimeSpan(17, 15, 0), value);
+        // With 17 blocked, 18:15 clamps to 17:15 and moves back to 16:15, not on past Max.
+        cut.Render(p => p.Add(x => x.HoursNotAvailable, [17]));
+        cut.FindAll(".evnobex-time-selector-spin-btn")[0].Click();
+        Assert.Equal(new TimeSpan(16, 15, 0), value);
         cut.Render(p => p.Add(x => x.Value, new TimeSpan(3, 0, 0)));
         cut.Find(".evnobex-time-selector-input").Click();
         cut.Find(".evnobex-time-selector-input").Click();
@@ -205,7 +215,7 @@ public class DatesTests : BunitContext
         Assert.Equal(new TimeSpan(8, 30, 0), value);
 
         var onlyHour = (DateTime.Now.Hour + 2) % 24;
-        cut.Render(p => p.Add(x => x.Min, (TimeSpan?)null).Add(x => x.Max, (TimeSpan?)null)
+        cut.Render(p => p.Add(x => x.Min, (TimeSpan?)null).Add(x => x.Max, (TimeSpan?)null).Add(x => x.HoursNotAvailable, null)
             .Add(x => x.MinHour, onlyHour).Add(x => x.MaxHour, onlyHour));
         cut.Find(".evnobex-time-selector-now-btn").Click();
         Assert.Equal(onlyHour, value!.Value.Hours);

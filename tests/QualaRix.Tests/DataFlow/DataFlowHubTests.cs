@@ -88,7 +88,12 @@ public class DataFlowHubTests(WebApplicationFactory<Program> factory) : IClassFi
             var (success, error) = await DataFlowWorkerStub.TestAsync(config, default);
             await worker.InvokeAsync("PushTestConnectionResult", caller, success, error);
         });
-        await worker.InvokeAsync("SubscribeToService", "svc-test");
+        await worker.InvokeAsync("RegisterService", "svc-test");
+        // A client that only monitors the service does not get the configs sent to it.
+        await using var monitor = await ConnectAsync();
+        var overheard = 0;
+        monitor.On<string, ConnectorConfig>("TestConnectionRequest", (_, _) => overheard++);
+        await monitor.InvokeAsync("SubscribeToService", "svc-test");
         await using var designer = await ConnectAsync();
         var answers = new List<(bool, string?)>();
         var got = new SemaphoreSlim(0);
@@ -100,6 +105,7 @@ public class DataFlowHubTests(WebApplicationFactory<Program> factory) : IClassFi
         await got.WaitAsync(Wait);
 
         Assert.Equal([(true, null), (false, "Directory not found: /no/such/dir")], answers);
+        Assert.Equal(0, overheard);
     }
 
     [Fact]

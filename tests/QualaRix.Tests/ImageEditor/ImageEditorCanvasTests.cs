@@ -151,6 +151,24 @@ public class ImageEditorCanvasTests : BunitContext
     }
 
     [Fact]
+    public async Task A_clone_stroke_on_a_layer_of_shapes_flattens_it_into_an_image_and_undo_brings_the_shapes_back()
+    {
+        _module.Setup<string?>("flattenLayerToImage", _ => true).SetResult("flat");
+        _module.Setup<string?>("cloneStampPaint", _ => true).SetResult("before");
+        await Key("b");
+        await Drag(100, 100, 200, 200);
+        await Key("j");
+        await _cut.InvokeAsync(() => Editor.OnPointerDown(10, 10, 0, false, ctrl: true));
+        await Drag(50, 50, 80, 80);
+        Assert.Equal("image", Assert.Single(Objects(await Save())).Type);
+
+        // The first undo takes back the painted pixels, the second the flattening.
+        await Key("z", ctrl: true);
+        await Key("z", ctrl: true);
+        Assert.Equal("shape", Assert.Single(Objects(await Save())).Type);
+    }
+
+    [Fact]
     public async Task A_text_click_opens_inline_editing_on_a_new_layer_and_the_commit_sets_its_text()
     {
         await Key("t");

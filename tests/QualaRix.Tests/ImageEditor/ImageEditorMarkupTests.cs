@@ -307,6 +307,24 @@ public class ImageEditorMarkupTests : BunitContext
     }
 
     [Fact]
+    public async Task A_banner_duplicated_before_the_active_one_opens_its_copy()
+    {
+        var template = new BannerTemplate();
+        template.Banners.AddRange([new BannerFormat { Name = "A", Width = 300, Height = 250 }, new BannerFormat { Name = "B", Width = 728, Height = 90 },
+            new BannerFormat { Name = "C", Width = 160, Height = 600 }]);
+        var cut = RenderEditor();
+        InputOf(cut, ".bptt", startup: true).UploadFiles(InputFileContent.CreateFromBinary(
+            BpttSerializer.SerializeBpttToBytes(BpttSerializer.BuildBpttDocument(template, "1.0.0")), "set.bptt"));
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".evnobex-ie-banner").Count));
+
+        await cut.FindAll(".evnobex-ie-banner")[2].ClickAsync(new());
+        await cut.FindAll(".evnobex-ie-banner button[title=Duplicate]")[1].ClickAsync(new());
+
+        Assert.Equal("B (copy)", cut.Find(".evnobex-ie-banner.active span").TextContent);
+        Assert.Equal("728 × 90", cut.Find("[data-field=canvas-size]").TextContent);
+    }
+
+    [Fact]
     public async Task An_imported_image_becomes_a_layer_named_after_the_file_scaled_into_the_canvas()
     {
         _module.Setup<int[]>("uploadImage", _ => true).SetResult([1600, 900]);

@@ -64,7 +64,8 @@ public class DocxConverterTests
     {
         const string html = "<p style=\"text-align: justify\">a <b>b</b> <em>i</em> <u>u</u> <del>s</del> x<sup>2</sup> H<sub>2</sub>"
             + " <a href=\"https://example.org/page\">link</a> <code>c()</code> <span style=\"color: rgb(255, 0, 128); background-color: #ffee00\">tint</span>"
-            + "<br>next</p><p style=\"text-align:center\">mid</p>";
+            + "<br>next</p><p style=\"text-align:center\">mid</p>"
+            + "<p>x<br/>end <b>B<br>C</b> tail <span style=\"background-color: #ffee00; color: #112233\">bg</span></p><ul><li><p>in p</p></li></ul>";
         var docx = Docx.Read(new EvnobexHtmlToDocxConverter().ConvertToBytes(html));
         var p = docx.Paragraphs[0];
 
@@ -97,6 +98,15 @@ public class DocxConverterTests
         // The break is its own run, before "next".
         var runs = p.Elements(W + "r").ToList();
         Assert.Equal("next", Text(runs[runs.FindIndex(r => r.Element(W + "br") != null) + 1]));
+
+        // "<br/>" is a break run too; a bold holding a break ends at its own close, so the text after it stays; a
+        // background before the colour is not taken for the colour; a paragraph inside a list item keeps its text.
+        var p2 = docx.Paragraphs[2];
+        Assert.Equal([W + "rPr", W + "br"], p2.Elements(W + "r").ElementAt(1).Elements().Select(e => e.Name));
+        Assert.Equal("end ", Text(p2.Elements(W + "r").ElementAt(2)));
+        Assert.Contains(" tail ", Text(p2));
+        Assert.Equal("112233", Val(Run(p2, "bg"), "color"));
+        Assert.Equal("in p", Text(docx.Paragraphs[3]));
     }
 
     [Fact]

@@ -146,7 +146,7 @@ public class RichTextEditorRulesTests : BunitContext
     }
 
     [Fact]
-    public void Language_controls_need_a_mode_and_two_languages_and_picking_the_active_one_does_nothing()
+    public async Task Language_controls_need_a_mode_and_two_languages_and_picking_the_active_one_does_nothing()
     {
         Assert.Equal(4, Widget(p => p.Add(c => c.AvailableLanguages, ["en", "de"])).FindAll(".evnobex-rte-toolbar .evnobex-dropdown").Count);
         Assert.Equal(4, Widget(p => p.Add(c => c.LanguageMode, RteLanguageMode.OneShot).Add(c => c.AvailableLanguages, ["en"]).Add(c => c.ActiveLanguage, "en"))
@@ -159,5 +159,10 @@ public class RichTextEditorRulesTests : BunitContext
         Assert.Empty(_rte.Invocations["getHtml"]);
         Pick(cut, 4, "IT");
         Assert.Single(_rte.Invocations["getHtml"]);
+
+        // Without an ActiveLanguage the first language is active, and the editor's content is filed under it.
+        var unset = Widget(p => p.Add(c => c.LanguageMode, RteLanguageMode.MultiLanguage).Add(c => c.AvailableLanguages, ["sv", "en"]));
+        Assert.Equal(["sv"], (await unset.Instance.GetAllLanguageContentAsync()).Keys);
+        Assert.Empty(await Widget().Instance.GetAllLanguageContentAsync());
     }
 }

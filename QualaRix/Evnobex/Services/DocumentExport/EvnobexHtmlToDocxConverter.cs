@@ -289,15 +289,14 @@ public partial class EvnobexHtmlToDocxConverter
     private void ParseInlineTag(string html, DocxParagraph p, bool boldOverride)
     {
         var match = InlineTagRegex().Match(html);
-        // A segment that is not one of the listed inline tags, such as a stray closing tag, adds
-        // nothing.
-        if (!match.Success) return;
-
-        var tag = match.Groups[1].Value.ToLowerInvariant();
+        // A segment that does not start with one of the listed inline tags, such as a paragraph
+        // inside a list item, goes to the default branch as its plain text; a stray closing tag
+        // has none.
+        var tag = match.Success ? match.Groups[1].Value.ToLowerInvariant() : "";
         var attrs = match.Groups[2].Value;
         // Nested tags are stripped from the content, so the whole segment becomes one run with
         // this tag's formatting. For example, "<b><i>x</i></b>" gives one bold run "x".
-        var content = StripHtml(match.Groups[3].Value);
+        var content = StripHtml(match.Success ? match.Groups[3].Value : html);
 
         switch (tag)
         {
@@ -506,6 +505,9 @@ public partial class EvnobexHtmlToDocxConverter
         while (depth > 0 && searchPos < html.Length)
         {
             var nextOpen = html.IndexOf("<" + tagName, searchPos, StringComparison.OrdinalIgnoreCase);
+            // A longer name with the same start, such as "<br" for "b" or "<ul" for "u", is another tag.
+            while (nextOpen >= 0 && nextOpen + tagName.Length + 1 < html.Length && char.IsLetterOrDigit(html[nextOpen + tagName.Length + 1]))
+                nextOpen = html.IndexOf("<" + tagName, nextOpen + 1, StringComparison.OrdinalIgnoreCase);
             var nextClose = html.IndexOf(closeTag, searchPos, StringComparison.OrdinalIgnoreCase);
 
             if (nextClose < 0) return html.Length;
@@ -603,7 +605,8 @@ public partial class EvnobexHtmlToDocxConverter
 
         // Reads the value up to the next ";" or quote and trims it. For example, "color: red;"
         // gives "red".
-        var propMatch = System.Text.RegularExpressions.Regex.Match(styleMatch.Groups[1].Value, property + @"\s*:\s*([^;""']+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        // The name must not follow a letter or "-", so "color" does not match inside "background-color".
+        var propMatch = System.Text.RegularExpressions.Regex.Match(styleMatch.Groups[1].Value, @"(?<![\w-])" + property + @"\s*:\s*([^;""']+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         return propMatch.Success ? propMatch.Groups[1].Value.Trim() : null;
     }
 
@@ -637,9 +640,10 @@ public partial class EvnobexHtmlToDocxConverter
 
     /// <summary>
     /// The closing part is optional, so "&lt;br&gt;" and "&lt;img&gt;" match with an empty content
-    /// group.
+    /// group, and a self-closing slash may follow the name at once, as in "&lt;br/&gt;". The match
+    /// must start at the segment's start, so a tag inside an unlisted one is not taken for it.
     /// </summary>
-    [System.Text.RegularExpressions.GeneratedRegex(@"<(strong|b|em|i|u|s|del|strike|sup|sub|a|code|span|img|br)(\s[^>]*)?>(?:([\s\S]*?)</\1>)?", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
+    [System.Text.RegularExpressions.GeneratedRegex(@"^<(strong|b|em|i|u|s|del|strike|sup|sub|a|code|span|img|br)(\s[^>]*)?/?>(?:([\s\S]*?)</\1>)?", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
     private static partial System.Text.RegularExpressions.Regex InlineTagRegex();
 
     [System.Text.RegularExpressions.GeneratedRegex(@"<code[^>]*>([\s\S]*?)</code>", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
