@@ -234,8 +234,7 @@ public class EvnobexTimeSelector : ComponentBase, IDisposable
         if (!IsHourAvailable(time.Hours))
         {
             var minutes = time.Minutes;
-            bool InRange(int? hour) => hour.HasValue
-                && !(new TimeSpan(hour.Value, minutes, 0) < Min) && !(new TimeSpan(hour.Value, minutes, 0) > Max);
+            bool InRange(int? hour) => hour.HasValue && new TimeSpan(hour.Value, minutes, 0) is var t && !(t < Min) && !(t > Max);
             int? nextAvailable = FindNextAvailableHour(time.Hours, 1);
             if (!InRange(nextAvailable)) nextAvailable = FindNextAvailableHour(time.Hours, -1);
             if (InRange(nextAvailable))
